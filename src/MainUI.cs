@@ -338,7 +338,7 @@ public partial class MainUI : MonoBehaviour {
                         JSONNode data = parsed[i + 1];
 
                         string resource = (string)ZMechDFN.ZRDnode(parsed, font.name + "/face")[0];
-                        resource.Replace(resource, "\"");
+                        resource = resource.Replace("\"", "");
                         font.typeFace = UnityEngine.Resources.Load("Fonts/" + resource) as UnityEngine.Font;
                         font.height = Mathf.Abs((int)ZMechDFN.ZRDnode(parsed, font.name + "/height")[0]);
                         font.color = new Color((float)ZMechDFN.ZRDnode(parsed, font.name + "/color")[0],
@@ -404,12 +404,12 @@ public partial class MainUI : MonoBehaviour {
         public Text loadoutStats;
         public Text errorStats;
         Page _page;
-        CriticalBlueprint.EquipmentType _equipmentDisplay = CriticalBlueprint.EquipmentType.AmmoBin;
-        CriticalBlueprint.WeaponType _weaponTypeDisplay = CriticalBlueprint.WeaponType.Normal;
-        ItemDisplayType _displayType = ItemDisplayType.Weapons;
+        CriticalBlueprint.EquipmentType _equipmentDisplay = CriticalBlueprint.EquipmentType.None;
+        CriticalBlueprint.WeaponType _weaponTypeDisplay = CriticalBlueprint.WeaponType.None;
+        ItemDisplayType _displayType = ItemDisplayType.Weapon;
 
 
-        static Dictionary<Mech.Chassis, Dictionary<string, Variant>> _allVariants = Variant.GetAllVariants();
+        static Dictionary<Mech.Chassis, Dictionary<string, Variant>> _allVariants;
 
         //Because we need to simulate the final mech for statistics/final calculations, we must rebuild the mech every time we make a change, so we need to have somewhere to store the last attachments the original mech had so we can undo a bad config
         Mech.Chassis _workingVoidChassis;

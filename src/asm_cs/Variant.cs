@@ -503,7 +503,7 @@ public class Variant
             {
                 Dictionary<int, Critical> dict = null;
 
-                switch (actuator.mechPart & ~Critical.MechPart.NetworkLower)
+                switch (actuator.mechPart)
                 {
                     case Critical.MechPart.ArmL:
                         dict = actuatorsLA;

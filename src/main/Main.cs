@@ -518,6 +518,7 @@ public class Main : MonoBehaviour
 			}
 			Texture2D t2D = new Texture2D(2, 2);
 			t2D.LoadImage(x.Value.data);
+			t2D.name = x.Key;
 
 			outTexs.Add(x.Key.ToLowerInvariant(), new ZTexture
 			{

@@ -21,7 +21,7 @@ public partial class MainUI : MonoBehaviour
 					{
 						foreach (var item in diagram.items)
 						{
-							if (item.critical != null && item.critical.blueprint.mechlabItemType == MechlabItemType.Weapon)
+							if (item.critical != null && item.critical.blueprint.mechlabItemType == ItemDisplayType.Weapon)
 							{
 								item.group1.gameObject.SetActive(true);
 								item.group2.gameObject.SetActive(true);
@@ -457,7 +457,7 @@ public partial class MainUI : MonoBehaviour
 						default:
 							break;
 					}
-					if (c.blueprint.mechlabItemType == MechlabItemType.Weapon)
+					if (c.blueprint.mechlabItemType == ItemDisplayType.Weapon)
 					{
 						if (!weaponsHaveAdded)
 						{

@@ -317,7 +317,7 @@ public partial class Weapon{
 							localHitPos , true , true);
 							ucPart.mechOwner.Threat( fromWeapon.mechOwner , damage );
 							
-							if(owner.controlMode == Mech.ControlMode.Local)
+							if(owner.controlMode == Mech.ControlMode.Player)
 							{
 								if(owner.accumulatedDamage.ContainsKey(fromWeapon))
 								{

@@ -5628,7 +5628,8 @@ public class Mech : MonoBehaviour
 	{
 		Player,
 		AI,
-		Networked
+		Networked,
+		Uncontrolled
 	}
 
 	public enum FireMode

@@ -438,24 +438,6 @@ public partial class MainUI : MonoBehaviour
 		}
 	}
 
-	public enum Stage
-	{
-		Splash,
-		Main_GoTo,
-		Main,
-		PrepareLaunch,
-		LoadWorld_GoTo,
-		LoadWorld,
-		WorldReady,
-		InGame,
-		BackToMain,
-		MultiplayerSetup_Goto,
-		MultiplayerSetup,
-		MultiplayerJoining,
-		MultiplayerLobby_Goto,
-		MultiplayerLobby
-	}
-
 	public class CachedSprites
 	{
 		public class CachedSprite

@@ -5,10 +5,6 @@ using System;
 
 public partial class MainUI : MonoBehaviour
 {
-    public static MainUI mainUI;
-
-    public HDock HUDdock;
-
     public static InputField CreateInputField(ZFont font, Transform parent = null)
     {
         InputField iField = null;

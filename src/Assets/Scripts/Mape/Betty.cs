@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+//the cockpit voice of the player's mech
+public class Betty : MonoBehaviour
+{
+	public Mech owner;
+	public AudioSource source;
+
+	public ZSound snd_firstPowerup;
+	public ZSound snd_shuttingDown;
+	public ZSound snd_heatLevelCritical;
+	public ZSound snd_coreMeltdown;
+	public ZSound snd_shutdownOverride;
+	public ZSound snd_linkFire;
+	public ZSound snd_singleFire;
+	public ZSound snd_groupFire;
+	public ZSound snd_mascEngaged;
+	public ZSound snd_gyro_overload;
+	public ZSound snd_criticalHit;
+	public ZSound snd_sensorsHit;
+	public ZSound snd_hsinkHit;
+	public ZSound snd_amsHit;
+	public ZSound snd_jumpJetHit;
+	public ZSound snd_ammoExpl;
+	public ZSound snd_destroyed;
+
+	private LinkedList<ZSound> _queue = new LinkedList<ZSound>();
+
+	public void SetOwner(Mech newOwner)
+	{
+		owner = newOwner;
+		if (source == null)
+		{
+			source = gameObject.AddComponent<AudioSource>();
+			source.bypassEffects = true;
+			source.dopplerLevel = 0f;
+			source.spatialBlend = 0f;
+		}
+	}
+
+	//plays now when idle or when interrupting, else after what is playing
+	public void Play(ZSound z, ulong delay = 0, bool interrupt = false)
+	{
+		if (z == null || z.clip == null || source == null)
+		{
+			return;
+		}
+
+		if (interrupt || !source.isPlaying)
+		{
+			_queue.Clear();
+			source.Stop();
+			source.clip = z.clip;
+			source.loop = false;
+			source.Play(delay);
+		}
+		else if (!_queue.Contains(z))
+		{
+			_queue.AddLast(z);
+		}
+	}
+
+	private void Update()
+	{
+		if (source != null && !source.isPlaying && _queue.Count > 0)
+		{
+			ZSound z = _queue.First.Value;
+			_queue.RemoveFirst();
+			source.clip = z.clip;
+			source.loop = false;
+			source.Play();
+		}
+	}
+}

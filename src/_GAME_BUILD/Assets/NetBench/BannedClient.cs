@@ -1,0 +1,3 @@
+public class BannedClient {
+	public string ip;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ZAnimDefInstance : MonoBehaviour
+{
+	public AnimDef def;
+}

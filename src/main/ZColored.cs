@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ZColored
+{
+	public Color32 color;
+	public int unk00;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ZTransformation
+{
+	//radians
+	public Vector3 rotation;
+	public Vector3 translation;
+}

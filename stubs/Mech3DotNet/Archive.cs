@@ -1,0 +1,45 @@
+// Stand-in for the Mech3DotNet library: reads an archive of the stand-in install, a JSON object of entry name -> content.
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Mech3DotNet
+{
+	internal static class Archive
+	{
+		internal static JObject Read(string path)
+		{
+			if (!File.Exists(path))
+			{
+				throw new FileNotFoundException("Archive not found: " + path, path);
+			}
+			using (JsonTextReader reader = new JsonTextReader(new StreamReader(path)) { DateParseHandling = DateParseHandling.None })
+			{
+				return JObject.Load(reader);
+			}
+		}
+
+		// An entry given as a string holding JSON text is read as that JSON; any other string stays a string.
+		internal static JToken Content(JToken entry)
+		{
+			if (entry.Type == JTokenType.String)
+			{
+				string text = ((string)entry).Trim();
+				if (text.StartsWith("{") || text.StartsWith("["))
+				{
+					try
+					{
+						using (JsonTextReader reader = new JsonTextReader(new StringReader(text)) { DateParseHandling = DateParseHandling.None })
+						{
+							return JToken.Load(reader);
+						}
+					}
+					catch (JsonException)
+					{
+					}
+				}
+			}
+			return entry;
+		}
+	}
+}
