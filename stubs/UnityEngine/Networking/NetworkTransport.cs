@@ -53,7 +53,7 @@ namespace UnityEngine.Networking
 			lock (sync) {
 				foreach (Host h in hosts)
 					if (h != null)
-						h.socket.Close();
+						Close(h);
 				hosts.Clear();
 			}
 		}
@@ -87,7 +87,7 @@ namespace UnityEngine.Networking
 				Host h = GetHost(hostId);
 				if (h == null)
 					return false;
-				h.socket.Close();
+				Close(h);
 				hosts[hostId] = null;
 				return true;
 			}
@@ -317,6 +317,15 @@ namespace UnityEngine.Networking
 			foreach (Connection c in h.connections.Values)
 				if (!c.connected && !c.closed && now - c.started > timeout)
 					Close(h, c, NetworkError.Timeout);
+		}
+
+		// A host going away tells its open connections, so that the peers see a disconnect (a killed process tells nobody).
+		static void Close(Host h)
+		{
+			foreach (Connection c in h.connections.Values)
+				if (c.connected && !c.closed)
+					SendRaw(h, c.remote, KindDisconnect, 0, c.remoteId, c.id, null, 0);
+			h.socket.Close();
 		}
 
 		static void Close(Host h, Connection c, NetworkError reason)

@@ -977,10 +977,10 @@ public class NetBench : MonoBehaviour {
 					hostPort = GUILayout.TextField (hostPort, 25, GUILayout.MinWidth (64));
 					if (GUILayout.Button ("Host server")) {
 						int port = 8888;
-						Int32.TryParse (hostPort, out port);
+						if (!Int32.TryParse (hostPort, out port)) port = 8888;
 						NetworkTransport.Init ();
 						ServerStart (port);
-						Int32.TryParse (hostPort, out serverInfo.port);
+						serverInfo.port = port; hostPort = port.ToString ();
 						mode = Mode.Server;
 						_running = true;
 					}
@@ -1251,6 +1251,7 @@ public class NetBench : MonoBehaviour {
 			persistentData.Clear ();
 			foreach (NetBenchPersistentData pdu in lastSession.pduInfo) {
 				persistentData.AddLast (pdu);
+				persistentDataLastIndexUsed = Math.Max (persistentDataLastIndexUsed, pdu.id);
 			}
 			serverFlags.Clear ();
 			if (lastSession.flags != null) {

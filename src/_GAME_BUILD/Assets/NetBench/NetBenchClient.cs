@@ -5,9 +5,36 @@ public class NetBenchClient {
 	public string ip;
 	public string clientName;
 	public int shardChannel;
-	public bool appVersionVerified;
-	public bool serverVersionVerified;
 	public bool keepAlive;
+
+	bool _appVersionVerified;
+	public bool appVersionVerified {
+		get {
+			return _appVersionVerified;
+		}
+		set {
+			bool was = fullAuth;
+			_appVersionVerified = value;
+			Verified (was);
+		}
+	}
+	bool _serverVersionVerified;
+	public bool serverVersionVerified {
+		get {
+			return _serverVersionVerified;
+		}
+		set {
+			bool was = fullAuth;
+			_serverVersionVerified = value;
+			Verified (was);
+		}
+	}
+
+	// Both versions verified: the host authorises the client and introduces it to the others, once.
+	void Verified(bool was){
+		if (!was && fullAuth && NetBench.globalNetBench != null)
+			NetBench.globalNetBench.VerifiedClientConnect (id);
+	}
 
 	public bool fullAuth {
 		get {
