@@ -16,7 +16,7 @@ using Xunit;
 
 sealed class ServerProcess : IDisposable {
 	public readonly string data;
-	public readonly int port = FreePort ();
+	public int port = FreePort ();
 	public List<string> gui = new List<string> ();
 	readonly Process proc;
 	readonly bool owned;

@@ -7,7 +7,14 @@ using UnityEngine;
 using Xunit;
 using MT = NetBenchPacket.MessageType;
 
-public class ServerTests {
+public class ServerTests : IDisposable {
+	string data;
+
+	public void Dispose(){
+		if (data != null)
+			Directory.Delete (data, true);
+	}
+
 	static byte[] Ascii(string s){ return Encoding.ASCII.GetBytes (s); }
 	static string Text(NetBenchPacket p){ return p.data1 == null ? null : Encoding.ASCII.GetString (p.data1); }
 
@@ -52,6 +59,7 @@ public class ServerTests {
 	[Fact]
 	public void Host_PanelShowsSessionAndPort_BadPortFallsBackTo8888(){
 		using (ServerProcess srv = new ServerProcess ()) {
+			srv.Cmd ("guitext Port: " + ServerProcess.FreePort (), "gui Join server", "gui Disconnect");
 			srv.Host ("Bench", "pw", "none");
 			Assert.Contains ("Label: Hosting on port 8888", srv.gui);
 			srv.Cmd ("gui Disconnect");
@@ -86,7 +94,7 @@ public class ServerTests {
 	public void Refusals_VersionMismatchesAreDisconnected_AllowedVersionsList(){
 		using (ServerProcess srv = new ServerProcess ()) {
 			srv.Host ();
-			srv.Cmd ("gui +", "guitext Allowed application versions: 2.0", "gui Done");
+			srv.Cmd ("gui +", "gui +", "gui -", "guitext Allowed application versions: 2.0", "gui Done");
 			Peer game = new Peer (srv.port, "1.0"), bench = new Peer (srv.port, "2.0", "0.2.0");
 			srv.Until (() => game.disconnected && bench.disconnected, () => { game.Pump (); bench.Pump (); });
 			Assert.Contains ("Label: ERROR: Client " + game.id + " app version mismatch! (1.0)", srv.gui);
@@ -122,11 +130,12 @@ public class ServerTests {
 	}
 
 	[Fact]
-	public void Flags_ToggleAndRemoveReachTheClient_ClientDoesNotPushFlags(){
-		string data = ServerProcess.TempDir ();
+	public void Flags_AddToggleAndRemoveReachTheClient_ClientDoesNotPushFlags(){
+		data = ServerProcess.TempDir ();
 		int port = ServerProcess.FreePort ();
 		WriteSession (data, port, new SavedServerFlag ("freetonnage", false), new SavedServerFlag ("freecriticals", true));
-		using (ServerProcess srv = new ServerProcess (data, "-ar")) {
+		using (ServerProcess srv = new ServerProcess (data, "-ar") { port = port }) {
+			srv.Until (() => srv.Shows ("Hosting on port " + port));
 			NetBench nb = Join (port);
 			try {
 				srv.Until (() => nb.fullAuthLocal && nb.serverFlags.Count == 2, Client (nb));
@@ -135,10 +144,12 @@ public class ServerTests {
 				srv.Cmd ("gui +", "gui freetonnage = False");
 				srv.Until (() => nb.serverFlags ["freetonnage"], () => Engine.Frame ());
 				Assert.Contains ("Label: freetonnage = True", srv.gui);
+				srv.Cmd ("guitext newflag", "gui Done");
+				srv.Until (() => nb.serverFlags.ContainsKey ("newflag"), () => Engine.Frame ());
 
 				nb.ShutDown ();
 				srv.Cmd ("gui X");
-				srv.Until (() => !srv.Shows ("freetonnage") && srv.gui.All (l => !l.StartsWith ("Label: Client ")));
+				srv.Until (() => !srv.Shows ("freetonnage") && !srv.Shows ("Button: Kick"));
 				nb.QuickJoin ("127.0.0.1", port);
 				srv.Until (() => nb.fullAuthLocal, Client (nb));
 				srv.Until (() => true, () => Engine.Frame ());
@@ -148,7 +159,6 @@ public class ServerTests {
 				Engine.Reset ();
 			}
 		}
-		Directory.Delete (data, true);
 	}
 
 	[Fact]
@@ -201,10 +211,10 @@ public class ServerTests {
 
 	[Fact]
 	public void Restore_DisconnectSavesSession_RestoredByButtonAndArgument(){
-		string data = ServerProcess.TempDir ();
+		data = ServerProcess.TempDir ();
 		int port = ServerProcess.FreePort ();
 		WriteSession (data, port, new SavedServerFlag ("freetonnage", true));
-		using (ServerProcess srv = new ServerProcess (data)) {
+		using (ServerProcess srv = new ServerProcess (data) { port = port }) {
 			srv.Cmd ("gui Restore previous session");
 			srv.Until (() => srv.Shows ("Hosting on port " + port));
 			Peer a = Authorised (srv);
@@ -214,16 +224,15 @@ public class ServerTests {
 			srv.Cmd ("gui Disconnect");
 			srv.Until (() => srv.Shows ("Button: Restore previous session"));
 		}
-		using (ServerProcess srv = new ServerProcess (data, "-ar")) {
+		using (ServerProcess srv = new ServerProcess (data, "-ar") { port = port }) {
 			srv.Until (() => srv.Shows ("Hosting on port " + port));
 			Assert.Contains ("Label: Restored", srv.gui);
 			Assert.Contains ("Label: Persistent data units (PDU) : 2", srv.gui);
 			srv.Cmd ("gui +");
 			srv.Until (() => srv.Shows ("Label: freetonnage = True"));
-			Peer b = new Peer (port);
+			Peer b = new Peer (srv.port);
 			srv.Until (() => b.got.Count (p => p.msgType == MT.CompletePersistentData) == 2 && b.Has (MT.FlagSet, p => Text (p) == "freetonnage"), b.Pump);
 		}
-		Directory.Delete (data, true);
 	}
 
 	[Fact]

@@ -161,7 +161,7 @@ public static class Program
 				break;
 			case "guitext":
 				int sp = rest.LastIndexOf(' ');
-				IMGUIRecorder.QueueText(rest.Substring(0, sp), rest.Substring(sp + 1));
+				IMGUIRecorder.QueueText(sp < 0 ? "" : rest.Substring(0, sp), rest.Substring(sp + 1));
 				Engine.Frame();
 				break;
 			case "scene":
@@ -186,7 +186,8 @@ public static class Program
 	{
 		if (MainUI.mainUI != null)
 			Console.WriteLine("stage: " + MainUI.mainUI.stage);
-		List<GameObject> live = Engine.allObjects.Where(o => o.activeInHierarchy).ToList();
+		// what a Canvas draws: UI objects outside any Canvas (the game's prefab templates) are not on screen
+		List<GameObject> live = Engine.allObjects.Where(o => o.activeInHierarchy && o.GetComponentInParent<Canvas>() != null).ToList();
 		Console.WriteLine("texts:");
 		foreach (GameObject go in live)
 			foreach (Text text in go.GetComponents<Text>())

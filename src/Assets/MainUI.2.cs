@@ -174,7 +174,7 @@ public partial class MainUI : MonoBehaviour
             index++;
         }
 
-        dropDownWorld.onValueChanged.AddListener(delegate (int a) { reader.quickSettings.map = dropDownWorld.options[dropDownWorld.value].text; reader.cWorld = dropDownWorld.options[dropDownWorld.value].text; FillMissionDropDown(); });
+        dropDownWorld.onValueChanged.AddListener(delegate (int a) { reader.quickSettings.map = dropDownWorld.options[dropDownWorld.value].text; reader.cWorld = dropDownWorld.options[dropDownWorld.value].text; FillMissionDropDown(); reader.SaveSettings(); });
 
         {//setupworlds label
             Text worldDropdownLabel = CreateTextRect(ZFont.GetByName(fonts, "main_green"), page_Main.transform);
@@ -199,7 +199,7 @@ public partial class MainUI : MonoBehaviour
             index++;
         }
 
-        dropDownMission.onValueChanged.AddListener(delegate (int a) { reader.quickSettings.mission = dropDownMission.options[dropDownMission.value].text; reader.cMap = dropDownMission.options[dropDownMission.value].text;});
+        dropDownMission.onValueChanged.AddListener(delegate (int a) { reader.quickSettings.mission = dropDownMission.options[dropDownMission.value].text; reader.cMap = dropDownMission.options[dropDownMission.value].text; reader.SaveSettings(); });
         {//setup mission label
             Text missionDropdownLabel = CreateTextRect(ZFont.GetByName(fonts, "main_green"), page_Main.transform);
             missionDropdownLabel.text = "Mission metadata:";

@@ -22,6 +22,7 @@ namespace UnityEngine.Networking
 			public bool connected;
 			public bool closed;
 			public long started;
+			public long lastRequest;
 		}
 
 		struct NetEvent
@@ -111,6 +112,7 @@ namespace UnityEngine.Networking
 					error = (byte)NetworkError.NoResources;
 					return 0;
 				}
+				c.lastRequest = c.started;
 				SendRaw(h, c.remote, KindConnect, 0, 0, c.id, null, 0);
 				error = (byte)NetworkError.Ok;
 				return c.id;
@@ -309,7 +311,8 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
-		// A connection request never answered ends as a Timeout disconnect after DisconnectTimeout.
+		// A connection request is sent again every half second (the other side may not listen yet);
+		// never answered, it ends as a Timeout disconnect after DisconnectTimeout.
 		static void CheckTimeouts(Host h)
 		{
 			long now = Environment.TickCount64;
@@ -317,6 +320,10 @@ namespace UnityEngine.Networking
 			foreach (Connection c in h.connections.Values)
 				if (!c.connected && !c.closed && now - c.started > timeout)
 					Close(h, c, NetworkError.Timeout);
+				else if (!c.connected && !c.closed && now - c.lastRequest >= 500) {
+					c.lastRequest = now;
+					SendRaw(h, c.remote, KindConnect, 0, 0, c.id, null, 0);
+				}
 		}
 
 		// A host going away tells its open connections, so that the peers see a disconnect (a killed process tells nobody).

@@ -15,7 +15,8 @@ namespace UnityEngine
 		// The next Button (or Toggle) whose text equals label returns true (flips) once.
 		public static void QueueClick(string label) { s_Clicks.Add(label); }
 
-		// The next TextField / PasswordField / TextArea drawn right after a Label whose text equals label returns text once.
+		// The next TextField / PasswordField / TextArea drawn right after a Label whose text equals label (or, with no Label
+		// before it, showing that text) returns text once.
 		public static void QueueText(string label, string text) { s_Texts.Add(new KeyValuePair<string, string>(label, text)); }
 
 		internal static void BeginFrame()
@@ -52,9 +53,11 @@ namespace UnityEngine
 			var label = s_LastLabel;
 			s_LastLabel = null;
 			text = text ?? string.Empty;
-			if (label != null && GUI.enabled)
+			// a field with no label before it goes by the text it shows
+			string key = label ?? text;
+			if (GUI.enabled)
 			{
-				int i = s_Texts.FindIndex(p => p.Key == label);
+				int i = s_Texts.FindIndex(p => p.Key == key);
 				if (i >= 0)
 				{
 					text = s_Texts[i].Value ?? string.Empty;

@@ -37,6 +37,32 @@ public class Betty : MonoBehaviour
 			source.dopplerLevel = 0f;
 			source.spatialBlend = 0f;
 		}
+		if (Main.reader != null && Main.reader.mainReaderSoundDefs != null)
+		{
+			LoadVoice();
+		}
+	}
+
+	//the voice lines by their names in the mech sound set
+	private void LoadVoice()
+	{
+		snd_firstPowerup = Mech.QuickSoundLoad("betty_powerup", "SETS/mech");
+		snd_shuttingDown = Mech.QuickSoundLoad("mech_shutdown", "SETS/mech");
+		snd_heatLevelCritical = Mech.QuickSoundLoad("betty_heat_critical", "SETS/mech");
+		snd_coreMeltdown = Mech.QuickSoundLoad("mech_shutdown_warning", "SETS/mech");
+		snd_shutdownOverride = Mech.QuickSoundLoad("mech_shutdown_off", "SETS/mech");
+		snd_linkFire = Mech.QuickSoundLoad("betty_link_fire", "SETS/mech");
+		snd_singleFire = Mech.QuickSoundLoad("betty_single_fire", "SETS/mech");
+		snd_groupFire = Mech.QuickSoundLoad("betty_group_fire", "SETS/mech");
+		snd_mascEngaged = Mech.QuickSoundLoad("masc_engaged", "SETS/mech");
+		snd_gyro_overload = Mech.QuickSoundLoad("snd_gyro_overload", "SETS/mech");
+		snd_criticalHit = Mech.QuickSoundLoad("mech_chit_main", "SETS/mech");
+		snd_sensorsHit = Mech.QuickSoundLoad("betty_sensors_hit", "SETS/mech");
+		snd_hsinkHit = Mech.QuickSoundLoad("betty_hsink_hit", "SETS/mech");
+		snd_amsHit = Mech.QuickSoundLoad("betty_ams_hit", "SETS/mech");
+		snd_jumpJetHit = Mech.QuickSoundLoad("betty_jumpjet_hit", "SETS/mech");
+		snd_ammoExpl = Mech.QuickSoundLoad("betty_ammo_explosion", "SETS/mech");
+		snd_destroyed = Mech.QuickSoundLoad("betty_destroyed", "SETS/mech");
 	}
 
 	//plays now when idle or when interrupting, else after what is playing

@@ -354,8 +354,9 @@ public class NetBench : MonoBehaviour {
 		if (allowAccess) {
 			clients.Add (fromID, new NetBenchClient { id = fromID, ip = ip });
 
-			foreach (string key in serverFlags.Keys)
-				SendServerFlag (key, clients [fromID]);
+			if (_localConnectionIndex == 0)
+				foreach (string key in serverFlags.Keys)
+					SendServerFlag (key, clients [fromID]);
 
 
 			Debug.Log(msg);
@@ -435,6 +436,8 @@ public class NetBench : MonoBehaviour {
 					serverFlags [setFlag] = true;
 				}
 				Log (setFlag + ": " + true);
+				if (_localConnectionIndex != 0)
+					dataPackets.AddLast (inPacket);
 				break;
 			case NetBenchPacket.MessageType.FlagUnSet:
 				string unsetFlag = Encoding.ASCII.GetString (inPacket.data1);
@@ -444,6 +447,8 @@ public class NetBench : MonoBehaviour {
 					serverFlags [unsetFlag] = false;
 				}
 				Log (unsetFlag + ": " + false);
+				if (_localConnectionIndex != 0)
+					dataPackets.AddLast (inPacket);
 				break;
 			case NetBenchPacket.MessageType.FlagRemove:
 				string remFlag = Encoding.ASCII.GetString (inPacket.data1);
@@ -451,6 +456,8 @@ public class NetBench : MonoBehaviour {
 					serverFlags.Remove (remFlag);
 				}
 				Log (remFlag + " flag removed.");
+				if (_localConnectionIndex != 0)
+					dataPackets.AddLast (inPacket);
 				break;
 
 			case NetBenchPacket.MessageType.SetClientName:
@@ -1375,6 +1382,7 @@ public class NetBench : MonoBehaviour {
 			NetworkTransport.Disconnect (ID_Host, _localConnectionIndex, out error2);
 			NetworkTransport.Shutdown ();
 			_running = false;
+			_localConnectionIndex = 0;
 
 			clients.Clear ();
 			persistentData.Clear ();

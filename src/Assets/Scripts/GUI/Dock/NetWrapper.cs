@@ -118,7 +118,7 @@ public class NetWrapper : MonoBehaviour {
 			}else{
 				startTimer += Time.deltaTime;
 			}
-			foreach(NetBenchPacket packet in netBench.dataPackets){
+			foreach(NetBenchPacket packet in new List<NetBenchPacket>(netBench.dataPackets)){
 				if(netBench.myClientID != -1){
 					switch(packet.msgType){
 
@@ -193,6 +193,7 @@ public class NetWrapper : MonoBehaviour {
 					}
 					break;
 
+					case NetBenchPacket.MessageType.AllocationConfirm:
 					case NetBenchPacket.MessageType.CompletePersistentData:{
 						foreach(NetBenchPersistentData pdu in netBench.persistentData){
 							if(pdu.data0 != null){
@@ -235,6 +236,7 @@ public class NetWrapper : MonoBehaviour {
 					break;
 
 					case NetBenchPacket.MessageType.ConnTerminated:{
+						MessageBox.QuickMessageBox(netBench.fullAuthLocal ? "Connection to the server lost." : "The server refused this client.");
 						netBench.ShutDown();
 						if(MainUI.mainUI.mechLab == null){
 							MainUI.mainUI.stage = MainUI.Stage.BackToMain;
@@ -796,6 +798,7 @@ public class NetWrapper : MonoBehaviour {
 					case NetBenchPacket.MessageType.ConnTerminated:{
 							if(ui.stage == MainUI.Stage.MultiplayerJoining){
 								ui.stage = MainUI.Stage.BackToMain;
+								MessageBox.QuickMessageBox("Could not connect to the server.");
 							}
 							netBench.ShutDown();
 							customAreas.Clear();
