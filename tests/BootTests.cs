@@ -41,6 +41,18 @@ public class BootTests
 		Assert.NotNull(Main.vault.GetFromID(602));
 		Assert.Same(Classic("ERLaser (L)", CriticalBlueprint.Tech.Sphere).weaponDfn, Main.vault.GetFromID(103).weaponDfn);
 
+		// a definition, with its motions, for every chassis a random pick can give
+		for (Mech.Chassis c = 0; c < Mech.Chassis.Last; c++)
+			if (c != Mech.Chassis.Elemental)
+			{
+				ZMechDFN dfn = Mech.GetMechDFN(c);
+				Assert.True(Mech.TonnageFromDFN(c, dfn) >= 30, c.ToString());
+				Assert.Contains(dfn.anim_walk, reader.motions.Keys);
+				Assert.Contains(dfn.anim_getupb, reader.motions.Keys);
+			}
+		Assert.True(Mech.GetMechDFN(Mech.Chassis.Shadowcat).chicken);
+		Assert.Equal(new Vector3(120, -30, 30), Mech.GetMechDFN(Mech.Chassis.Madcat).torso_limits);
+
 		// the 12 factions and their relations
 		IFF Team(string demonym) => IFF.teams.Values.Single(t => t.demonym == demonym);
 		Assert.Equal(12, IFF.teams.Count);

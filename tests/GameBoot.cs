@@ -42,8 +42,7 @@ public static class GameBoot
 		if (tempRoot == null)
 		{
 			tempRoot = Path.Combine(Path.GetTempPath(), "unMech3-tests-" + Environment.ProcessId);
-			if (Directory.Exists(tempRoot))
-				Directory.Delete(tempRoot, true);
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(tempRoot, true); } catch (IOException) { } };
 		}
 		string dir = Path.Combine(tempRoot, Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);

@@ -221,6 +221,9 @@ public static class Program
 	static string SpriteOf(GameObject go)
 	{
 		Image image = go.GetComponent<Image>();
+		RawImage raw = go.GetComponent<RawImage>();
+		if (raw != null && raw.texture != null)
+			return " texture " + raw.texture.name;
 		return image != null && image.sprite != null && image.sprite.texture != null ? " sprite " + image.sprite.texture.name : "";
 	}
 }
