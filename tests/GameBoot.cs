@@ -41,8 +41,9 @@ public static class GameBoot
 	{
 		if (tempRoot == null)
 		{
-			tempRoot = Path.Combine(Path.GetTempPath(), "unMech3-tests-" + Environment.ProcessId);
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(tempRoot, true); } catch (IOException) { } };
+			tempRoot = Path.Combine(Path.GetTempPath(), "unMech3-tests");
+			if (Directory.Exists(tempRoot))
+				Directory.Delete(tempRoot, true);
 		}
 		string dir = Path.Combine(tempRoot, Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);

@@ -58,7 +58,9 @@ public partial class MainUI : MonoBehaviour
 
 		void AddPart(string title, Critical.MechPart part)
 		{
-			parts.Add(part, new MLDiagramPart(this, main.rectTransform, Critical.DefaultCriticalSpace(part) * itemSizes.maxSize, title, part));
+			MLDiagramPart column = new MLDiagramPart(this, main.rectTransform, Critical.DefaultCriticalSpace(part) * itemSizes.maxSize, title, part);
+			column.main.gameObject.name = title;
+			parts.Add(part, column);
 		}
 
 		public Variant subject

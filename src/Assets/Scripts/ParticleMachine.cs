@@ -52,7 +52,7 @@ public class ParticleMachine
 			{
 				//we use a auto created sphere for the bullet and its trail.
 				_bullet = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-				GameObject.DestroyImmediate(_bullet.GetComponent<MeshCollider>());
+				GameObject.DestroyImmediate(_bullet.GetComponent<SphereCollider>());
 				_bullet.GetComponent<MeshRenderer>().material = mat_bullet; //this is our impact spark particle.
 				Material mat_bullettrail_str = new Material(Shader.Find(m3shader_Add));
 				ZTexture a = null;
@@ -64,7 +64,7 @@ public class ParticleMachine
 					mat_bullettrail_str.SetColor("_TintColor",Color.white);
 				}
 				GameObject e = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-				GameObject.DestroyImmediate(e.GetComponent<MeshCollider>());
+				GameObject.DestroyImmediate(e.GetComponent<SphereCollider>());
 				e.GetComponent<MeshRenderer>().material = mat_bullettrail_str;
 				e.transform.SetParent(_bullet.transform);
 				e.transform.localScale = new Vector3(6,0.75f,0.75f);
@@ -72,7 +72,7 @@ public class ParticleMachine
 				e.transform.Rotate(0,-90,0);
 				
 				GameObject e2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-				GameObject.DestroyImmediate(e2.GetComponent<MeshCollider>());
+				GameObject.DestroyImmediate(e2.GetComponent<SphereCollider>());
 				e2.GetComponent<MeshRenderer>().material = mat_bullettrail_str;
 				e2.transform.SetParent(_bullet.transform);
 				e2.transform.localScale = new Vector3(6,0.75f,0.75f);

@@ -308,7 +308,7 @@ public partial class Weapon{
 							haveAmmo = true;
 						}else if(crit.unlimitedAmmo == false && crit.usingAmmo!=null && crit.usingAmmo.ammoRounds > 0){
 							crit.usingAmmo.ammoRounds--;
-							haveAmmo = crit.usingAmmo.ammoRounds > 0;
+							haveAmmo = true;
 						}
 						if(haveAmmo == true)
 						{
@@ -333,7 +333,7 @@ public partial class Weapon{
 						if(crit.usingAmmo.ammoRounds > 0)
 						{
 							crit.usingAmmo.ammoRounds--;
-							haveAmmo = crit.usingAmmo.ammoRounds > 0;
+							haveAmmo = true;
 						}else{
 							haveAmmo = false;
 						}

@@ -3975,11 +3975,11 @@ public class Mech : MonoBehaviour
 				{
 					if (power)
 					{
-						heat = heat + Outside_Heatpoints + mNode.absoluteSpeed * 3f / mNode.topForwardSpeed * deltaTime - deltaTime * heatsinkPower;
+						heat = heat + Outside_Heatpoints * deltaTime + mNode.absoluteSpeed * 3f / mNode.topForwardSpeed * deltaTime - deltaTime * heatsinkPower;
 					}
 					else
 					{
-						heat = heat + Outside_Heatpoints - 2f * deltaTime * heatsinkPower;
+						heat = heat + Outside_Heatpoints * deltaTime - 2f * deltaTime * heatsinkPower;
 					}
 				}
 				else
