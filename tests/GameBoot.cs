@@ -1,4 +1,4 @@
-// Boots the game as the host example does: a fresh engine, the game scene on the stand-in install, frames until the main menu.
+// Boots the game as the host example does (through its own scene set-up): a fresh engine, the game scene on the stand-in install, frames until the main menu.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,25 +63,9 @@ public static class GameBoot
 		Application.persistentDataPath = Path.Combine(dataFolder, "Persistent");
 		Engine.RunInitializeMethods(typeof(Main).Assembly);
 
-		GameObject cam = new GameObject("Main Camera");
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		new GameObject("EventSystem").AddComponent<EventSystem>();
-
-		GameObject mainOb = new GameObject("Main");
-		mainOb.SetActive(false);
-		Main main = mainOb.AddComponent<Main>();
-		main.mech3GameLocation = install ?? Install;
-		main.cWorld = "c1";
-		NetBench net = mainOb.AddComponent<NetBench>();
-		net.allowHosting = false;
-		net.showUI = false;
-		mainOb.SetActive(true);
-		Engine.Frame();
-
-		GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
-		canvas.AddComponent<Canvas>();
-		MainUI ui = canvas.AddComponent<MainUI>();
+		Program.BuildGameScene(install ?? Install);
+		Main main = Engine.allObjects.Select(o => o.GetComponent<Main>()).First(m => m != null);
+		MainUI ui = Engine.allObjects.Select(o => o.GetComponent<MainUI>()).First(m => m != null);
 		for (int i = 0; i < maxFrames && !Engine.quitRequested && !(MainUI.mainUI != null && MainUI.mainUI.stage == MainUI.Stage.Main); i++)
 			Engine.Frame();
 		return new Game { main = main, ui = ui, dataFolder = dataFolder };

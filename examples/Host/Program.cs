@@ -52,7 +52,8 @@ public static class Program
 		return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
 	}
 
-	static void BuildGameScene(string install)
+	// The game scene: what Unity's scene and script execution order set up (also used by the tests).
+	public static void BuildGameScene(string install)
 	{
 		GameObject cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";

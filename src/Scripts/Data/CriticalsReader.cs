@@ -18,10 +18,35 @@ public class CriticalsReader
 
 	public void Load(TextAsset sheet)
 	{
+		foreach (Dictionary<string, string> row in SheetRows(sheet, "Criticals"))
+		{
+			CriticalBlueprint bp = new CriticalBlueprint();
+			foreach (KeyValuePair<string, string> cell in row)
+			{
+				if (cell.Key == "codename")
+				{
+					_codenames[bp] = cell.Value;
+				}
+				else
+				{
+					Set(bp, cell.Key, cell.Value);
+				}
+			}
+			if (bp.id >= 0)
+			{
+				_blueprints.Add(bp);
+			}
+		}
+	}
+
+	//the lines of a sheet (a header line of column names, then one line a row; lines starting with # are comments)
+	//as column -> cell, leaving out empty cells
+	public static IEnumerable<Dictionary<string, string>> SheetRows(TextAsset sheet, string what)
+	{
 		if (sheet == null)
 		{
-			Debug.LogError("Criticals sheet not found.");
-			return;
+			Debug.LogError(what + " sheet not found.");
+			yield break;
 		}
 		string[] header = null;
 		foreach (string raw in sheet.text.Split('\n'))
@@ -37,28 +62,15 @@ public class CriticalsReader
 				header = cells;
 				continue;
 			}
-			CriticalBlueprint bp = new CriticalBlueprint();
+			Dictionary<string, string> row = new Dictionary<string, string>();
 			for (int i = 0; i < cells.Length && i < header.Length; i++)
 			{
-				string column = header[i].Trim();
-				string cell = cells[i].Trim();
-				if (cell.Length == 0)
+				if (cells[i].Trim().Length > 0)
 				{
-					continue;
-				}
-				if (column == "codename")
-				{
-					_codenames[bp] = cell;
-				}
-				else
-				{
-					Set(bp, column, cell);
+					row[header[i].Trim()] = cells[i].Trim();
 				}
 			}
-			if (bp.id >= 0)
-			{
-				_blueprints.Add(bp);
-			}
+			yield return row;
 		}
 	}
 

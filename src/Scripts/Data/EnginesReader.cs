@@ -32,39 +32,21 @@ public class EnginesReader
 
 	public void Load(TextAsset sheet)
 	{
-		if (sheet == null)
+		foreach (Dictionary<string, string> cells in CriticalsReader.SheetRows(sheet, "Engine"))
 		{
-			Debug.LogError("Engine sheet not found.");
-			return;
-		}
-		string[] header = null;
-		foreach (string raw in sheet.text.Split('\n'))
-		{
-			string line = raw.Trim();
-			if (line.Length == 0 || line.StartsWith("#"))
-			{
-				continue;
-			}
-			string[] cells = line.Split(',');
-			if (header == null)
-			{
-				header = cells;
-				continue;
-			}
 			int rating = -1;
 			Row row = new Row();
-			for (int i = 0; i < cells.Length && i < header.Length; i++)
+			foreach (KeyValuePair<string, string> cell in cells)
 			{
-				string column = header[i].Trim();
 				float value;
-				float.TryParse(cells[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-				if (column == "Rating")
+				float.TryParse(cell.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+				if (cell.Key == "Rating")
 				{
 					rating = Mathf.RoundToInt(value);
 				}
 				else
 				{
-					FieldInfo f = typeof(Row).GetField(column);
+					FieldInfo f = typeof(Row).GetField(cell.Key);
 					if (f != null)
 					{
 						f.SetValue(row, value);
