@@ -503,7 +503,7 @@ public class Variant
             {
                 Dictionary<int, Critical> dict = null;
 
-                switch (actuator.mechPart)
+                switch (actuator.mechPart & ~Critical.MechPart.AutoFixed)
                 {
                     case Critical.MechPart.ArmL:
                         dict = actuatorsLA;

@@ -181,10 +181,6 @@ public partial class MainUI : MonoBehaviour
 					mechLab = null;
 				}
 			}
-			if (Input.GetKeyDown(KeyCode.Escape) && mechLab == null)
-			{
-				stage = Stage.BackToMain;
-			}
 			break;
 		}
 

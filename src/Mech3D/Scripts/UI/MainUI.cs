@@ -468,10 +468,10 @@ public partial class MainUI : MonoBehaviour{
                             critical.ownerVariant,
                             mechLab.diagram.mechPart);
                           if(empty >= critical.criticals) {
-                            search = mechLab.diagram.mechPart;
+                            RelocateCritical(mechLab.diagram.mechPart);
+                            relocated = true;
+                            undoCustom = true;
                           }
-                          RelocateCritical(search);
-                          relocated = true;
                         }
                         if(!relocated) {
                           while(true) {
@@ -479,7 +479,7 @@ public partial class MainUI : MonoBehaviour{
                             if( search != critical.mechPart &&
                                 Critical.AvailableCriticalSpaceOnPart(
                                   critical.ownerVariant,
-                                  mechLab.diagram.mechPart) >=
+                                  search) >=
                                 critical.criticals) {
                               break;
                             }
