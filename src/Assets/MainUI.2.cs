@@ -72,6 +72,7 @@ public partial class MainUI : MonoBehaviour
                     reader.quickSettings.lastPort = port.ToString();
                     string usedIP = NetWrapper.GetIP(ipField.text);
                     Main.reader.network.QuickJoin(usedIP, port);
+                    _ = Main.reader.netBenchWrapper; // listening before the server's first packets arrive
                     Main.reader.SaveSettings();
                 }
             });

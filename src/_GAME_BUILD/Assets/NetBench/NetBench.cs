@@ -632,11 +632,9 @@ public class NetBench : MonoBehaviour {
 						if (_localConnectionIndex == 0) {
 							byte respChannel = (byte)channelId;
 							foreach (NetBenchClient client in clients.Values) {
-								if (client.id != inPacket.from) {
-									inPacket.to = client.id;
-									Send (inPacket, respChannel, client.id);
-									relayActivity++;
-								}
+								inPacket.to = client.id; // the requester too: its copy goes as well
+								Send (inPacket, respChannel, client.id);
+								relayActivity++;
 							}
 						} else {
 							dataPackets.AddLast (inPacket);
