@@ -989,6 +989,7 @@ public class Main : MonoBehaviour
 						GameObject n_node = new GameObject("OP Point "+node.name);
 						n_node.transform.localScale = Vector3.one * 5;
 						n_node.transform.position = node.position;
+						if (world.nodes.ContainsKey(0)) n_node.transform.SetParent(world.nodes[0].unityOb.transform, true);
 					}
 				}
 				else
@@ -1128,6 +1129,7 @@ public class Main : MonoBehaviour
 						}
 					}
 
+					if (wall != null) InOut.Compute(wall);
 					walls.gameObject.SetActive(false);
 				}
 

@@ -13,10 +13,21 @@ namespace Mech3DotNet
 			{
 				throw new FileNotFoundException("Archive not found: " + path, path);
 			}
+			JObject archive;
 			using (JsonTextReader reader = new JsonTextReader(new StreamReader(path)) { DateParseHandling = DateParseHandling.None })
 			{
-				return JObject.Load(reader);
+				archive = JObject.Load(reader);
 			}
+			// an entry given as "=<other entry>" holds a copy of that entry's content (the install repeats placeholder data so)
+			foreach (JProperty entry in archive.Properties())
+			{
+				string text = entry.Value.Type == JTokenType.String ? (string)entry.Value : null;
+				if (text != null && text.StartsWith("=") && archive[text.Substring(1)] != null)
+				{
+					entry.Value = archive[text.Substring(1)].DeepClone();
+				}
+			}
+			return archive;
 		}
 
 		// An entry given as a string holding JSON text is read as that JSON; any other string stays a string.
