@@ -114,6 +114,7 @@ public class HTALPanel : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+		if (subject == null && reader != null && reader.playerMech != null) { subject = reader.playerMech.variant; }
 		if (head != null) {
 			headM = Object.Instantiate<Material>(head.material) as Material;
 			head.material = headM;
