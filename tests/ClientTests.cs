@@ -197,6 +197,21 @@ public class ClientTests {
 				Mech mine = g.main.playerMech;
 				mine.mNode.TeleportToPosition (new Vector3 (30, mine.mNode.transform.position.y, 40));
 				Client.Until (srv, bob, () => bob.scene.Any (l => l.Contains ("Online Mech " + aliceId + " (30.0,") && l.Contains (", 40.0)")));
+				// each drives ahead with the throttle and the other's copy goes the same way
+				Vector3 from = Seen (bob, aliceId), ahead = mine.mNode.transform.forward;
+				Input.SetButton ("CMD_THROTTLE_UP", true);
+				Client.Until (srv, bob, () => Vector3.Dot (Seen (bob, aliceId) - from, ahead) > 5f, 30);
+				Input.SetButton ("CMD_THROTTLE_UP", false);
+				from = other.mNode.transform.position;
+				ahead = other.mNode.transform.forward;
+				bob.Cmd ("hold CMD_THROTTLE_UP");
+				Client.Until (srv, bob, () => Vector3.Dot (other.mNode.transform.position - from, ahead) > 5f, 30);
+				// a set throttle walks the copy too, at its speed
+				bob.Cmd ("release CMD_THROTTLE_UP");
+				Client.Until (srv, bob, () => other.mNode.speed == 0f);
+				bob.Cmd ("button CMD_THROTTLE6");
+				Client.Until (srv, bob, () => other.mNode.speed > other.mNode.topForwardSpeed * 0.4f, 30);
+				bob.Cmd ("button CMD_THROTTLE1");
 
 				// Bob fires and stops, then his mech self-destructs
 				bob.Cmd ("hold Fire");
@@ -222,6 +237,13 @@ public class ClientTests {
 				Engine.Reset ();
 			}
 		}
+	}
+
+	// Where the other client shows the mech of client id.
+	static Vector3 Seen(GameProcess p, int id){
+		string l = p.scene.First (x => x.Contains ("Online Mech " + id + " ("));
+		float[] v = l.Substring (l.LastIndexOf ('(') + 1).TrimEnd (')').Split (", ").Select (f => float.Parse (f, System.Globalization.CultureInfo.InvariantCulture)).ToArray ();
+		return new Vector3 (v [0], v [1], v [2]);
 	}
 
 	static Mech Remote(GameBoot.Game g){

@@ -625,6 +625,7 @@ public class NetWrapper : MonoBehaviour {
 						case DataType.ConstantThrottleSpeed:{
 								float constSpeed = BitConverter.ToSingle(dataBundle.data, 0);
 								mech2.mNode.speedTarget = constSpeed;
+								mech2.mNode.constantThrottle = true;
 							}
 							break;
 						case DataType.Speed:{
@@ -653,6 +654,7 @@ public class NetWrapper : MonoBehaviour {
 							break;
 						case DataType.ForwardNeed: {
 								mech2.mNode.net_fwdTarget = true;
+								mech2.mNode.constantThrottle = false;
 							}
 							break;
 						case DataType.ForwardUnNeed: {
@@ -661,6 +663,7 @@ public class NetWrapper : MonoBehaviour {
 							break;
 						case DataType.BackwardNeed:{
 								mech2.mNode.net_bwdTarget = true;
+								mech2.mNode.constantThrottle = false;
 							}
 							break;
 						case DataType.BackwardUnNeed:{
