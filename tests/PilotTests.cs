@@ -27,6 +27,10 @@ public class PilotGame
 			Engine.Frame();
 		Input.SetKey(KeyCode.U, false);
 		mech = game.main.playerMech;
+		//the enemies stand still: piloting is tested without being shot at
+		foreach (Mech other in UnityEngine.Object.FindObjectsOfType<Mech>())
+			if (other != mech)
+				other.controlMode = Mech.ControlMode.Uncontrolled;
 		GameBoot.Frames(130);
 	}
 }

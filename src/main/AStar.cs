@@ -122,8 +122,82 @@ public static class AStar
 			this.checkDistance = checkDistance;
 		}
 
+		//A* over the net, from the node nearest to from to the node nearest to to; empty when no route joins them
 		public void BuildPath(Vector3 from, Vector3 to, Net net)
 		{
+			currentPath.Clear();
+			Node start = Nearest(net, from);
+			Node goal = Nearest(net, to);
+			if (start == null || goal == null)
+			{
+				return;
+			}
+			Dictionary<Node, float> cost = new Dictionary<Node, float>();
+			Dictionary<Node, Node> cameFrom = new Dictionary<Node, Node>();
+			List<Node> open = new List<Node>();
+			HashSet<Node> closed = new HashSet<Node>();
+			cost[start] = 0f;
+			open.Add(start);
+			while (open.Count > 0)
+			{
+				Node current = open[0];
+				foreach (Node n in open)
+				{
+					if (cost[n] + Vector3.Distance(n.position, goal.position) < cost[current] + Vector3.Distance(current.position, goal.position))
+					{
+						current = n;
+					}
+				}
+				if (current == goal)
+				{
+					//the goal first, the next node last
+					Node n = goal;
+					while (n != null)
+					{
+						currentPath.AddLast(n);
+						cameFrom.TryGetValue(n, out n);
+					}
+					return;
+				}
+				open.Remove(current);
+				closed.Add(current);
+				foreach (Node n in current.neighbors)
+				{
+					if (closed.Contains(n))
+					{
+						continue;
+					}
+					float c = cost[current] + Vector3.Distance(current.position, n.position);
+					if (!cost.TryGetValue(n, out float old) || c < old)
+					{
+						cost[n] = c;
+						cameFrom[n] = current;
+						if (!open.Contains(n))
+						{
+							open.Add(n);
+						}
+					}
+				}
+			}
+		}
+
+		static Node Nearest(Net net, Vector3 point)
+		{
+			Node ret = null;
+			if (net != null)
+			{
+				float best = Mathf.Infinity;
+				foreach (Node n in net.nodes)
+				{
+					float d = (n.position - point).sqrMagnitude;
+					if (n.hasCoordinates && d < best)
+					{
+						best = d;
+						ret = n;
+					}
+				}
+			}
+			return ret;
 		}
 
 		//drops the next node once the owner is within checkDistance of it

@@ -3859,7 +3859,7 @@ public class Mech : MonoBehaviour
 	{
 		RaycastHit raycastHit;
 		LayerMask layerMask = ~2564;
-		return !Physics.Raycast(torso.position, task.mBody.position - torso.position, out raycastHit, Vector3.Distance(torso.position, point) - 10f, layerMask);
+		return !Physics.Raycast(torso.position, point - torso.position, out raycastHit, Vector3.Distance(torso.position, point) - 10f, layerMask);
 	}
 
 	public float SteerTowardsPoint(Vector3 point, float faceAngle, bool apply = true)
