@@ -74,9 +74,18 @@ public class BootTests
 	}
 
 	[Fact]
-	public void TheChosenWorldIsKeptInTheSettingsForTheNextStart()
+	public void TheChosenWorldAndMissionAreKeptInTheSettingsForTheNextStart()
 	{
 		GameBoot.Game first = GameBoot.Boot();
+		Dropdown missions = GameBoot.DropdownWith("readerm2");
+		string mission = missions.options[1].text;
+		missions.value = 1;
+		GameBoot.Frames(1);
+		GameBoot.Boot(first.dataFolder);
+		missions = GameBoot.DropdownWith("readerm2");
+		Assert.Equal(mission, missions.options[missions.value].text);
+		Assert.Equal(mission, Main.reader.cMap);
+
 		Dropdown worlds = GameBoot.DropdownWith("c1");
 		worlds.value = 2;
 		GameBoot.Frames(1);
@@ -95,8 +104,9 @@ public class BootTests
 	{
 		GameBoot.Boot();
 		Dropdown worlds = GameBoot.DropdownWith("c1");
-		Assert.Equal(new[] { "readerm1" }, GameBoot.DropdownWith("readerm1").options.Select(o => o.text));
-		Assert.Equal("readerm1", Main.reader.cMap);
+		Dropdown missions = GameBoot.DropdownWith("readerm1");
+		Assert.Equal(new[] { "readerm1", "readerm2" }, missions.options.Select(o => o.text).OrderBy(m => m));
+		Assert.Equal(missions.options[0].text, Main.reader.cMap);
 
 		worlds.value = worlds.options.FindIndex(o => o.text == "c4b");
 		GameBoot.Frames(1);

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The mission, launched once for the class: the mission's AI mechs are left uncontrolled so that they stay out of the way.
+// The mission, launched once for the class: the mission's AI mechs are left uncontrolled and set aside, out of the line of fire.
 public class CombatMission
 {
 	public GameBoot.Game game;
@@ -27,13 +27,21 @@ public class CombatMission
 		foreach (Mech m in game.main.mechs.Where(m => m != player))
 		{
 			m.controlMode = Mech.ControlMode.Uncontrolled;
+			m.mNode.TeleportToPosition(m.mNode.transform.position + Vector3.left * 50f);
 		}
 		Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
 	}
 
-	// A new enemy mech (uncontrolled) standing dist metres ahead of the player's view, targeted by the player.
+	Mech lastEnemy;
+
+	// A new enemy mech (uncontrolled) standing dist metres ahead of the player's view, targeted by the player; the last
+	// one is taken away, out of the line of fire.
 	public Mech Enemy(float dist = 80f)
 	{
+		if (lastEnemy != null)
+		{
+			UnityEngine.Object.Destroy(lastEnemy.mNode.gameObject);
+		}
 		Transform cam = Camera.main.transform;
 		Vector3 ahead = Vector3.ProjectOnPlane(cam.forward, Vector3.up).normalized;
 		GameObject ob = new GameObject("Mech");
@@ -47,22 +55,28 @@ public class CombatMission
 		m.SetUp();
 		m.mNode.transform.rotation = Quaternion.LookRotation(ahead);
 		player.target = m;
+		lastEnemy = m;
 		GameBoot.Frames(3);
 		AimAt(m);
 		return m;
 	}
 
-	// The cursor on the enemy's left arm (the stand-in hit boxes are small).
-	public void AimAt(Mech m)
+	// The cursor on a part of the enemy, its left arm unless said (the stand-in hit boxes are small).
+	public void AimAt(Mech m, Critical.MechPart part = Critical.MechPart.ArmL)
 	{
-		Collider arm = m.unitColliderManager.parts.First(p => p.part == Critical.MechPart.ArmL).GetComponent<Collider>();
-		Input.SetMousePosition(Camera.main.WorldToScreenPoint(arm.bounds.center));
+		Collider box = m.unitColliderManager.parts.First(p => p.part == part).GetComponent<Collider>();
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(box.bounds.center));
 		GameBoot.Frames(2);
 	}
 
-	// The player cool, powered, upright, recharged and without the override (frames are dear: 13 mechs on c1).
+	// The player's fire of the last test over, the player cool, powered, upright, recharged and without the override
+	// (frames are dear: 13 mechs on c1).
 	public void ResetPlayer()
 	{
+		for (int i = 0; i < 600 && player.weapons.Values.Any(w => w.burstFireTasks.Count > 0); i++)
+		{
+			Engine.Frame();
+		}
 		player.shutdownOverride = false;
 		player.heat = 0f;
 		player.power = true;
@@ -189,7 +203,8 @@ public class CombatTests : IClassFixture<CombatMission>
 	{
 		Mech enemy = mission.Enemy(120f);
 		Weapon ppc = player.weapons.Values.First(w => w.crit.blueprint.specificType == CriticalBlueprint.SpecificType.ParticleCannon);
-		Weapon laser = player.weapons.Values.First(w => w.def.beam != null);
+		Weapon laser = player.weapons.Values.First(w => w.def.beam != null && w.firePoint.name == "firepoint_ct1");
+		float own = Armor(player);
 
 		ppc.Fire();
 		Weapon.ProjectileDef shot = ppc.projectiles.Last.Value;
@@ -204,14 +219,18 @@ public class CombatTests : IClassFixture<CombatMission>
 		float afterPpc = Armor(enemy);
 		Assert.True(afterPpc > 0f);
 
-		//a beam fires for its fire time and hurts the enemy every frame it touches it
-		mission.AimAt(enemy);
+		//a beam fires for its fire time and hurts the enemy every frame it touches it (a new one: the hit one still reels);
+		//the centre torso's beam aimed low passes in front of the firing mech's own torso
+		enemy = mission.Enemy(40f);
+		mission.AimAt(enemy, Critical.MechPart.LegL);
 		laser.Fire();
 		GameBoot.Frames(5);
 		Assert.NotNull(laser.soloBeam);
-		Assert.True(Armor(enemy) > afterPpc);
+		Assert.True(Armor(enemy) > 0f);
 		GameBoot.Frames(Mathf.CeilToInt(laser.laserFireTime * 60f));
 		Assert.Null(laser.soloBeam);
+		//shot and beam leave from in front of the torso: the firing mech takes none of it
+		Assert.Equal(own, Armor(player));
 
 		//missiles home on the target
 		Weapon lrm = player.weapons.Values.First(w => w.crit.blueprint.specificType == CriticalBlueprint.SpecificType.MissileLauncher);

@@ -59,6 +59,8 @@ public class WorldTests
 		Assert.NotNull(Named("horizon").GetComponent<Horizon>());
 		Assert.NotNull(Named("tower_body").GetComponent<ZAnimDefRefNode>());
 		Assert.Equal(40f, world.worldAnimation["tower_destroy"].health);
+		//the world script (c1.gs) ran: the beacon that tower_setup hides is shown by the animation it calls
+		Assert.NotNull(Named("beacon"));
 		Assert.NotNull(world.rootNodes["Light"].unityOb.GetComponent<Light>());
 		Assert.True(world.waynet.sortedNodes.ContainsKey("MSG_WAYNET_START"));
 		Assert.NotNull(world.reg_ionet);

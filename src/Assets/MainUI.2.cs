@@ -188,13 +188,15 @@ public partial class MainUI : MonoBehaviour
         dropDownMission.gameObject.transform.SetParent(page_Main.transform);
         dropDownMission.transform.localPosition = Vector3.zero;
         dropDownMission.transform.Translate(192, 0, 0, Space.Self);
+        string savedMission = reader.quickSettings.mission;
         FillMissionDropDown();
         index = 0;
         foreach (Dropdown.OptionData map in dropDownMission.options)
         {
-            if (map.text == reader.quickSettings.mission)
+            if (map.text == savedMission)
             {
                 dropDownMission.value = index;
+                reader.quickSettings.mission = reader.cMap = map.text;
                 break;
             }
             index++;
