@@ -115,6 +115,13 @@ public class ClientTests {
 				srv.Cmd ("gui freetonnage = True");
 				Client.Until (srv, null, () => g.ui.stage == MainUI.Stage.MultiplayerLobby, 30);
 				Assert.Contains (FlagMessage, Client.Messages ());
+
+				// the server's Clear takes the custom area off the lobby
+				srv.Cmd ("gui Clear");
+				Client.Until (srv, null, () => g.main.netBenchWrapper.customAreas.Count == 0);
+				GameBoot.Frames (2);
+				Assert.DoesNotContain ("Label: Arena", IMGUIRecorder.drawn);
+				Assert.Equal (6, IMGUIRecorder.drawn.Count (l => l == "Button: Launch"));
 			} finally {
 				Engine.Reset ();
 			}
@@ -160,6 +167,17 @@ public class ClientTests {
 				Client.Until (srv, null, () => srv.Shows ("(PDU) : 0") && !g.main.netBenchWrapper.customAreas.ContainsKey (100));
 				Assert.Contains ("Attempted to delete Arena", Client.Messages ());
 
+				// kicked and joined again: admin goes with the connection, and is logged in anew
+				srv.Cmd ("gui Kick");
+				Client.Until (srv, null, () => g.ui.stage == MainUI.Stage.Main);
+				Assert.False (g.main.GetComponent<NetWrapper> ().admin);
+				GameBoot.ButtonLabelled ("MULTIPLAYER").onClick.Invoke ();
+				GameBoot.Frames (30);
+				Client.Icon ("icon_launch_yellow", b => b.GetComponentInChildren<UnityEngine.UI.Text> () == null).onClick.Invoke ();
+				Client.ToLobby (srv);
+				Client.Console ("adminlogin pw");
+				Client.Until (srv, null, () => g.main.netBenchWrapper.admin);
+
 				Client.Console ("killsrv");
 				srv.Cmd ("frames 10");
 				Assert.True (srv.WaitExit ());
@@ -192,6 +210,9 @@ public class ClientTests {
 				Mech other = Remote (g);
 				Assert.Equal (Mech.Chassis.Shadowcat, other.variant.chassis);
 				Assert.Equal ("Bob", other.myNetworkController.myClientData.clientName);
+				// the player's own panel shows its mech and name
+				Assert.Same (g.main.playerMech.variant, g.ui.htalPlayer.subject);
+				Assert.Equal ("Alice", g.ui.htalPlayer.extras1.text);
 
 				// Alice's mech moves on Bob's screen
 				Mech mine = g.main.playerMech;

@@ -129,7 +129,9 @@ public static class Program
 					Input.SetButton(w[1], false);
 				break;
 			case "axis":
-				Input.SetAxis(w[1], float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture));
+				// the value is the last word, the name the rest ("Mouse X")
+				int av = rest.LastIndexOf(' ');
+				Input.SetAxis(rest.Substring(0, av), float.Parse(rest.Substring(av + 1), System.Globalization.CultureInfo.InvariantCulture));
 				break;
 			case "mouse":
 				Input.SetMousePosition(new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f));
@@ -157,7 +159,12 @@ public static class Program
 				Engine.Frame();
 				break;
 			case "gui":
-				IMGUIRecorder.QueueClick(rest);
+				// a trailing number picks the nth button with that label ("Launch 2")
+				int gn = rest.LastIndexOf(' ');
+				if (gn > 0 && int.TryParse(rest.Substring(gn + 1), out int nth))
+					IMGUIRecorder.QueueClick(rest.Substring(0, gn), nth);
+				else
+					IMGUIRecorder.QueueClick(rest);
 				Engine.Frame();
 				break;
 			case "guitext":

@@ -100,6 +100,7 @@ public partial class MainUI : MonoBehaviour
                     {
                         if (networked)
                         {
+                            reader.netBenchWrapper.admin = false;
                             reader.network.ShutDown();
                         }
                         stage = Stage.BackToMain;

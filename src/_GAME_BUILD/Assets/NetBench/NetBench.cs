@@ -1326,7 +1326,7 @@ public class NetBench : MonoBehaviour {
 		hostPort = GUILayout.TextField (hostPort, 25, GUILayout.MinWidth (64));
 		if(GUILayout.Button("Join server")){
 			int port = 8888;
-			Int32.TryParse (hostPort, out port);
+			if (!Int32.TryParse (hostPort, out port)) port = 8888;
 			QuickJoin (joinIP, port);
 			customUsed = true;
 		}

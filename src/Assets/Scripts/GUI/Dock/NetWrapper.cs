@@ -235,9 +235,14 @@ public class NetWrapper : MonoBehaviour {
 					}
 					break;
 
+					case NetBenchPacket.MessageType.PersistentDataNuke:
+						customAreas.Clear();
+						break;
+
 					case NetBenchPacket.MessageType.ConnTerminated:{
 						MessageBox.QuickMessageBox(netBench.fullAuthLocal ? "Connection to the server lost." : "The server refused this client.");
 						netBench.ShutDown();
+						admin = false;
 						if(MainUI.mainUI.mechLab == null){
 							MainUI.mainUI.stage = MainUI.Stage.BackToMain;
 						}
@@ -805,6 +810,7 @@ public class NetWrapper : MonoBehaviour {
 							}
 							netBench.ShutDown();
 							customAreas.Clear();
+							admin = false;
 						}
 						break;
 					}
