@@ -127,6 +127,10 @@ public class ServerTests : IDisposable {
 			Assert.False (b.Has (MT.Data, p => Text (p) == "other shard"));
 			Assert.False (stranger.Has (MT.Data));
 		}
+		// A packet that declares more payload than it carries is refused as truncated, without making room for it first.
+		byte[] shortPacket = new byte[18]; // raw: type, from, to, then the length
+		BitConverter.GetBytes (int.MaxValue).CopyTo (shortPacket, 13);
+		Assert.Throws<InvalidDataException> (() => NetBenchPacket.Inflate (shortPacket));
 	}
 
 	[Fact]
@@ -259,6 +263,17 @@ public class ServerTests : IDisposable {
 			string saved = File.ReadAllText (Path.Combine (srv.data, "Data", "lastsession.json"));
 			Assert.Contains ("\"Bench\"", saved);
 			Assert.Contains ("\"port\":" + srv.port, saved);
+		}
+		// Left at its empty default, the password lets no one in: an empty key cannot expire the session.
+		using (ServerProcess srv = new ServerProcess ()) {
+			srv.Cmd ("guitext Host port: " + srv.port, "gui Host server");
+			srv.Until (() => srv.Shows ("Hosting on port"));
+			Peer p = Authorised (srv);
+			p.Send (MT.RQusConvArray, Peer.Serialize (""));
+			p.Send (MT.ExpireSession, null);
+			srv.Until (() => true, p.Pump);
+			srv.Screen ();
+			Assert.False (srv.exited || p.Has (MT.GRarrayConvert));
 		}
 	}
 }

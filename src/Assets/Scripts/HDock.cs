@@ -140,7 +140,7 @@ public class HDock : MonoBehaviour
 		chatInputField.onEndEdit.AddListener(
 			delegate(string arg0)
 			{
-				if (Main.reader.network)
+				if (Main.reader.network && chatInputField.text != string.Empty)
 				{
 					AddEntry(Main.reader.quickSettings.playerName + " to all > " + chatInputField.text);
 					NetBenchPacket packet = new NetBenchPacket();
@@ -262,6 +262,7 @@ public class HDock : MonoBehaviour
 			
 			//show the text that's coming
 			stage = Stage.Up;
+			upTimer = 4f;
 			
 			lineEntry.rectTransform.SetAsFirstSibling();
 			

@@ -653,7 +653,7 @@ public class NetBench : MonoBehaviour {
 			case NetBenchPacket.MessageType.RQusConvArray:
 				if (_localConnectionIndex == 0) {
 					object receivedRequestKey = DeserializeData (inPacket.data1);
-					if (receivedRequestKey is string && gArray1 == (string)receivedRequestKey) {
+					if (receivedRequestKey is string && !string.IsNullOrEmpty (gArray1) && gArray1 == (string)receivedRequestKey) {
 						NetBenchPacket confirmation = new NetBenchPacket {
 							msgType = NetBenchPacket.MessageType.GRarrayConvert
 						};

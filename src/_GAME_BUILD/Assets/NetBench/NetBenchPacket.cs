@@ -78,9 +78,13 @@ public class NetBenchPacket {
 			p.to = r.ReadInt32 ();
 			int length = r.ReadInt32 ();
 			if (length >= 0) {
-				p.data1 = r.ReadBytes (length);
-				if (p.data1.Length != length)
+				// What the packet holds, not the declared length, sizes the buffer.
+				MemoryStream rest = new MemoryStream ();
+				r.BaseStream.CopyTo (rest);
+				if (rest.Length < length)
 					throw new InvalidDataException ("Truncated NetBench packet");
+				p.data1 = rest.ToArray ();
+				Array.Resize (ref p.data1, length);
 			}
 			return p;
 		}

@@ -297,6 +297,7 @@ public class NetWrapper : MonoBehaviour {
 							dataBundle.data = new byte[packet.data1.Length - sizeof(int)]; //dynamic struct
 							Array.Copy(packet.data1, sizeof(int), dataBundle.data, 0, packet.data1.Length - sizeof(int));
 						}catch{
+							dataBundle = null;
 						}
 					}
 					Mech mechCopy = null;
