@@ -134,7 +134,7 @@ public class Critical
                 // Set...
                 _hits = value;
 
-                if (ownerMech.networkedLocalPlayer)
+                if (ownerMech != null && ownerMech.networkedLocalPlayer)
                 {
                     foreach (KeyValuePair<int, Critical> pair in ownerVariant.orderedCriticals)
                     {
@@ -152,7 +152,7 @@ public class Critical
                     {
                         case CriticalBlueprint.SpecificType.Actuator:
 
-                            switch (mechPart)
+                            switch (mechPart & ~MechPart.AutoFixed)
                             {
                                 case MechPart.LegL:
                                 case MechPart.LegR:
@@ -197,7 +197,7 @@ public class Critical
                 }
 
 
-                if (criticalityWas && !functional)
+                if (criticalityWas && !functional && ownerMech != null)
                 {
                     // ...and also this, because it's related.
                     switch (blueprint.specificType)
@@ -252,7 +252,7 @@ public class Critical
                                 GameObject go = ParticleMachine.QuickShockwave1(true);
                                 go.transform.position = ownerMech.torsoPolygons.position;
 
-                                switch (mechPart)
+                                switch (mechPart & ~MechPart.AutoFixed)
                                 {
                                     case MechPart.LegL:
                                         go.transform.position = ownerMech.lCalf.position;
@@ -265,17 +265,6 @@ public class Critical
                                         break;
                                     case MechPart.ArmR:
                                         go.transform.position = ownerMech.rarm.position;
-                                        break;
-                                }
-
-                                switch (mechPart)
-                                {
-                                    case MechPart.LegL:
-                                    case MechPart.LegR:
-
-                                        if (ownerMech != null)
-                                            ownerMech.instability += 3f;
-
                                         break;
                                 }
 
@@ -1109,7 +1098,7 @@ public class Critical
                         {
                             ownerVariant.armorTons = armorTons;
 
-                            MainUI.MechLab ml = MainUI.mainUI.mechLab;
+                            MainUI.MechLab ml = MainUI.mainUI != null ? MainUI.mainUI.mechLab : null;
 
                             if (ml != null && ml.diagram != null && !ml.armorChangeWarning &&
                                 ml.diagram.subject == ownerVariant &&
@@ -1821,23 +1810,23 @@ public class Critical
                 {
                     case MechPart.TorsoC:
 
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.Head);
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.TorsoL);
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.TorsoR);
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.LegL);
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.LegR);
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.Head) ?? c;
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.TorsoL) ?? c;
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.TorsoR) ?? c;
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.LegL) ?? c;
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.LegR) ?? c;
 
                         break;
 
                     case MechPart.TorsoL:
 
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.ArmL);
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.ArmL) ?? c;
 
                         break;
 
                     case MechPart.TorsoR:
 
-                        Critical.CriticalDistribute(criticalBundle, v, MechPart.ArmR);
+                        c = Critical.CriticalDistribute(criticalBundle, v, MechPart.ArmR) ?? c;
 
                         break;
                 }
@@ -2108,6 +2097,7 @@ public class Critical
 
                     break;
 
+                case CriticalBlueprint.PlacementType.SemiFixed:
                 case CriticalBlueprint.PlacementType.Fixed:
 
                     // OR the mech parts together into a mask.

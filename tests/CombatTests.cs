@@ -270,6 +270,14 @@ public class CombatTests : IClassFixture<CombatMission>
 		UnitColliderPart torso = enemy.unitColliderManager.parts.First(p => p.part == Critical.MechPart.TorsoC);
 		Weapon.ProjectileDef.Collide(torso.gameObject, 2f, 0f, 0f, torso.transform.position, player, ppc);
 		Assert.Equal(2f, enemy.variant.GetDamage_Total(Critical.ArmorPointLocation.TorsoC));
+		//a networked mech hit by one weapon on the left and the right of its torso sends each section its own damage
+		enemy.controlMode = Mech.ControlMode.Networked;
+		torso.Damage(ppc, 1f, 0f, 0f, torso.part, torso.left.center);
+		torso.Damage(ppc, 2f, 0f, 0f, torso.part, torso.right.center);
+		enemy.controlMode = Mech.ControlMode.Uncontrolled;
+		Assert.Equal(new[] { 1f, 2f }, new[] { Critical.ArmorPointLocation.TorsoL, Critical.ArmorPointLocation.TorsoR }
+			.Select(a => torso.accumulatedHits[ppc].Values.Where(h => h.part == a).Sum(h => h.damage)));
+		torso.accumulatedHits.Clear();
 
 		//then the internal structure, then critical hits
 		arm.Damage(ppc, armor, 0f, 0f, arm.part, Vector3.zero);
@@ -375,6 +383,12 @@ public class CombatTests : IClassFixture<CombatMission>
 	public void InstabilityFellsAMechThatGetsUpButNotWithoutLegActuatorsAndADestroyedMechCollapsesAndBurns()
 	{
 		mission.Enemy();
+		//a lost leg actuator shakes the mech by 3
+		Critical foot = player.criticals.First(c => c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator && (c.mechPart & Critical.MechPart.LegL) != 0);
+		player.instability = 0f;
+		foot.hits = Critical.criticalHitMultiplier;
+		Assert.Equal(3f, player.instability);
+		foot.hits = 0;
 		player.instability = player.maxInstability + 1f;
 		GameBoot.Frames(2);
 		Assert.Equal(Mech.State.Fallen, player.state);

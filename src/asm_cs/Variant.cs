@@ -422,6 +422,7 @@ public class Variant
             }
             if (_activeProbe == null)
             {
+                _fetchBasics = true;
                 FetchBasics();
             }
             return _activeProbe;
@@ -1076,7 +1077,7 @@ public class Variant
 
                         _armorTons = value;
 
-                        if (MainUI.mainUI.mechLab != null)
+                        if (MainUI.mainUI != null && MainUI.mainUI.mechLab != null)
                         {
                             if (MainUI.mainUI.mechLab.armorUI != null)
                             {

@@ -18,11 +18,11 @@ public class UnitColliderPart : MonoBehaviour {
 		public float knockBack;
 		public Vector3 localizedPoint;
 	}
-	Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>> _accumulatedHits;
-	public Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>> accumulatedHits {
+	Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>> _accumulatedHits;
+	public Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>> accumulatedHits {
 		get {
 			if (_accumulatedHits == null) {
-				_accumulatedHits = new Dictionary<Weapon, Dictionary<Critical.MechPart, WeaponHitInfo>>();
+				_accumulatedHits = new Dictionary<Weapon, Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>>();
 			}
 			return _accumulatedHits;
 		}
@@ -93,11 +93,11 @@ public class UnitColliderPart : MonoBehaviour {
 			}
 			mechOwner.instability += knockback / 2;
 			if (broadcast && mechOwner.controlMode == Mech.ControlMode.Networked) {
-				Dictionary<Critical.MechPart, WeaponHitInfo> weap = null;
+				Dictionary<Critical.ArmorPointLocation, WeaponHitInfo> weap = null;
 				accumulatedHits.TryGetValue(fromWeapon, out weap);
 				if (weap == null) {
-					weap = new Dictionary<Critical.MechPart, WeaponHitInfo>();
-					weap.Add(part, new WeaponHitInfo() {
+					weap = new Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>();
+					weap.Add(armorPoint, new WeaponHitInfo() {
 						part = armorPoint,
 						damage = damage,
 						heatInflicted = heat,
@@ -108,7 +108,7 @@ public class UnitColliderPart : MonoBehaviour {
 					accumulatedHits.Add(fromWeapon, weap);
 				} else {
 					WeaponHitInfo hit = null;
-					weap.TryGetValue(part, out hit);
+					weap.TryGetValue(armorPoint, out hit);
 					if (hit == null) {
 						hit = new WeaponHitInfo() {
 							part = armorPoint,
@@ -118,7 +118,7 @@ public class UnitColliderPart : MonoBehaviour {
 							localizedPoint = localizedPoint,
 							weapon = fromWeapon
 						};
-						weap.Add(part, hit);
+						weap.Add(armorPoint, hit);
 					} else {
 						hit.damage += damage;
 						hit.heatInflicted += heat;
@@ -133,7 +133,7 @@ public class UnitColliderPart : MonoBehaviour {
 	void FixedUpdate () {
 		if (Main.reader != null && Main.reader.networked) {
 			if (netTimer > 7) {
-				foreach (Dictionary<Critical.MechPart, WeaponHitInfo> hits in accumulatedHits.Values) {
+				foreach (Dictionary<Critical.ArmorPointLocation, WeaponHitInfo> hits in accumulatedHits.Values) {
 					foreach (WeaponHitInfo hit in hits.Values) {
 						if (hit.damage != 0) {
 							mechOwner.Network_DamageSend(hit.damage, hit.knockBack, hit.part, hit.localizedPoint);

@@ -111,7 +111,7 @@ public partial class Weapon{
 				colorKeys[0].color = Color.white;
 				colorKeys[0].time = 0f;
 				colorKeys[1].color = Color.white;
-				colorKeys[0].time = 1f;
+				colorKeys[1].time = 1f;
 				
 				alphaKeys[0].alpha = 0;
 				alphaKeys[0].time = 0;

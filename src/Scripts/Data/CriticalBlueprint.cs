@@ -584,7 +584,8 @@ public class CriticalBlueprint{
 				case(SpecificType.PlasmaCannon):
 				case(SpecificType.PlasmaAmmo):
 					if(_weaponColorFetched == false){ // The color is only parsed once
-						ColorUtility.TryParseHtmlString("#" + complexInt2, out _weaponColor);
+						Color parsed;
+						if(ColorUtility.TryParseHtmlString("#" + complexInt2, out parsed))_weaponColor = parsed;
 						_weaponColorFetched = true;
 					}
 					return _weaponColor;

@@ -3041,7 +3041,7 @@ public class Mech : MonoBehaviour
 			{
 				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)num2, Time.deltaTime * 0.5f);
 			}
-			else if ((float)num2 < jumpjetFuel)
+			else
 			{
 				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)num2, Time.deltaTime * 4f);
 			}
@@ -3636,7 +3636,10 @@ public class Mech : MonoBehaviour
 						break;
 					}
 				}
-				target = GetNearestEnemyMech();
+				if (targetMech == null)
+				{
+					target = GetNearestEnemyMech();
+				}
 			}
 			else
 			{
@@ -3936,7 +3939,7 @@ public class Mech : MonoBehaviour
 		}
 		if (num3 <= -0.5f && mNode.speedForward > mNode.speedBackward)
 		{
-			mNode.speedTarget = -mNode.topBackwardSpeed;
+			mNode.speedTarget = mNode.topBackwardSpeed;
 		}
 	}
 
@@ -3960,7 +3963,7 @@ public class Mech : MonoBehaviour
 		}
 		if (num4 <= -0.5f)
 		{
-			mNode.speedTarget = -mNode.topBackwardSpeed;
+			mNode.speedTarget = mNode.topBackwardSpeed;
 		}
 	}
 
