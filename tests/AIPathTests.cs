@@ -1,4 +1,5 @@
-// AStar.Path: the A* search over a net's nodes and connections, and dropping reached nodes.
+// AStar.Path: the A* search over a net's nodes and connections, and dropping reached nodes; InOut: the meshes an in-out net is read from.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -80,5 +81,17 @@ public class AIPathTests
 		owner.transform.position = new Vector3(5, 10, 10);
 		path.Update();
 		Assert.Equal(new[] { "n1", "n2", "n3" }, Names(path));
+	}
+
+	[Fact]
+	public void AnInoutReadsTheMeshesUnderAnObjectWithoutOne()
+	{
+		Engine.Reset();
+		GameObject walls = new GameObject("inout");
+		GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		wall.transform.SetParent(walls.transform);
+		LinkedList<Transform> meshes = new LinkedList<Transform>();
+		InOut.ReadHierarchy(walls.transform, meshes);
+		Assert.Equal(new[] { wall.transform }, meshes);
 	}
 }

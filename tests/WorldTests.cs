@@ -126,4 +126,57 @@ public class WorldTests
 		Assert.NotNull(g.main.playerMech);
 		Assert.Equal("waynet_mp1", g.main.world.waynet.name);
 	}
+
+	[Fact]
+	public void AShortMissionNameStillLoads()
+	{
+		GameBoot.Game g = Boot();
+		g.main.cMap = "m1";
+		Launch(g);
+
+		Assert.Equal(MainUI.Stage.InGame, MainUI.mainUI.stage);
+		Assert.Contains(g.main.world.aiNets, n => n.name == "outNet");
+	}
+
+	[Fact]
+	public void AnExplosionOnLowGraphicsLeavesNothingBehind()
+	{
+		GameBoot.Game g = Boot();
+		Launch(g);
+		QualitySettings.SetQualityLevel(0);
+		try
+		{
+			ParticleMachine.QuickExplosion();
+			for (int i = 0; i < 150; i++)
+			{
+				Engine.Frame();
+			}
+		}
+		finally
+		{
+			QualitySettings.SetQualityLevel(1);
+		}
+		Assert.Null(Named("expl1"));
+	}
+
+	[Fact]
+	public void AnEmptyNodeReadsItsFlags()
+	{
+		ZNode node = Main.GenerateNode(SimpleJSON.JSONNode.Parse("{\"Empty\": {\"name\": \"wind_sound\", \"parent\": 1, \"flags\": [\"ACTIVE\"]}}"));
+		Assert.True(node.empty.flags.active);
+	}
+
+	[Fact]
+	public void SmallChildrenBecomeNonWalkableUnderTheGivenVolumeLimit()
+	{
+		Engine.Reset();
+		GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		wall.transform.localScale = Vector3.one * 20f;
+		GameObject crate = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		crate.transform.localScale = Vector3.one * 4f;
+		crate.transform.SetParent(wall.transform);
+		Main.ConvertToNonWalkable(wall);
+		Assert.Equal(0, wall.layer);
+		Assert.Equal(8, crate.layer);
+	}
 }

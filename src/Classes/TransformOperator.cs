@@ -66,7 +66,7 @@ public class TransformOperator {
 	public void Release() {
 		if(inUse) {
 			inUse = false;
-			tOperator.transform.SetParent(null);
+			if(tOperator != null) tOperator.transform.SetParent(null);
 		}
 	}
 

@@ -956,7 +956,7 @@ public class Main : MonoBehaviour
 						case "ia":
 						case "mp":
 							int miaNum = -1;
-							Int32.TryParse(islice.Substring(2), out miaNum);
+							if (!Int32.TryParse(islice.Substring(2), out miaNum)) miaNum = -1;
 							if (miaNum != -1)
 							{
 								wayNetNumber = submissiontype + miaNum.ToString();
@@ -967,7 +967,7 @@ public class Main : MonoBehaviour
 							if (islice.Substring(0, 1) == "m")
 							{
 								int mNum = -1;
-								Int32.TryParse(islice.Substring(1), out mNum);
+								if (!Int32.TryParse(islice.Substring(1), out mNum)) mNum = -1;
 								if (mNum != -1)
 								{
 									wayNetNumber = mNum.ToString();
@@ -1064,7 +1064,7 @@ public class Main : MonoBehaviour
 		}
 		catch
 		{
-
+			Debug.LogError("Expected fog data not found in this mission.");
 		}
 
 		if (cCustomArea != null)
@@ -1124,7 +1124,7 @@ public class Main : MonoBehaviour
 								break;
 
 							default:
-								wall = FindByName(x.unityOb.transform, "inout" + cMap.Substring(6));
+								wall = FindByName(x.unityOb.transform, "inout" + cMap.Substring(Mathf.Min(6, cMap.Length)));
 								break;
 						}
 					}
@@ -1639,7 +1639,7 @@ public class Main : MonoBehaviour
 			}
 			foreach (Transform child in obj.transform)
 			{
-				ConvertToNonWalkable(child.gameObject, 8);
+				ConvertToNonWalkable(child.gameObject, volumeLimit);
 			}
 		}
 	}
@@ -1918,7 +1918,7 @@ public class Main : MonoBehaviour
 				emp.parent = iType["parent"];
 				emp.zone_id = iType["zone_id"];
 
-				emp.flags = JsonUtility.FromJson<ZNodeBitFlags>(iType["flags"]);
+				emp.flags = ZNodeBitFlags.FromJSONNode(iType["flags"]);
 
 				emp.unk044 = iType["unk044"];
 
@@ -3051,7 +3051,7 @@ public class Main : MonoBehaviour
 					{
 						if (mtd.textured != null)
 						{
-							switch (mtd.textured.ztManifest.alpha)
+							switch (mtd.textured.ztManifest != null ? mtd.textured.ztManifest.alpha : ZTexture.AlphaMode.None)
 							{
 								case ZTexture.AlphaMode.None:
 									world.sceneMaterials[ind] = Instantiate(defaultMaterial);
@@ -3084,8 +3084,8 @@ public class Main : MonoBehaviour
 							}
 
 
-							world.sceneMaterials[ind].SetTexture("_MainTex", world.materials[ind].textured.ztManifest.texture);
-							world.sceneMaterials[ind].SetTexture("_OcclusionMap", world.materials[ind].textured.ztManifest.texture);
+							world.sceneMaterials[ind].SetTexture("_MainTex", world.materials[ind].textured.ztManifest?.texture);
+							world.sceneMaterials[ind].SetTexture("_OcclusionMap", world.materials[ind].textured.ztManifest?.texture);
 						}
 						else if (mtd.colored != null)
 						{

@@ -26,10 +26,10 @@ public class InOut
 			{
 				if (!meshList.Contains(t))
 					meshList.AddLast(t);
-				foreach(Transform tc in t)
-				{
-					ReadHierarchy(tc, meshList);
-				}
+			}
+			foreach(Transform tc in t)
+			{
+				ReadHierarchy(tc, meshList);
 			}
 		}
 	}
@@ -75,7 +75,7 @@ public class InOut
 							tempNodeCordList = new LinkedList<Vector3>();
 						}
 						
-						if (mesh.sharedMesh.subMeshCount >= 1)
+						if (mesh.sharedMesh.subMeshCount <= 1)
 						{
 							//go by 3's through each coordinate of the vertex/vector3 list
 							for (int i = 0; i < mesh.sharedMesh.triangles.Length; i += 3)

@@ -79,6 +79,7 @@ public class ParticleMachine
 				e2.transform.Translate(0,0,3);
 				e2.transform.Rotate(0,-90,0);
 				e2.transform.Rotate(90,0,0,Space.Self);
+				_bullet.SetActive(false);
 			}
 			return _bullet;
 		}
@@ -94,11 +95,10 @@ public class ParticleMachine
 				bulletPool.RemoveAt(0);
 			}
 			if(g==null) {
-				return GameObject.Instantiate(bullet) as GameObject;
-			} else {
-				g.SetActive(true);
-				return g;
+				g = GameObject.Instantiate(bullet) as GameObject;
 			}
+			g.SetActive(true);
+			return g;
 		}
 	}
 	
@@ -356,7 +356,7 @@ public class ParticleMachine
 			}
 			GameObject g = GameObject.Instantiate(_sparks3);
 			
-			g.name = "sparks2";
+			g.name = "sparks3";
 			g.SetActive(true);
 			return g;
 		}
@@ -625,9 +625,8 @@ public class ParticleMachine
 	public static GameObject QuickExplosion(bool autoDel=true)
 	{
 		GameObject g = explosion2;
-		GameObject g2 = explosion1;
 		if(fullGraphics)
-			g2.transform.SetParent(g.transform);
+			explosion1.transform.SetParent(g.transform);
 		if(autoDel)
 			GameObject.Destroy(g,2.0f);
 		return g;
