@@ -443,6 +443,6 @@ public class CombatTests : IClassFixture<CombatMission>
 		Assert.True(endless.isPlaying);
 
 		//the bullet template carries no collider that weapons or aim could hit
-		Assert.Empty(ParticleMachine.bullet.GetComponentsInChildren<Collider>());
+		Assert.Empty(ParticleMachine.bullet.GetComponentsInChildren<Collider>(true));
 	}
 }
