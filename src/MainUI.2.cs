@@ -220,13 +220,17 @@ public partial class MainUI : MonoBehaviour {
                         
                         VariantMini newMini = (VariantMini)newVariant;
                         
-                        string variantPath = variantDirectory + "/" + iField.text + ".json";
+                        string variantPath = variantDirectory + "/" + string.Join("_", iField.text.Split(Path.GetInvalidFileNameChars())) + ".json";
+                        if (File.Exists(variantPath)) {
+                            MessageBox.QuickMessageBox("Variant " + Path.GetFileNameWithoutExtension(variantPath) + " already exists.");
+                            return;
+                        }
                         File.WriteAllText(variantPath, JsonUtility.ToJson(newMini, true));
 
                         Dictionary<string, Variant> perChasVariants = null;
                         allVariants.TryGetValue(workingChassis, out perChasVariants);
                         if (perChasVariants == null) { perChasVariants = new Dictionary<string, Variant>(); allVariants.Add(workingChassis, perChasVariants); }
-                        perChasVariants.Add(variantPath, newVariant);
+                        perChasVariants[variantPath] = newVariant;
 
                         ResetVariantDiagram(newVariant);   //  resets elements within the collection of textstripe class things into recently edited variant's data
                         VarlistRefill(workingChassis);
@@ -263,13 +267,17 @@ public partial class MainUI : MonoBehaviour {
 
                             VariantMini newMini = (VariantMini)newVariant;
 
-                            string variantPath = variantDirectory + "/" + iField.text + ".json";
+                            string variantPath = variantDirectory + "/" + string.Join("_", iField.text.Split(Path.GetInvalidFileNameChars())) + ".json";
+                            if (File.Exists(variantPath)) {
+                                MessageBox.QuickMessageBox("Variant " + Path.GetFileNameWithoutExtension(variantPath) + " already exists.");
+                                return;
+                            }
                             File.WriteAllText(variantPath, JsonUtility.ToJson(newMini, true));
 
                             Dictionary<string, Variant> perChasVariants = null;
                             allVariants.TryGetValue(workingChassis, out perChasVariants);
                             if (perChasVariants == null) { perChasVariants = new Dictionary<string, Variant>(); allVariants.Add(workingChassis, perChasVariants); }
-                            perChasVariants.Add(variantPath, newVariant);
+                            perChasVariants[variantPath] = newVariant;
 
                             ResetVariantDiagram(newVariant);   //  resets elements within the collection of textstripe class things into recently edited variant's data
                             VarlistRefill(workingChassis);
@@ -454,6 +462,7 @@ public partial class MainUI : MonoBehaviour {
             var acceptButt = acceptButton.gameObject.AddComponent<Button>();
             acceptButt.onClick.AddListener(() => {
                 GameObject.Destroy(main.gameObject);
+                GameObject.Destroy(mechImg.texture);
                 mainUI.mechLab = null;
             });
 
@@ -543,7 +552,7 @@ public partial class MainUI : MonoBehaviour {
             mechImg.texture = rt;
             
             var camera = (new GameObject()).AddComponent<Camera>();
-            camera.rect = new Rect(0f, 0f, rtWidth, rtHeight);
+            camera.rect = new Rect(0f, 0f, 1f, 1f);
             camera.forceIntoRenderTexture = true;
             camera.targetTexture = rt;
 

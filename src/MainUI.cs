@@ -314,6 +314,8 @@ public partial class MainUI : MonoBehaviour {
             } else {
                 MainUI.mainUI.heatBar = null;
                 GameObject.Destroy(mainBar.gameObject);
+                GameObject.Destroy(juiceMat);
+                GameObject.Destroy(frameMat);
             }
         }
     }

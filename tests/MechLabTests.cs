@@ -266,4 +266,41 @@ public class MechLabTests
 		Assert.Equal(Mech.Chassis.Thor, lab.diagram.subject.chassis);
 		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "variants", "Thor", "Empty.json")));
 	}
+
+	[Fact]
+	public void ANewVariantNamedAsASavedOneLeavesTheSavedOne()
+	{
+		MainUI.MechLab lab = OpenLab();
+		Click("Thor");
+		Click("Clone");
+		InputField name = GameBoot.OnScreen<InputField>().First(f => f.text == "Thor cloned variant");
+		name.onEndEdit.Invoke(name.text);
+		GameBoot.Frames(2);
+		Variant clone = lab.diagram.subject;
+		string file = Path.Combine(Application.persistentDataPath, "variants", "Thor", "Thor cloned variant.json");
+		string saved = File.ReadAllText(file);
+
+		Click("New");
+		name = GameBoot.OnScreen<InputField>().First(f => f.text == "Thor variant");
+		name.text = "Thor cloned variant";
+		name.onEndEdit.Invoke(name.text);
+		GameBoot.Frames(2);
+		Assert.Equal(saved, File.ReadAllText(file));
+		Assert.True(Shown("Variant Thor cloned variant already exists."));
+		Assert.Same(clone, lab.diagram.subject);
+	}
+
+	[Fact]
+	public void ATypedNumberStaysWithinTheSlidersMaximum()
+	{
+		GameBoot.Boot();
+		NumericSlider slider = new GameObject("Slider").AddComponent<NumericSlider>();
+		slider.valueLabel = MainUI.mainUI.inputField1;
+		slider.maxValue = 20;
+		GameBoot.Frames(1);
+		slider.valueLabel.text = "50";
+		slider.valueLabel.onEndEdit.Invoke(slider.valueLabel.text);
+		Assert.Equal(20, slider.numValue);
+		Assert.Equal("20", slider.valueLabel.text);
+	}
 }

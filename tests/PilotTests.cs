@@ -299,4 +299,23 @@ public class PilotTests : IClassFixture<PilotGame>
 		Assert.Equal(-Screen.height / 2f, dock.localPosition.y);
 		Button("CMD_MESSAGE_TOGGLE");
 	}
+
+	[Fact]
+	public void ThePlayersStatusPanelKeepsItsMechAndShowsTheRearTorso()
+	{
+		//made while the HUD is hidden, as during the loading, the panel is not made again every frame
+		UnityEngine.Object.Destroy(ui.htalPlayer.gameObject);
+		ui.stage = MainUI.Stage.LoadWorld;
+		GameBoot.Frames(2);
+		HTALPanel panel = ui.htalPlayer;
+		GameBoot.Frames(2);
+		ui.stage = MainUI.Stage.InGame;
+		Assert.True(panel != null && panel == ui.htalPlayer);
+		Assert.Same(m.variant, panel.subject);
+		//the rear torso shows its armor
+		m.variant.armor[Critical.ArmorPointLocation.TorsoC_B].total = 8f;
+		GameBoot.Frames(2);
+		m.variant.armor[Critical.ArmorPointLocation.TorsoC_B].total = 0f;
+		Assert.True(panel.torsoC_R.material.GetFloat(HTALPanel.shaderParam_float_armorR) > 0f);
+	}
 }

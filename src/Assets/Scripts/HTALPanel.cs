@@ -53,7 +53,7 @@ public class HTALPanel : MonoBehaviour {
 		set {
 			if (value != _subject) {
 				if (value != null) {
-
+					ExtrasClear();
 					if (value.mechUser != null && value.mechUser.controlMode != Mech.ControlMode.Uncontrolled) {
 						if (extras2 != null) {
 							extras2.text = value.mechUser.iff.demonym + " " + value.mechUser.chassis.ToString();
@@ -196,13 +196,13 @@ public class HTALPanel : MonoBehaviour {
 			MaterialUpdate(Critical.ArmorPointLocation.Head, headM, subject);
 
 			MaterialUpdate(Critical.ArmorPointLocation.TorsoC, torsoCM, subject);
-			MaterialUpdate(Critical.ArmorPointLocation.TorsoC_B, torsoCM, subject);
+			MaterialUpdate(Critical.ArmorPointLocation.TorsoC_B, torsoC_RM, subject);
 
 			MaterialUpdate(Critical.ArmorPointLocation.TorsoL, torsoLM, subject);
-			MaterialUpdate(Critical.ArmorPointLocation.TorsoL_B, torsoLM, subject);
+			MaterialUpdate(Critical.ArmorPointLocation.TorsoL_B, torsoL_RM, subject);
 
 			MaterialUpdate(Critical.ArmorPointLocation.TorsoR, torsoRM, subject);
-			MaterialUpdate(Critical.ArmorPointLocation.TorsoR_B, torsoRM, subject);
+			MaterialUpdate(Critical.ArmorPointLocation.TorsoR_B, torsoR_RM, subject);
 
 			MaterialUpdate(Critical.ArmorPointLocation.ArmL, armLM, subject);
 			MaterialUpdate(Critical.ArmorPointLocation.ArmR, armRM, subject);

@@ -72,9 +72,12 @@ public class NumericSlider : MonoBehaviour {
 			valueLabel.textComponent.text = valueLabel.text;
 			valueLabel.onEndEdit.AddListener((string arg0) => {
 				int val = numValueRaw;
-				int.TryParse(valueLabel.text, out val);
+				if (!int.TryParse(valueLabel.text, out val)) {
+					val = numValueRaw;
+					valueLabel.text = val.ToString();
+				}
 				if (val != numValueRaw) {
-					numValue = val;
+					numValue = Mathf.Min(val, maxValue);
 					valueLabel.text = numValueRaw.ToString();
 				}
 			});

@@ -205,6 +205,7 @@ public partial class MainUI : MonoBehaviour
 					htalPlayer.transform.SetParent(HUD.transform, false);
 					htalPlayer.rectTransform.pivot = new Vector2(1.25f, -0.25f);
 					htalPlayer.transform.localPosition = new Vector3(Screen.width/2f, -Screen.height/2f,0f);
+					htalPlayer.subject = Main.reader.playerMech.variant;
 				}
 			}
 			else

@@ -32,6 +32,7 @@ public partial class MainUI : MonoBehaviour
       tmpLG.padding.left = 24; tmpLG.padding.right = 24;
       tmpLG.spacing = 2;
       LayoutElement tmpPLE = main.gameObject.AddComponent<LayoutElement>();
+      tmpPLE.minHeight = height;
 
       underTitle = MainUI.CreateImageRect( main.rectTransform );
       underTitle.sprite = mainUI.mLabContainer1;
