@@ -618,13 +618,13 @@ public class Mech : MonoBehaviour
 			dType = NetWrapper.DataType.VariantData
 		};
 		LinkedList<byte[]> linkedList = new LinkedList<byte[]>();
-		int num = 0;
+		int bundledBytes = 0;
 		stateBundleList.Clear();
 		stateBundleList.AddLast(BitConverter.GetBytes(10));
 		stateBundleList.AddLast(BitConverter.GetBytes((int)variant.chassis));
-		byte[] array = Mech.JoinArray(stateBundleList);
-		linkedList.AddLast(array);
-		num += array.Length;
+		byte[] entry = Mech.JoinArray(stateBundleList);
+		linkedList.AddLast(entry);
+		bundledBytes += entry.Length;
 		if (linkedList.Count != 0)
 		{
 			SerializedBundle serializedBundle = new SerializedBundle();
@@ -745,7 +745,7 @@ public class Mech : MonoBehaviour
 					dType = NetWrapper.DataType.VariantData
 				};
 				LinkedList<byte[]> linkedList = new LinkedList<byte[]>();
-				int num = 0;
+				int bundledBytes = 0;
 				stateBundleList.Clear();
 				stateBundleList.AddLast(BitConverter.GetBytes(11));
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.blueprint.id));
@@ -757,9 +757,9 @@ public class Mech : MonoBehaviour
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.customFlag3));
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.customFloat1));
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.customFloat2));
-				byte[] array = Mech.JoinArray(stateBundleList);
-				linkedList.AddLast(array);
-				num += array.Length;
+				byte[] entry = Mech.JoinArray(stateBundleList);
+				linkedList.AddLast(entry);
+				bundledBytes += entry.Length;
 				if (linkedList.Count != 0)
 				{
 					SerializedBundle serializedBundle = new SerializedBundle();
@@ -789,15 +789,15 @@ public class Mech : MonoBehaviour
 			dType = NetWrapper.DataType.Vectors
 		};
 		LinkedList<byte[]> linkedList = new LinkedList<byte[]>();
-		int num = 32;
-		int num2 = 0;
+		int maxBytes = 32;
+		int bundledBytes = 0;
 		if (_lastPacketType == LastPacketType.Movement)
 		{
 			_lastPacketType = LastPacketType.Rotation;
 		}
 		if (_lastPacketType == LastPacketType.Rotation)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				float nodeDirection = mNode.nodeDirection;
 				if (nodeDirection != netVars.oldNodeDirection)
@@ -805,9 +805,9 @@ public class Mech : MonoBehaviour
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(2));
 					stateBundleList.AddLast(BitConverter.GetBytes(nodeDirection));
-					byte[] array = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array);
-					num2 += array.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldNodeDirection = nodeDirection;
 				}
 				_lastPacketType = LastPacketType.Torso;
@@ -815,7 +815,7 @@ public class Mech : MonoBehaviour
 		}
 		if (_lastPacketType == LastPacketType.Torso)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				if (torsoTwist.x != netVars.oldTorsoX || torsoTwist.y != netVars.oldTorsoY)
 				{
@@ -823,9 +823,9 @@ public class Mech : MonoBehaviour
 					stateBundleList.AddLast(BitConverter.GetBytes(9));
 					stateBundleList.AddLast(BitConverter.GetBytes(torsoTwist.x));
 					stateBundleList.AddLast(BitConverter.GetBytes(torsoTwist.y));
-					byte[] array2 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array2);
-					num2 += array2.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldTorsoX = torsoTwist.x;
 					netVars.oldTorsoY = torsoTwist.y;
 				}
@@ -834,16 +834,16 @@ public class Mech : MonoBehaviour
 		}
 		if (_lastPacketType == LastPacketType.VerticalSpeed)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				if (mNode.airborne && netVars.oldYSpeed != mNode.speedVertical)
 				{
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(4));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.speedVertical));
-					byte[] array3 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array3);
-					num2 += array3.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldYSpeed = mNode.speedVertical;
 				}
 				_lastPacketType = LastPacketType.Heat;
@@ -851,16 +851,16 @@ public class Mech : MonoBehaviour
 		}
 		if (_lastPacketType == LastPacketType.Heat)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				if (netVars.oldHeat != heat || forceUpdate)
 				{
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(8));
 					stateBundleList.AddLast(BitConverter.GetBytes(heat));
-					byte[] array4 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array4);
-					num2 += array4.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldHeat = heat;
 				}
 				_lastPacketType = LastPacketType.Coordinates;
@@ -868,16 +868,16 @@ public class Mech : MonoBehaviour
 		}
 		if (_lastPacketType == LastPacketType.Coordinates)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				if (mNode.transform.position.x != netVars.oldPosX || forceUpdate)
 				{
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(5));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.x));
-					byte[] array5 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array5);
-					num2 += array5.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldPosX = mNode.transform.position.x;
 				}
 				if (mNode.transform.position.y != netVars.oldPosY || forceUpdate)
@@ -885,9 +885,9 @@ public class Mech : MonoBehaviour
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(6));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.y));
-					byte[] array6 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array6);
-					num2 += array6.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldPosY = mNode.transform.position.y;
 				}
 				if (mNode.transform.position.z != netVars.oldPosZ || forceUpdate)
@@ -895,9 +895,9 @@ public class Mech : MonoBehaviour
 					stateBundleList.Clear();
 					stateBundleList.AddLast(BitConverter.GetBytes(7));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.z));
-					byte[] array7 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array7);
-					num2 += array7.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldPosZ = mNode.transform.position.z;
 				}
 				_lastPacketType = LastPacketType.Aim;
@@ -905,7 +905,7 @@ public class Mech : MonoBehaviour
 		}
 		if (_lastPacketType == LastPacketType.Aim)
 		{
-			if (num2 < num || forceUpdate)
+			if (bundledBytes < maxBytes || forceUpdate)
 			{
 				if (netVars.oldAimPoint != aimPoint.position)
 				{
@@ -914,9 +914,9 @@ public class Mech : MonoBehaviour
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.x));
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.y));
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.z));
-					byte[] array8 = Mech.JoinArray(stateBundleList);
-					linkedList.AddLast(array8);
-					num2 += array8.Length;
+					byte[] entry = Mech.JoinArray(stateBundleList);
+					linkedList.AddLast(entry);
+					bundledBytes += entry.Length;
 					netVars.oldAimPoint = aimPoint.position;
 				}
 				_lastPacketType = LastPacketType.Movement;
@@ -1095,9 +1095,9 @@ public class Mech : MonoBehaviour
 					arrayList.Add(value);
 				}
 			}
-			byte[] array2 = new byte[arrayList.Count];
-			arrayList.CopyTo(array2, 0);
-			return array2;
+			byte[] joined = new byte[arrayList.Count];
+			arrayList.CopyTo(joined, 0);
+			return joined;
 		}
 		return null;
 	}
@@ -1180,29 +1180,29 @@ public class Mech : MonoBehaviour
 				NetBenchPacket data12 = Network_TriggerPacket(NetWrapper.DataType.ForwardUnNeed, -2);
 				netBench.SendReliableFile(data12, 1);
 			}
-			int num = -1;
+			int weaponKey = -1;
 			foreach (KeyValuePair<int, Weapon> keyValuePair in weapons)
 			{
 				if (keyValuePair.Value == currentWeapon)
 				{
-					num = keyValuePair.Key;
+					weaponKey = keyValuePair.Key;
 				}
 			}
-			if (num != -1)
+			if (weaponKey != -1)
 			{
-				NetBenchPacket data13 = Network_IntPacket(NetWrapper.DataType.WeapSelect, num, -2);
+				NetBenchPacket data13 = Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2);
 				netBench.SendReliableFile(data13, 1);
 			}
 			NetBenchPacket data14 = Network_IntPacket(NetWrapper.DataType.FireMode, (int)fireMode, -2);
 			netBench.SendReliableFile(data14, 1);
 			NetBenchPacket data15 = Network_IntPacket(NetWrapper.DataType.FireWeapG, (int)fireNeed, -2);
 			netBench.SendReliableFile(data15, 1);
-			int data16 = -1;
+			int targetId = -1;
 			if (targetMech != null && targetMech.controlMode == ControlMode.Networked)
 			{
-				data16 = targetMech.myNetworkController.myClientData.id;
+				targetId = targetMech.myNetworkController.myClientData.id;
 			}
-			NetBenchPacket data17 = Network_IntPacket(NetWrapper.DataType.TargetChange, data16, -2);
+			NetBenchPacket data17 = Network_IntPacket(NetWrapper.DataType.TargetChange, targetId, -2);
 			netBench.SendReliableFile(data17, 1);
 			NetBenchPacket netBenchPacket2 = Network_StateBundle(destiny, true);
 			if (netBenchPacket2 != null)
@@ -1234,22 +1234,22 @@ public class Mech : MonoBehaviour
 		if (arm != null)
 		{
 			string text = "firepoint";
-			Vector2 vector = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
+			Vector2 limits = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
 			switch (part)
 			{
 			case Critical.MechPart.TorsoR:
-				vector.x = 0f;
+				limits.x = 0f;
 				break;
 			case Critical.MechPart.TorsoL:
-				vector.y = 0f;
+				limits.y = 0f;
 				break;
 			case Critical.MechPart.TorsoC:
-				vector.Set(1f, 1f);
+				limits.Set(1f, 1f);
 				break;
 			}
 			foreach (Transform transform in arm)
 			{
-				if (transform.localPosition.x <= vector.x && -transform.localPosition.x <= vector.y && transform.name.ToLowerInvariant().Contains(text))
+				if (transform.localPosition.x <= limits.x && -transform.localPosition.x <= limits.y && transform.name.ToLowerInvariant().Contains(text))
 				{
 					Firepoint firepoint = transform.gameObject.AddComponent<Firepoint>();
 					if (firepoint != null)
@@ -1610,22 +1610,22 @@ public class Mech : MonoBehaviour
 		{
 			if (controlMode != ControlMode.Networked && value != _heat)
 			{
-				bool flag = betty != null;
-				bool flag2 = cockpitSounds != null;
-				bool flag3 = IsheatLevelHighest(value);
-				bool flag4 = !heatLevelWarning && IsheatLevelWarning(value);
-				bool flag5 = !heatLevelCoreWarning && IsheatCoreWarning(value);
-				bool flag6 = !heatLevelHighest && flag3;
-				bool flag7 = heatLevelHighest && !flag3;
+				bool hasBetty = betty != null;
+				bool hasCockpitSounds = cockpitSounds != null;
+				bool highest = IsheatLevelHighest(value);
+				bool reachedWarning = !heatLevelWarning && IsheatLevelWarning(value);
+				bool reachedCoreWarning = !heatLevelCoreWarning && IsheatCoreWarning(value);
+				bool reachedHighest = !heatLevelHighest && highest;
+				bool leftHighest = heatLevelHighest && !highest;
 				if (value > _heat)
 				{
-					if (flag2)
+					if (hasCockpitSounds)
 					{
-						if (flag5)
+						if (reachedCoreWarning)
 						{
 							cockpitSounds.Play(cockpitSounds.snd_heatWarning, true, 0UL);
 						}
-						if (flag6)
+						if (reachedHighest)
 						{
 							cockpitSounds.Play(cockpitSounds.snd_heatWarning1, true, 0UL);
 						}
@@ -1634,7 +1634,7 @@ public class Mech : MonoBehaviour
 					{
 						power = false;
 						forcedShutdown = true;
-						if (flag)
+						if (hasBetty)
 						{
 							betty.Play(betty.snd_shuttingDown, 0UL, false);
 						}
@@ -1643,11 +1643,11 @@ public class Mech : MonoBehaviour
 					{
 						forcedShutdown = true;
 					}
-					else if (flag4 && flag)
+					else if (reachedWarning && hasBetty)
 					{
 						betty.Play(betty.snd_heatLevelCritical, 0UL, true);
 					}
-					if (flag5 && flag)
+					if (reachedCoreWarning && hasBetty)
 					{
 						betty.Play(betty.snd_coreMeltdown, 0UL, false);
 					}
@@ -1655,12 +1655,12 @@ public class Mech : MonoBehaviour
 					{
 						if (heatLevelCoreWarning)
 						{
-							float num = 50f * Main.heatMultiplier;
-							if (value >= num)
+							float ammoHeat = 50f * Main.heatMultiplier;
+							if (value >= ammoHeat)
 							{
 								if (shutdownOverride && power)
 								{
-									bool flag8 = false;
+									bool ammoHit = false;
 									foreach (Critical critical in variant.criticals)
 									{
 										if (critical.functional)
@@ -1669,10 +1669,10 @@ public class Mech : MonoBehaviour
 											if (specificType == CriticalBlueprint.SpecificType.BallisticAmmo || specificType == CriticalBlueprint.SpecificType.MissileAmmo)
 											{
 												critical.hits += Critical.criticalHitMultiplier * value;
-												flag8 = true;
+												ammoHit = true;
 											}
 										}
-										if (flag8)
+										if (ammoHit)
 										{
 											break;
 										}
@@ -1688,13 +1688,13 @@ public class Mech : MonoBehaviour
 				}
 				else if (value < _heat)
 				{
-					if (flag7 && flag2 && cockpitSounds.topHeatAlarm)
+					if (leftHighest && hasCockpitSounds && cockpitSounds.topHeatAlarm)
 					{
 						cockpitSounds.Stop();
 					}
 					if (!heatLevelCoreWarning)
 					{
-						if (flag2)
+						if (hasCockpitSounds)
 						{
 							if (cockpitSounds.topHeatAlarm)
 							{
@@ -1854,12 +1854,12 @@ public class Mech : MonoBehaviour
 				_target = value;
 				if (networkedLocalPlayer)
 				{
-					int data = -1;
+					int targetId = -1;
 					if (targetMech != null && targetMech.controlMode == ControlMode.Networked)
 					{
-						data = targetMech.myNetworkController.myClientData.id;
+						targetId = targetMech.myNetworkController.myClientData.id;
 					}
-					NetBenchPacket netBenchPacket = Network_IntPacket(NetWrapper.DataType.TargetChange, data, -2);
+					NetBenchPacket netBenchPacket = Network_IntPacket(NetWrapper.DataType.TargetChange, targetId, -2);
 					netBench.SendReliableFile(netBenchPacket, 1);
 				}
 				if (targetMech != null)
@@ -2027,14 +2027,14 @@ public class Mech : MonoBehaviour
 				{
 				case State.GetUp:
 				{
-					bool flag = false;
+					bool canGetUp = false;
 					if (isLocalOrPlayer)
 					{
 						if (variant.WorkingLegActuators(Critical.MechPart.LegL) > 2 && variant.WorkingLegActuators(Critical.MechPart.LegR) > 2)
 						{
 							if (myAnimator.customTimer >= 1f)
 							{
-								flag = true;
+								canGetUp = true;
 							}
 						}
 						else if (controlMode == ControlMode.Player)
@@ -2044,11 +2044,11 @@ public class Mech : MonoBehaviour
 					}
 					else
 					{
-						flag = true;
+						canGetUp = true;
 					}
 					if (_state == State.Fallen)
 					{
-						if (flag)
+						if (canGetUp)
 						{
 							if (myAnimator.customTimer >= 1f)
 							{
@@ -2083,22 +2083,22 @@ public class Mech : MonoBehaviour
 					if (networkedLocalPlayer)
 					{
 						HDock.AddEntry("Press fire button to respawn", 0f);
-						float num = 0f;
-						Mech mech = null;
+						float topThreat = 0f;
+						Mech topThreatMech = null;
 						foreach (KeyValuePair<Mech, float> keyValuePair in threats)
 						{
-							if (mech == null)
+							if (topThreatMech == null)
 							{
-								mech = keyValuePair.Key;
-								num = keyValuePair.Value;
+								topThreatMech = keyValuePair.Key;
+								topThreat = keyValuePair.Value;
 							}
-							else if (keyValuePair.Value > num)
+							else if (keyValuePair.Value > topThreat)
 							{
-								mech = keyValuePair.Key;
-								num = keyValuePair.Value;
+								topThreatMech = keyValuePair.Key;
+								topThreat = keyValuePair.Value;
 							}
 						}
-						if (mech != null)
+						if (topThreatMech != null)
 						{
 							switch (iff.teamType)
 							{
@@ -2106,10 +2106,10 @@ public class Mech : MonoBehaviour
 								HDock.AddEntry("You will never retire like this.", 0f);
 								break;
 							case IFF.TeamType.InnerSphere:
-								switch (mech.iff.teamType)
+								switch (topThreatMech.iff.teamType)
 								{
 								case IFF.TeamType.InnerSphere:
-									HDock.AddEntry("You've been defeated by " + mech.myNetworkController.myClientData.clientName, 0f);
+									HDock.AddEntry("You've been defeated by " + topThreatMech.myNetworkController.myClientData.clientName, 0f);
 									break;
 								case IFF.TeamType.Clan:
 									HDock.AddEntry("Comstar message: You should've paid your phone bill.", 0f);
@@ -2117,7 +2117,7 @@ public class Mech : MonoBehaviour
 								}
 								break;
 							case IFF.TeamType.Clan:
-								switch (mech.iff.teamType)
+								switch (topThreatMech.iff.teamType)
 								{
 								case IFF.TeamType.InnerSphere:
 									HDock.AddEntry("You've disgraced your bloodline.", 0f);
@@ -2131,10 +2131,10 @@ public class Mech : MonoBehaviour
 						}
 						respawnTimer = 5f;
 					}
-					GameObject gameObject = ParticleMachine.QuickFire(10f);
-					gameObject.transform.SetParent(cockpit, false);
-					gameObject.transform.localPosition = Vector3.zero;
-					gameObject.transform.SetParent(torsoPolygons);
+					GameObject fireEffect = ParticleMachine.QuickFire(10f);
+					fireEffect.transform.SetParent(cockpit, false);
+					fireEffect.transform.localPosition = Vector3.zero;
+					fireEffect.transform.SetParent(torsoPolygons);
 					myAnimator.state = CustomAnimator.State.Collapsed;
 					if (cameraMode == CameraMode.First)
 					{
@@ -2347,17 +2347,17 @@ public class Mech : MonoBehaviour
 		{
 			if (networkedLocalPlayer && value != variant.currentWeapon)
 			{
-				int num = -1;
+				int weaponKey = -1;
 				foreach (KeyValuePair<int, Weapon> keyValuePair in weapons)
 				{
 					if (keyValuePair.Value == value)
 					{
-						num = keyValuePair.Key;
+						weaponKey = keyValuePair.Key;
 					}
 				}
-				if (num != -1)
+				if (weaponKey != -1)
 				{
-					NetBenchPacket data = Network_IntPacket(NetWrapper.DataType.WeapSelect, num, -2);
+					NetBenchPacket data = Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2);
 					netBench.SendReliableFile(data, 1);
 				}
 			}
@@ -2421,12 +2421,12 @@ public class Mech : MonoBehaviour
 	public static GameObject MechModel(string chassisCodename)
 	{
 		GameObject result;
-		string text = "mech_" + chassisCodename;
-		JSONNode jsonnode = JsonZmesh.FromID(text);
+		string key = "mech_" + chassisCodename;
+		JSONNode jsonnode = JsonZmesh.FromID(key);
 		if (jsonnode == null)
 		{
-			jsonnode = JSONNode.Parse(Mech.LoadData_MechnameAndPrefix(Main.reader.rawMechModelData, text));
-			JsonZmesh.Register(jsonnode, text);
+			jsonnode = JSONNode.Parse(Mech.LoadData_MechnameAndPrefix(Main.reader.rawMechModelData, key));
+			JsonZmesh.Register(jsonnode, key);
 		}
 		result = Main.LoadIndObject3D(jsonnode, Main.reader.mechMaterials);
 		return result;
@@ -2442,17 +2442,17 @@ public class Mech : MonoBehaviour
 		if (!_began)
 		{
 			FirepointsReset();
-			GameObject gameObject = new GameObject("Mech node");
-			mNode = gameObject.AddComponent<MovementNode>();
+			GameObject nodeObject = new GameObject("Mech node");
+			mNode = nodeObject.AddComponent<MovementNode>();
 			mNode.acceleration = mechDfn.accel_rate * 3.6f;
 			mNode.deceleration = mechDfn.decel_rate * 3.6f;
 			mNode.topForwardSpeed = TemporaryMaxSpeedValues(chassis);
 			mNode.topBackwardSpeed = -mNode.topForwardSpeed * 0.7f;
 			mNode.user = this;
 			mNode.turningDampenByForwardSpeedRatio = 0.365f;
-			gameObject.transform.position = transform.position;
-			gameObject.transform.rotation = transform.rotation;
-			transform.SetParent(gameObject.transform);
+			nodeObject.transform.position = transform.position;
+			nodeObject.transform.rotation = transform.rotation;
+			transform.SetParent(nodeObject.transform);
 			GameObject gameObject2 = Mech.MechModel(chassisCodename);
 			Main.SetLayerRecursively(gameObject2, 2);
 			gameObject2.transform.GetChild(0).SetParent(transform);
@@ -2561,53 +2561,53 @@ public class Mech : MonoBehaviour
 				jsonnode = JSONNode.Parse(Mech.LoadData_MechnameAndPrefix(Main.reader.rawMechModelData, key));
 				JsonZmesh.Register(jsonnode, key);
 			}
-			GameObject gameObject3 = Main.LoadIndObject3D(jsonnode, Main.reader.mechMaterials);
-			cockpit = gameObject3.transform.GetChild(0);
-			gameObject3.transform.GetChild(0).SetParent(torso);
+			GameObject hudModel = Main.LoadIndObject3D(jsonnode, Main.reader.mechMaterials);
+			cockpit = hudModel.transform.GetChild(0);
+			hudModel.transform.GetChild(0).SetParent(torso);
 			cockpit.localPosition = Vector3.zero;
-			UnityEngine.Object.Destroy(gameObject3);
+			UnityEngine.Object.Destroy(hudModel);
 			cockpit.localRotation = Quaternion.identity;
-			Keyframe[] array = new Keyframe[4];
-			array[0] = new Keyframe(0f, 0f);
-			array[1] = new Keyframe(animation_Translation_Walk, 0.33333334f);
-			array[2] = new Keyframe(animation_Translation_Trot, 0.6666667f);
-			array[3] = new Keyframe(animation_Translation_Run, 1f);
-			speedBlendCurve = new AnimationCurve(array);
+			Keyframe[] speedKeys = new Keyframe[4];
+			speedKeys[0] = new Keyframe(0f, 0f);
+			speedKeys[1] = new Keyframe(animation_Translation_Walk, 0.33333334f);
+			speedKeys[2] = new Keyframe(animation_Translation_Trot, 0.6666667f);
+			speedKeys[3] = new Keyframe(animation_Translation_Run, 1f);
+			speedBlendCurve = new AnimationCurve(speedKeys);
 			Main.SetCurveLinear(speedBlendCurve);
-			Keyframe[] array2 = new Keyframe[6];
-			Keyframe[] array3 = new Keyframe[6];
-			array2[0] = new Keyframe(0f, 1f);
-			array2[1] = new Keyframe(0.033333335f, 0f);
-			array2[2] = new Keyframe(0.25f, -1f);
-			array2[3] = new Keyframe(0.5f, 0f);
-			array2[4] = new Keyframe(0.75f, 1f);
-			array2[5] = new Keyframe(1f, 1f);
-			array3[0] = new Keyframe(0f, 0f);
-			array3[1] = new Keyframe(0.25f, 1f);
-			array3[2] = new Keyframe(0.5f, 1f);
-			array3[3] = new Keyframe(0.53333336f, 0f);
-			array3[4] = new Keyframe(0.75f, -1f);
-			array3[5] = new Keyframe(1f, 0f);
-			footStepCurve_walk_L = new AnimationCurve(array2);
-			footStepCurve_walk_R = new AnimationCurve(array3);
+			Keyframe[] walkKeysL = new Keyframe[6];
+			Keyframe[] walkKeysR = new Keyframe[6];
+			walkKeysL[0] = new Keyframe(0f, 1f);
+			walkKeysL[1] = new Keyframe(0.033333335f, 0f);
+			walkKeysL[2] = new Keyframe(0.25f, -1f);
+			walkKeysL[3] = new Keyframe(0.5f, 0f);
+			walkKeysL[4] = new Keyframe(0.75f, 1f);
+			walkKeysL[5] = new Keyframe(1f, 1f);
+			walkKeysR[0] = new Keyframe(0f, 0f);
+			walkKeysR[1] = new Keyframe(0.25f, 1f);
+			walkKeysR[2] = new Keyframe(0.5f, 1f);
+			walkKeysR[3] = new Keyframe(0.53333336f, 0f);
+			walkKeysR[4] = new Keyframe(0.75f, -1f);
+			walkKeysR[5] = new Keyframe(1f, 0f);
+			footStepCurve_walk_L = new AnimationCurve(walkKeysL);
+			footStepCurve_walk_R = new AnimationCurve(walkKeysR);
 			Main.SetCurveLinear(footStepCurve_walk_L);
 			Main.SetCurveLinear(footStepCurve_walk_R);
-			Keyframe[] array4 = new Keyframe[6];
-			Keyframe[] array5 = new Keyframe[6];
-			array4[0] = new Keyframe(0f, 1f);
-			array4[1] = new Keyframe(0.033333335f, 0f);
-			array4[2] = new Keyframe(0.11666667f, -1f);
-			array4[3] = new Keyframe(0.25f, 0f);
-			array4[4] = new Keyframe(0.75f, 1f);
-			array4[5] = new Keyframe(1f, 1f);
-			array5[0] = new Keyframe(0f, 1f);
-			array5[1] = new Keyframe(0.5f, 0f);
-			array5[2] = new Keyframe(0.53333336f, -1f);
-			array5[3] = new Keyframe(0.75f, 0f);
-			array5[4] = new Keyframe(1.25f, 1f);
-			array5[5] = new Keyframe(1f, 1f);
-			footStepCurve_trot_L = new AnimationCurve(array4);
-			footStepCurve_trot_R = new AnimationCurve(array5);
+			Keyframe[] trotKeysL = new Keyframe[6];
+			Keyframe[] trotKeysR = new Keyframe[6];
+			trotKeysL[0] = new Keyframe(0f, 1f);
+			trotKeysL[1] = new Keyframe(0.033333335f, 0f);
+			trotKeysL[2] = new Keyframe(0.11666667f, -1f);
+			trotKeysL[3] = new Keyframe(0.25f, 0f);
+			trotKeysL[4] = new Keyframe(0.75f, 1f);
+			trotKeysL[5] = new Keyframe(1f, 1f);
+			trotKeysR[0] = new Keyframe(0f, 1f);
+			trotKeysR[1] = new Keyframe(0.5f, 0f);
+			trotKeysR[2] = new Keyframe(0.53333336f, -1f);
+			trotKeysR[3] = new Keyframe(0.75f, 0f);
+			trotKeysR[4] = new Keyframe(1.25f, 1f);
+			trotKeysR[5] = new Keyframe(1f, 1f);
+			footStepCurve_trot_L = new AnimationCurve(trotKeysL);
+			footStepCurve_trot_R = new AnimationCurve(trotKeysR);
 			Main.SetCurveLinear(footStepCurve_trot_L);
 			Main.SetCurveLinear(footStepCurve_trot_R);
 			footTestSound = Mech.QuickSoundLoad("soilDefault", "SETS/mech");
@@ -2637,8 +2637,8 @@ public class Mech : MonoBehaviour
 				critical.MountIfWeapon();
 				if (critical.blueprint.specificType == CriticalBlueprint.SpecificType.AMS)
 				{
-					GameObject gameObject4 = new GameObject("AMS");
-					AMS ams = gameObject4.AddComponent<AMS>();
+					GameObject amsObject = new GameObject("AMS");
+					AMS ams = amsObject.AddComponent<AMS>();
 					ams.critical = critical;
 				}
 			}
@@ -2723,61 +2723,61 @@ public class Mech : MonoBehaviour
 
 	public void UpdateEngineSpeed()
 	{
-		float num = 0f;
-		bool flag = mascEngaged;
+		float topSpeed = 0f;
+		bool masc = mascEngaged;
 		if (mascEngaged)
 		{
 			float num2 = Mech.WalkSpeed(variant.engine.engineRate, tonnage);
-			num = num2 * 2f;
+			topSpeed = num2 * 2f;
 		}
 		else
 		{
-			num = Mech.RunSpeed(variant.engine.engineRate, tonnage);
+			topSpeed = Mech.RunSpeed(variant.engine.engineRate, tonnage);
 		}
 		if (_began)
 		{
-			num *= 0.277778f;
-			float num3 = Time.deltaTime * 8f;
-			mNode.topForwardSpeed = Mathf.MoveTowards(mNode.topForwardSpeed, num, num3);
-			mNode.topBackwardSpeed = Mathf.MoveTowards(mNode.topBackwardSpeed, -num * 0.7f, num3);
-			float num4 = 1f;
-			if (flag)
+			topSpeed *= 0.277778f;
+			float speedStep = Time.deltaTime * 8f;
+			mNode.topForwardSpeed = Mathf.MoveTowards(mNode.topForwardSpeed, topSpeed, speedStep);
+			mNode.topBackwardSpeed = Mathf.MoveTowards(mNode.topBackwardSpeed, -topSpeed * 0.7f, speedStep);
+			float mascFactor = 1f;
+			if (masc)
 			{
-				num4 = 2f;
+				mascFactor = 2f;
 			}
-			float num5 = 3.6f;
-			mNode.acceleration = mechDfn.accel_rate * num5;
-			mNode.deceleration = mechDfn.decel_rate * num5;
+			float accelScale = 3.6f;
+			mNode.acceleration = mechDfn.accel_rate * accelScale;
+			mNode.deceleration = mechDfn.decel_rate * accelScale;
 			mNode.user = this;
-			float num6 = 3.39f;
-			float num7 = 1.8f;
-			float num8 = mechDfn.max_turn_rate;
-			float num9 = Main.Remap(num8, num6, num7, 45f, 33.75f);
-			mNode.maxTurningSpeed = num9;
-			mNode.turningAcceleration = num9 * 2f;
-			mNode.turningDeceleration = num9;
-			mNode.acceleration *= num4;
-			mNode.deceleration *= num4;
-			mNode.maxTurningSpeed *= num4;
-			mNode.turningAcceleration *= num4;
-			mNode.turningDeceleration *= num4;
+			float fastTurnRate = 3.39f;
+			float slowTurnRate = 1.8f;
+			float dfnTurnRate = mechDfn.max_turn_rate;
+			float turnSpeed = Main.Remap(dfnTurnRate, fastTurnRate, slowTurnRate, 45f, 33.75f);
+			mNode.maxTurningSpeed = turnSpeed;
+			mNode.turningAcceleration = turnSpeed * 2f;
+			mNode.turningDeceleration = turnSpeed;
+			mNode.acceleration *= mascFactor;
+			mNode.deceleration *= mascFactor;
+			mNode.maxTurningSpeed *= mascFactor;
+			mNode.turningAcceleration *= mascFactor;
+			mNode.turningDeceleration *= mascFactor;
 		}
 	}
 
 	public static ZSound QuickSoundLoad(string key, string subfolder = "SETS/mech")
 	{
-		string text = null;
+		string fileName = null;
 		foreach (JSONNode jsonnode in ZMechDFN.ZRDnode(Main.reader.mainReaderSoundDefs[0], subfolder))
 		{
 			if (jsonnode[0] == key)
 			{
-				text = Path.GetFileNameWithoutExtension(jsonnode[1]);
+				fileName = Path.GetFileNameWithoutExtension(jsonnode[1]);
 				break;
 			}
 		}
-		if (text != null)
+		if (fileName != null)
 		{
-			return ZSound.FromFile(text);
+			return ZSound.FromFile(fileName);
 		}
 		return null;
 	}
@@ -2845,31 +2845,31 @@ public class Mech : MonoBehaviour
 
 	public void Respawn()
 	{
-		bool flag = networkedLocalPlayer;
+		bool wasNetworkedLocal = networkedLocalPlayer;
 		if (Main.reader.playerMech == this)
 		{
 			Main.reader.playerMech = null;
 		}
-		GameObject gameObject = new GameObject("Mech");
-		world.MoveToRandomNode(gameObject);
+		GameObject newMechObject = new GameObject("Mech");
+		world.MoveToRandomNode(newMechObject);
 		NetBenchClient netBenchClient = null;
 		if (controlMode == ControlMode.Networked)
 		{
 			netBenchClient = myNetworkController.myClientData;
 		}
-		Mech mech = gameObject.AddComponent<Mech>();
-		mech.variant = (Variant)respawnVariant;
-		mech.chassis = chassis;
-		mech.iff = iff;
-		mech.controlMode = controlMode;
+		Mech newMech = newMechObject.AddComponent<Mech>();
+		newMech.variant = (Variant)respawnVariant;
+		newMech.chassis = chassis;
+		newMech.iff = iff;
+		newMech.controlMode = controlMode;
 		if (netBenchClient != null)
 		{
-			mech.myNetworkController.myClientData = netBenchClient;
+			newMech.myNetworkController.myClientData = netBenchClient;
 		}
 		DestroyHUD();
 		controlMode = ControlMode.AI;
 		myNetworkControllerRaw = null;
-		if (flag)
+		if (wasNetworkedLocal)
 		{
 			NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.Respawn, -2);
 			netBench.SendReliableFile(data, 1);
@@ -3594,7 +3594,7 @@ public class Mech : MonoBehaviour
 		get
 		{
 			float t = Mathf.Clamp01(Main.Remap(tonnage, 30f, 80f, 0f, 1f));
-			float num = 3f;
+			float baseInstability = 3f;
 			if (variant.gyro != null)
 			{
 				if (variant.gyro.functional)
@@ -3602,15 +3602,15 @@ public class Mech : MonoBehaviour
 					int customInt = variant.gyro.customInt1;
 					if (customInt == 3)
 					{
-						num += num * 0.15f;
+						baseInstability += baseInstability * 0.15f;
 					}
 				}
 				else
 				{
-					num = 0f;
+					baseInstability = 0f;
 				}
 			}
-			return Mathf.Lerp(num, num * 1.5f, t);
+			return Mathf.Lerp(baseInstability, baseInstability * 1.5f, t);
 		}
 	}
 
@@ -3643,50 +3643,50 @@ public class Mech : MonoBehaviour
 			}
 			else
 			{
-				Mech mech2 = targetMech;
+				Mech oldTarget = targetMech;
 				if (targetMech.targetMech != this)
 				{
-					foreach (Mech mech3 in Main.reader.mechs)
+					foreach (Mech attacker in Main.reader.mechs)
 					{
-						if (mech3 != this && iff.IsEnemy(mech3.iff) && mech3.state != State.Destroyed && mech3.power && mech3.targetMech == this)
+						if (attacker != this && iff.IsEnemy(attacker.iff) && attacker.state != State.Destroyed && attacker.power && attacker.targetMech == this)
 						{
-							target = mech3;
+							target = attacker;
 							break;
 						}
 					}
 				}
-				if (mech2 == targetMech)
+				if (oldTarget == targetMech)
 				{
-					LinkedListNode<Mech> linkedListNode = Main.reader.mechs.Find(targetMech);
+					LinkedListNode<Mech> node = Main.reader.mechs.Find(targetMech);
 					for (;;)
 					{
-						if (linkedListNode != null)
+						if (node != null)
 						{
-							if (linkedListNode != linkedListNode.List.Last)
+							if (node != node.List.Last)
 							{
-								linkedListNode = linkedListNode.Next;
+								node = node.Next;
 							}
 							else
 							{
-								linkedListNode = linkedListNode.List.First;
+								node = node.List.First;
 							}
 						}
-						if (!(linkedListNode != null))
+						if (!(node != null))
 						{
 							break;
 						}
-						if (linkedListNode.Value == mech2)
+						if (node.Value == oldTarget)
 						{
 							break;
 						}
-						if (linkedListNode.Value.iff.IsEnemy(iff) && (linkedListNode.Value.power || (!linkedListNode.Value.power && activeProbe)))
+						if (node.Value.iff.IsEnemy(iff) && (node.Value.power || (!node.Value.power && activeProbe)))
 						{
 							break;
 						}
 					}
-					if (linkedListNode != null)
+					if (node != null)
 					{
-						target = linkedListNode.Value;
+						target = node.Value;
 					}
 				}
 			}
@@ -3697,26 +3697,26 @@ public class Mech : MonoBehaviour
 	{
 		if (sensors)
 		{
-			float num = float.PositiveInfinity;
-			Mech mech = null;
-			foreach (Mech mech2 in Main.reader.mechs)
+			float nearestDist = float.PositiveInfinity;
+			Mech nearest = null;
+			foreach (Mech other in Main.reader.mechs)
 			{
-				if (mech2.iff.IsEnemy(iff) && mech2.state != State.Destroyed && (mech2.power || (!mech2.power && activeProbe)))
+				if (other.iff.IsEnemy(iff) && other.state != State.Destroyed && (other.power || (!other.power && activeProbe)))
 				{
-					float num2 = Vector3.Distance(mech2.mNode.transform.position, mNode.transform.position);
-					if (mech == null)
+					float dist = Vector3.Distance(other.mNode.transform.position, mNode.transform.position);
+					if (nearest == null)
 					{
-						mech = mech2;
-						num = num2;
+						nearest = other;
+						nearestDist = dist;
 					}
-					else if (num2 < num)
+					else if (dist < nearestDist)
 					{
-						mech = mech2;
-						num = num2;
+						nearest = other;
+						nearestDist = dist;
 					}
 				}
 			}
-			return mech;
+			return nearest;
 		}
 		return null;
 	}
@@ -3729,11 +3729,11 @@ public class Mech : MonoBehaviour
 			path.Update();
 			if (path.currentPath.Count > 0)
 			{
-				AStar.Node value = path.currentPath.Last.Value;
-				Vector3 vector = mNode.transform.InverseTransformPoint(value.position);
-				vector.y = 0f;
-				vector = mNode.transform.TransformPoint(vector);
-				DriveTowardsPoint(vector, 7.5f, 0f, path.checkDistance);
+				AStar.Node node = path.currentPath.Last.Value;
+				Vector3 goal = mNode.transform.InverseTransformPoint(node.position);
+				goal.y = 0f;
+				goal = mNode.transform.TransformPoint(goal);
+				DriveTowardsPoint(goal, 7.5f, 0f, path.checkDistance);
 			}
 			else
 			{
@@ -3804,14 +3804,14 @@ public class Mech : MonoBehaviour
 						if (targetMech != null)
 						{
 							Quaternion rotation = torso.rotation;
-							float num = Main.SignedVectorAngle(-torso.parent.forward, (targetMech.torso.position - torso.parent.position).normalized, torso.parent.up);
-							Vector3 vector = torso.parent.InverseTransformPoint(targetMech.torso.position);
+							float yaw = Main.SignedVectorAngle(-torso.parent.forward, (targetMech.torso.position - torso.parent.position).normalized, torso.parent.up);
+							Vector3 flat = torso.parent.InverseTransformPoint(targetMech.torso.position);
 							Vector3 to = torso.parent.InverseTransformPoint(targetMech.torso.position);
-							vector.y = 0f;
-							float num2 = Main.SignedVectorAngle(vector, to, Vector3.right);
-							float num3 = 240f;
-							torsoTwist.x = Mathf.MoveTowards(torsoTwist.x, -num, Time.deltaTime * num3);
-							torsoTwist.y = Mathf.MoveTowards(torsoTwist.y, -num2, Time.deltaTime * num3);
+							flat.y = 0f;
+							float pitch = Main.SignedVectorAngle(flat, to, Vector3.right);
+							float twistSpeed = 240f;
+							torsoTwist.x = Mathf.MoveTowards(torsoTwist.x, -yaw, Time.deltaTime * twistSpeed);
+							torsoTwist.y = Mathf.MoveTowards(torsoTwist.y, -pitch, Time.deltaTime * twistSpeed);
 							torso.rotation = rotation;
 						}
 						break;
@@ -3825,8 +3825,8 @@ public class Mech : MonoBehaviour
 					case Task.TaskType.FullEngage:
 						if (task.mTarget != null)
 						{
-							float num4 = Vector3.Distance(task.mBody.position, torso.position);
-							if (num4 > 90f)
+							float distance = Vector3.Distance(task.mBody.position, torso.position);
+							if (distance > 90f)
 							{
 								EngageTowardsTaskMech();
 							}
@@ -3901,15 +3901,15 @@ public class Mech : MonoBehaviour
 	{
 		if (task.mTarget != null)
 		{
-			float num = Vector3.Distance(torso.position, task.mBody.position);
-			bool flag = false;
-			if (num <= 90f)
+			float distance = Vector3.Distance(torso.position, task.mBody.position);
+			bool blocked = false;
+			if (distance <= 90f)
 			{
 				RaycastHit raycastHit;
 				LayerMask layerMask = ~516;
-				flag = Physics.Raycast(torso.position, task.mBody.position - torso.position, out raycastHit, num, layerMask);
+				blocked = Physics.Raycast(torso.position, task.mBody.position - torso.position, out raycastHit, distance, layerMask);
 			}
-			if (flag || num > 90f)
+			if (blocked || distance > 90f)
 			{
 				GetPathToSubject(task.mTarget.mNode.gameObject);
 				FollowPath();
@@ -3917,10 +3917,10 @@ public class Mech : MonoBehaviour
 			else
 			{
 				path = null;
-				float t = Mathf.Clamp01(Main.Remap(num, 20f, 40f, 0f, 1f));
-				float num2 = 80f;
-				num2 = Mathf.Lerp(80f, 5f, t);
-				DriveTowardsPoint(task.mTarget.mNode.transform.position, num2, 20f, 20f);
+				float t = Mathf.Clamp01(Main.Remap(distance, 20f, 40f, 0f, 1f));
+				float faceAngle = 80f;
+				faceAngle = Mathf.Lerp(80f, 5f, t);
+				DriveTowardsPoint(task.mTarget.mNode.transform.position, faceAngle, 20f, 20f);
 			}
 		}
 	}
@@ -3928,16 +3928,16 @@ public class Mech : MonoBehaviour
 	public void DriveTowardsPoint(Vector3 point, float faceAngle, float approachMargin = 0f, float maxDist = 20f)
 	{
 		mNode.allMovementNeed = false;
-		float num = SteerTowardsPoint(point, faceAngle, false);
-		float num2 = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
-		float num3 = Mathf.Clamp(Main.Remap(Mathf.Abs(num), 0f, 24.5f, 1f, 0f), -1f, 1f);
-		num3 *= Mathf.Clamp01(Main.Remap(num2, approachMargin, maxDist, 0f, 1f));
+		float angle = SteerTowardsPoint(point, faceAngle, false);
+		float distance = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
+		float drive = Mathf.Clamp(Main.Remap(Mathf.Abs(angle), 0f, 24.5f, 1f, 0f), -1f, 1f);
+		drive *= Mathf.Clamp01(Main.Remap(distance, approachMargin, maxDist, 0f, 1f));
 		SteerTowardsPoint(point, faceAngle, true);
-		if (num3 >= 0.5f)
+		if (drive >= 0.5f)
 		{
 			mNode.speedTarget = mNode.topForwardSpeed;
 		}
-		if (num3 <= -0.5f && mNode.speedForward > mNode.speedBackward)
+		if (drive <= -0.5f && mNode.speedForward > mNode.speedBackward)
 		{
 			mNode.speedTarget = mNode.topBackwardSpeed;
 		}
@@ -3946,22 +3946,22 @@ public class Mech : MonoBehaviour
 	public void CircleAroundPoint(Vector3 point, float faceAngle, float approachMargin = 0f, float maxDist = 20f)
 	{
 		mNode.allMovementNeed = false;
-		float num = SteerTowardsPoint(point, faceAngle, false);
+		float angle = SteerTowardsPoint(point, faceAngle, false);
 		float away = 90f;
-		if (num > 0f)
+		if (angle > 0f)
 		{
 			away = -90f;
 		}
-		float num2 = SteerTowardsPoint(point, faceAngle, away, false);
-		float num3 = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
-		float num4 = Mathf.Clamp(Main.Remap(Mathf.Abs(num2), 0f, 24.5f, 1f, 0f), -1f, 1f);
-		num4 *= Mathf.Clamp01(Main.Remap(num3, approachMargin, maxDist, 0f, 1f));
+		float awayAngle = SteerTowardsPoint(point, faceAngle, away, false);
+		float distance = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
+		float drive = Mathf.Clamp(Main.Remap(Mathf.Abs(awayAngle), 0f, 24.5f, 1f, 0f), -1f, 1f);
+		drive *= Mathf.Clamp01(Main.Remap(distance, approachMargin, maxDist, 0f, 1f));
 		SteerTowardsPoint(point, faceAngle, away, true);
-		if (num4 >= 0.5f)
+		if (drive >= 0.5f)
 		{
 			mNode.speedTarget = mNode.topForwardSpeed;
 		}
-		if (num4 <= -0.5f)
+		if (drive <= -0.5f)
 		{
 			mNode.speedTarget = mNode.topBackwardSpeed;
 		}
@@ -4318,7 +4318,7 @@ public class Mech : MonoBehaviour
 
 	private void WeaponUpdate()
 	{
-		bool flag = false;
+		bool groupKeyHeld = false;
 		if (power)
 		{
 			switch (controlMode)
@@ -4352,27 +4352,27 @@ public class Mech : MonoBehaviour
 				if (InputNeedButton("CMD_WEPGRP_1"))
 				{
 					group |= Critical.Group.Group1;
-					flag = true;
+					groupKeyHeld = true;
 				}
 				if (InputNeedButton("CMD_WEPGRP_2"))
 				{
 					group |= Critical.Group.Group2;
-					flag = true;
+					groupKeyHeld = true;
 				}
 				if (InputNeedButton("CMD_WEPGRP_3"))
 				{
 					group |= Critical.Group.Group3;
-					flag = true;
+					groupKeyHeld = true;
 				}
 				if (InputNeedButton("CMD_WEPGRP_4"))
 				{
 					group |= Critical.Group.Group4;
-					flag = true;
+					groupKeyHeld = true;
 				}
 				if (InputNeedButton("CMD_WEPGRP_5"))
 				{
 					group |= Critical.Group.Group5;
-					flag = true;
+					groupKeyHeld = true;
 				}
 				fireNeed = group;
 				break;
@@ -4397,7 +4397,7 @@ public class Mech : MonoBehaviour
 			case FireMode.Linked:
 				if (currentWeapon != null && fireNeed != Critical.Group.None)
 				{
-					if (flag)
+					if (groupKeyHeld)
 					{
 						foreach (Weapon weapon2 in weapons.Values)
 						{
@@ -4433,23 +4433,23 @@ public class Mech : MonoBehaviour
 
 	public void TorsoTwistRecoil(Vector3 influencePoint, float strength, bool inverse = true, bool normalize = false)
 	{
-		Vector3 vector = torso.InverseTransformPoint(influencePoint);
+		Vector3 localPoint = torso.InverseTransformPoint(influencePoint);
 		if (inverse)
 		{
-			vector *= -1f;
+			localPoint *= -1f;
 		}
 		if (normalize)
 		{
-			vector = vector.normalized;
+			localPoint = localPoint.normalized;
 		}
-		torsoRecoil += vector * strength;
+		torsoRecoil += localPoint * strength;
 	}
 
 	private void NextWeapon(bool forceChange = true)
 	{
 		if (weapons.Count > 1)
 		{
-			bool flag = true;
+			bool canChange = true;
 			if (currentWeapon.soloBeam != null)
 			{
 				foreach (Weapon.BurstFireTask burstFireTask in currentWeapon.burstFireTasks)
@@ -4460,13 +4460,13 @@ public class Mech : MonoBehaviour
 					}
 					if (!forceChange)
 					{
-						flag = false;
+						canChange = false;
 					}
 				}
 			}
-			if (flag && weapons.Count > 1)
+			if (canChange && weapons.Count > 1)
 			{
-				Weapon weapon = currentWeapon;
+				Weapon startWeapon = currentWeapon;
 				for (;;)
 				{
 					foreach (KeyValuePair<int, Weapon> keyValuePair in weapons)
@@ -4495,7 +4495,7 @@ public class Mech : MonoBehaviour
 					{
 						break;
 					}
-					if (currentWeapon == weapon)
+					if (currentWeapon == startWeapon)
 					{
 						return;
 					}
@@ -4511,52 +4511,52 @@ public class Mech : MonoBehaviour
 			GUILayout.MaxWidth(160f),
 			GUILayout.MinWidth(160f)
 		});
-		int num = Critical.DefaultCriticalSpace(part);
+		int freeSlots = Critical.DefaultCriticalSpace(part);
 		foreach (Critical critical in criticals)
 		{
 			if ((critical.mechPart & part) != 0)
 			{
-				int num2 = critical.blueprint.CriticalsNeeded(part, variant);
+				int slots = critical.blueprint.CriticalsNeeded(part, variant);
 				if (critical.engineStoredHeatsink)
 				{
-					num2 = 0;
+					slots = 0;
 				}
-				if (num2 >= 1)
+				if (slots >= 1)
 				{
 					GUILayout.BeginVertical(GUI.skin.box, new GUILayoutOption[0]);
 					GUILayout.Label(critical.blueprint.name, new GUILayoutOption[0]);
 					if (critical.blueprint.specificType == CriticalBlueprint.SpecificType.Engine && part == Critical.MechPart.TorsoC)
 					{
 						GUILayout.Label("Rate: " + variant.engine.engineRate, new GUILayoutOption[0]);
-						int num3 = 0;
+						int storedSinks = 0;
 						foreach (Critical critical2 in criticals)
 						{
 							if (critical2 != critical && critical2.engineStoredHeatsink)
 							{
-								num3++;
+								storedSinks++;
 							}
 						}
-						if (num3 != 0)
+						if (storedSinks != 0)
 						{
 							GUILayout.Label(string.Concat(new object[]
 							{
-								num3,
+								storedSinks,
 								"/",
 								Critical.EngineHeatsinksMax(variant.engine.engineRate, variant.engine.blueprint.engineHeatsinkCount),
 								" heatsinks"
 							}), new GUILayoutOption[0]);
 						}
 					}
-					if (num2 > 1)
+					if (slots > 1)
 					{
-						GUILayout.Space((float)(24 * (num2 - 1)));
+						GUILayout.Space((float)(24 * (slots - 1)));
 					}
 					GUILayout.EndVertical();
 				}
-				num -= num2;
+				freeSlots -= slots;
 			}
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < freeSlots; i++)
 		{
 			GUILayout.Label("--", GUI.skin.box, new GUILayoutOption[0]);
 		}
@@ -4890,15 +4890,15 @@ public class Mech : MonoBehaviour
 				}
 				else if (myAnimator.speedMult <= 0.6666667f)
 				{
-					float num = Mathf.Clamp01(Main.Remap(myAnimator.speedMult, 0.33333334f, 0.6666667f, 0f, 1f));
-					myAnimator.StraightBlend(animComp[anim_Walk.name], animComp[anim_Trot.name], num, myAnimator.normalizedTime);
-					footL_stepDown = Mathf.Lerp(footStepCurve_walk_L.Evaluate(myAnimator.normalizedTime), footStepCurve_trot_L.Evaluate(myAnimator.normalizedTime), num);
-					footR_stepDown = Mathf.Lerp(footStepCurve_walk_R.Evaluate(myAnimator.normalizedTime), footStepCurve_trot_R.Evaluate(myAnimator.normalizedTime), num);
+					float trotBlend = Mathf.Clamp01(Main.Remap(myAnimator.speedMult, 0.33333334f, 0.6666667f, 0f, 1f));
+					myAnimator.StraightBlend(animComp[anim_Walk.name], animComp[anim_Trot.name], trotBlend, myAnimator.normalizedTime);
+					footL_stepDown = Mathf.Lerp(footStepCurve_walk_L.Evaluate(myAnimator.normalizedTime), footStepCurve_trot_L.Evaluate(myAnimator.normalizedTime), trotBlend);
+					footR_stepDown = Mathf.Lerp(footStepCurve_walk_R.Evaluate(myAnimator.normalizedTime), footStepCurve_trot_R.Evaluate(myAnimator.normalizedTime), trotBlend);
 				}
 				else if (myAnimator.speedMult <= 1f)
 				{
-					float num2 = Mathf.Clamp01(Main.Remap(myAnimator.speedMult, 0.6666667f, 1f, 0f, 1f));
-					myAnimator.StraightBlend(animComp[anim_Trot.name], animComp[anim_Run.name], num2, myAnimator.normalizedTime);
+					float runBlend = Mathf.Clamp01(Main.Remap(myAnimator.speedMult, 0.6666667f, 1f, 0f, 1f));
+					myAnimator.StraightBlend(animComp[anim_Trot.name], animComp[anim_Run.name], runBlend, myAnimator.normalizedTime);
 					footL_stepDown = footStepCurve_trot_L.Evaluate(myAnimator.normalizedTime);
 					footR_stepDown = footStepCurve_trot_R.Evaluate(myAnimator.normalizedTime);
 				}
@@ -4930,40 +4930,40 @@ public class Mech : MonoBehaviour
 		case CustomAnimator.State.FallenForward:
 		case CustomAnimator.State.FallenBackward:
 		{
-			AnimationState stateForward = null;
+			AnimationState fallState = null;
 			if (myAnimator.state == CustomAnimator.State.FallenBackward)
 			{
-				stateForward = animComp[this.anim_fallb.name];
+				fallState = animComp[this.anim_fallb.name];
 			}
 			else
 			{
-				stateForward = animComp[this.anim_fallf.name];
+				fallState = animComp[this.anim_fallf.name];
 			}
-			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * stateForward.length);
-			myAnimator.Simple(stateForward, myAnimator.customTimer);
+			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * fallState.length);
+			myAnimator.Simple(fallState, myAnimator.customTimer);
 			break;
 		}
 		case CustomAnimator.State.GetUpForward:
 		case CustomAnimator.State.GetUpBackward:
 		{
-			AnimationState animationState = null;
+			AnimationState getUpState = null;
 			if (myAnimator.state == CustomAnimator.State.GetUpBackward)
 			{
-				animationState = animComp[this.anim_getupb.name];
+				getUpState = animComp[this.anim_getupb.name];
 			}
 			else
 			{
-				animationState = animComp[this.anim_getupf.name];
+				getUpState = animComp[this.anim_getupf.name];
 			}
-			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * animationState.length / 4f);
-			myAnimator.Simple(animationState, myAnimator.customTimer);
+			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * getUpState.length / 4f);
+			myAnimator.Simple(getUpState, myAnimator.customTimer);
 			if (myAnimator.customTimer == 1f)
 			{
 				if (myAnimator.state == CustomAnimator.State.GetUpForward)
 				{
 					mNode.transform.Translate(-getupForwardOffset, Space.Self);
 				}
-				myAnimator.lastStateBeforeFullStop = animationState;
+				myAnimator.lastStateBeforeFullStop = getUpState;
 				myAnimator.state = CustomAnimator.State.Motion;
 				AnimUpdate();
 			}
@@ -4971,9 +4971,9 @@ public class Mech : MonoBehaviour
 		}
 		case CustomAnimator.State.Collapsed:
 		{
-			AnimationState animationState2 = animComp[this.anim_collapse.name];
-			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * animationState2.length / 4f);
-			myAnimator.Simple(animationState2, myAnimator.customTimer);
+			AnimationState collapseState = animComp[this.anim_collapse.name];
+			myAnimator.customTimer = Mathf.MoveTowards(myAnimator.customTimer, 1f, Time.deltaTime * collapseState.length / 4f);
+			myAnimator.Simple(collapseState, myAnimator.customTimer);
 			break;
 		}
 		}
@@ -5057,32 +5057,32 @@ public class Mech : MonoBehaviour
 
 	public static void IK_Matrix(float ikMaxDist, Transform ikGoal, Transform upperLimb, Transform lowerLimb, Transform endOfChain, bool chicken = true)
 	{
-		Vector3 position = ikGoal.position;
-		float num = Vector3.Distance(upperLimb.position, position);
-		float num2 = num / (ikMaxDist * 1.25f);
-		num2 = Mathf.Clamp01(num2);
-		num2 -= 0.75f;
-		num2 = Mathf.Clamp01(num2);
-		num2 /= 0.25f;
-		num2 = Mech.CosWave(180f * num2);
-		lowerLimb.Translate(0f, 0.05f * num2, 0f, Space.Self);
+		Vector3 goal = ikGoal.position;
+		float goalDist = Vector3.Distance(upperLimb.position, goal);
+		float stretch = goalDist / (ikMaxDist * 1.25f);
+		stretch = Mathf.Clamp01(stretch);
+		stretch -= 0.75f;
+		stretch = Mathf.Clamp01(stretch);
+		stretch /= 0.25f;
+		stretch = Mech.CosWave(180f * stretch);
+		lowerLimb.Translate(0f, 0.05f * stretch, 0f, Space.Self);
 		float a = Vector3.Distance(upperLimb.position, lowerLimb.position);
 		float b = Vector3.Distance(lowerLimb.position, endOfChain.position);
-		float num3 = 1f;
+		float bendSign = 1f;
 		if (!chicken)
 		{
-			num3 = -1f;
+			bendSign = -1f;
 		}
-		if (num <= a + b)
+		if (goalDist <= a + b)
 		{
-			float num4 = (a * a + b * b - num * num) / (2f * a * b);
-			if (!float.IsNaN(num4))
+			float kneeAngle = (a * a + b * b - goalDist * goalDist) / (2f * a * b);
+			if (!float.IsNaN(kneeAngle))
 			{
-				num4 = Mathf.Acos(num4);
-				num4 *= 57.29578f;
-				if (!float.IsNaN(num4))
+				kneeAngle = Mathf.Acos(kneeAngle);
+				kneeAngle *= 57.29578f;
+				if (!float.IsNaN(kneeAngle))
 				{
-					lowerLimb.localEulerAngles = new Vector3(num3 * (180f - num4), 0f, 0f);
+					lowerLimb.localEulerAngles = new Vector3(bendSign * (180f - kneeAngle), 0f, 0f);
 				}
 			}
 		}
