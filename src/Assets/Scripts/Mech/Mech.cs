@@ -620,7 +620,7 @@ public class Mech : MonoBehaviour
 		LinkedList<byte[]> linkedList = new LinkedList<byte[]>();
 		int bundledBytes = 0;
 		stateBundleList.Clear();
-		stateBundleList.AddLast(BitConverter.GetBytes(10));
+		stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.VariantHeader));
 		stateBundleList.AddLast(BitConverter.GetBytes((int)variant.chassis));
 		byte[] entry = Mech.JoinArray(stateBundleList);
 		linkedList.AddLast(entry);
@@ -747,7 +747,7 @@ public class Mech : MonoBehaviour
 				LinkedList<byte[]> linkedList = new LinkedList<byte[]>();
 				int bundledBytes = 0;
 				stateBundleList.Clear();
-				stateBundleList.AddLast(BitConverter.GetBytes(11));
+				stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.Critical));
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.blueprint.id));
 				stateBundleList.AddLast(BitConverter.GetBytes((int)critical.mechPart));
 				stateBundleList.AddLast(BitConverter.GetBytes(critical.customInt1));
@@ -803,7 +803,7 @@ public class Mech : MonoBehaviour
 				if (nodeDirection != netVars.oldNodeDirection)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(2));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.Rotation));
 					stateBundleList.AddLast(BitConverter.GetBytes(nodeDirection));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -820,7 +820,7 @@ public class Mech : MonoBehaviour
 				if (torsoTwist.x != netVars.oldTorsoX || torsoTwist.y != netVars.oldTorsoY)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(9));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.TorsoTwist));
 					stateBundleList.AddLast(BitConverter.GetBytes(torsoTwist.x));
 					stateBundleList.AddLast(BitConverter.GetBytes(torsoTwist.y));
 					byte[] entry = Mech.JoinArray(stateBundleList);
@@ -839,7 +839,7 @@ public class Mech : MonoBehaviour
 				if (mNode.airborne && netVars.oldYSpeed != mNode.speedVertical)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(4));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.VerticalSpeed));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.speedVertical));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -856,7 +856,7 @@ public class Mech : MonoBehaviour
 				if (netVars.oldHeat != heat || forceUpdate)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(8));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.Heat));
 					stateBundleList.AddLast(BitConverter.GetBytes(heat));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -873,7 +873,7 @@ public class Mech : MonoBehaviour
 				if (mNode.transform.position.x != netVars.oldPosX || forceUpdate)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(5));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.PositionX));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.x));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -883,7 +883,7 @@ public class Mech : MonoBehaviour
 				if (mNode.transform.position.y != netVars.oldPosY || forceUpdate)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(6));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.PositionY));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.y));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -893,7 +893,7 @@ public class Mech : MonoBehaviour
 				if (mNode.transform.position.z != netVars.oldPosZ || forceUpdate)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(7));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.PositionZ));
 					stateBundleList.AddLast(BitConverter.GetBytes(mNode.transform.position.z));
 					byte[] entry = Mech.JoinArray(stateBundleList);
 					linkedList.AddLast(entry);
@@ -910,7 +910,7 @@ public class Mech : MonoBehaviour
 				if (netVars.oldAimPoint != aimPoint.position)
 				{
 					stateBundleList.Clear();
-					stateBundleList.AddLast(BitConverter.GetBytes(3));
+					stateBundleList.AddLast(BitConverter.GetBytes((int)NetWrapper.CompactDataType.AimPoint));
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.x));
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.y));
 					stateBundleList.AddLast(BitConverter.GetBytes(aimPoint.position.z));
@@ -1996,7 +1996,7 @@ public class Mech : MonoBehaviour
 		get
 		{
 			Chassis result = Chassis.Bushwacker;
-			result = (Chassis)UnityEngine.Random.Range(0, 19);
+			result = (Chassis)UnityEngine.Random.Range(0, (int)Chassis.Last);
 			if (result == Chassis.Elemental)
 			{
 				result = Chassis.Shadowcat;
@@ -2420,7 +2420,6 @@ public class Mech : MonoBehaviour
 
 	public static GameObject MechModel(string chassisCodename)
 	{
-		GameObject result;
 		string key = "mech_" + chassisCodename;
 		JSONNode jsonnode = JsonZmesh.FromID(key);
 		if (jsonnode == null)
@@ -2428,8 +2427,7 @@ public class Mech : MonoBehaviour
 			jsonnode = JSONNode.Parse(Mech.LoadData_MechnameAndPrefix(Main.reader.rawMechModelData, key));
 			JsonZmesh.Register(jsonnode, key);
 		}
-		result = Main.LoadIndObject3D(jsonnode, Main.reader.mechMaterials);
-		return result;
+		return Main.LoadIndObject3D(jsonnode, Main.reader.mechMaterials);
 	}
 
 	private void Start()
@@ -2727,8 +2725,7 @@ public class Mech : MonoBehaviour
 		bool masc = mascEngaged;
 		if (mascEngaged)
 		{
-			float num2 = Mech.WalkSpeed(variant.engine.engineRate, tonnage);
-			topSpeed = num2 * 2f;
+			topSpeed = Mech.WalkSpeed(variant.engine.engineRate, tonnage) * 2f;
 		}
 		else
 		{
@@ -3918,8 +3915,7 @@ public class Mech : MonoBehaviour
 			{
 				path = null;
 				float t = Mathf.Clamp01(Main.Remap(distance, 20f, 40f, 0f, 1f));
-				float faceAngle = 80f;
-				faceAngle = Mathf.Lerp(80f, 5f, t);
+				float faceAngle = Mathf.Lerp(80f, 5f, t);
 				DriveTowardsPoint(task.mTarget.mNode.transform.position, faceAngle, 20f, 20f);
 			}
 		}
@@ -5079,7 +5075,7 @@ public class Mech : MonoBehaviour
 			if (!float.IsNaN(kneeAngle))
 			{
 				kneeAngle = Mathf.Acos(kneeAngle);
-				kneeAngle *= 57.29578f;
+				kneeAngle *= Mathf.Rad2Deg;
 				if (!float.IsNaN(kneeAngle))
 				{
 					lowerLimb.localEulerAngles = new Vector3(bendSign * (180f - kneeAngle), 0f, 0f);
@@ -5094,7 +5090,7 @@ public class Mech : MonoBehaviour
 
 	public static float CosWave(float value)
 	{
-		return (Mathf.Cos((180f - value) * 0.017453292f) + 1f) / 2f;
+		return (Mathf.Cos((180f - value) * Mathf.Deg2Rad) + 1f) / 2f;
 	}
 
 	public static float TemporaryMaxSpeedValues(Chassis chassis)
