@@ -3001,13 +3001,13 @@ public class Mech : MonoBehaviour
 					Respawn();
 					return;
 				}
-				int num = Mathf.CeilToInt(respawnTimer);
-				string text = " second";
-				if (num > 1)
+				int seconds = Mathf.CeilToInt(respawnTimer);
+				string unit = " second";
+				if (seconds > 1)
 				{
-					text += "s";
+					unit += "s";
 				}
-				HDock.AddEntry(Mathf.CeilToInt(respawnTimer) + text + " to respawn", 0f);
+				HDock.AddEntry(Mathf.CeilToInt(respawnTimer) + unit + " to respawn", 0f);
 			}
 			target = null;
 		}
@@ -3015,7 +3015,7 @@ public class Mech : MonoBehaviour
 		engineSound.volume = mNode.absoluteSpeedNormalized;
 		_heatsinkPower = 0f;
 		_heatsinkNumber = 0;
-		int num2 = 0;
+		int jumpJets = 0;
 		foreach (Critical critical in criticals)
 		{
 			if (critical.functional)
@@ -3027,7 +3027,7 @@ public class Mech : MonoBehaviour
 					_heatsinkNumber++;
 					break;
 				case CriticalBlueprint.SpecificType.JumpJet:
-					num2++;
+					jumpJets++;
 					break;
 				}
 			}
@@ -3036,11 +3036,11 @@ public class Mech : MonoBehaviour
 		{
 			if (mNode.absoluteSpeed != 0f)
 			{
-				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)num2, Time.deltaTime * 0.5f);
+				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)jumpJets, Time.deltaTime * 0.5f);
 			}
 			else
 			{
-				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)num2, Time.deltaTime * 4f);
+				jumpjetFuel = Mathf.MoveTowards(jumpjetFuel, (float)jumpJets, Time.deltaTime * 4f);
 			}
 		}
 		if (forcedShutdown && !shutdownOverride)
@@ -3059,14 +3059,14 @@ public class Mech : MonoBehaviour
 			{
 				if (path == null)
 				{
-					bool flag = false;
-					float num3 = 0f;
+					bool throttleHeld = false;
+					float forwardTarget = 0f;
 					if (InputNeedButton("CMD_THROTTLE_UP") && state == State.Motion && power)
 					{
 						mNode.speedTarget = 0f;
-						num3 = mNode.topForwardSpeed;
+						forwardTarget = mNode.topForwardSpeed;
 						mNode.constantThrottle = false;
-						flag = true;
+						throttleHeld = true;
 						net_fwdNeed = true;
 					}
 					else
@@ -3077,13 +3077,13 @@ public class Mech : MonoBehaviour
 							mNode.speedTarget = 0f;
 						}
 					}
-					float num4 = 0f;
+					float backwardTarget = 0f;
 					if (InputNeedButton("CMD_THROTTLE_DN") && state == State.Motion && power)
 					{
 						mNode.speedTarget = 0f;
-						num4 = mNode.topBackwardSpeed;
+						backwardTarget = mNode.topBackwardSpeed;
 						mNode.constantThrottle = false;
-						flag = true;
+						throttleHeld = true;
 						net_bwdNeed = true;
 					}
 					else
@@ -3094,84 +3094,84 @@ public class Mech : MonoBehaviour
 							mNode.speedTarget = 0f;
 						}
 					}
-					if (!flag)
+					if (!throttleHeld)
 					{
 						if (state == State.Motion && power)
 						{
-							float num5 = mNode.topForwardSpeed / 10f;
-							bool flag2 = false;
+							float throttleStep = mNode.topForwardSpeed / 10f;
+							bool throttleSet = false;
 							if (InputNeedButtonDown("CMD_THROTTLE1"))
 							{
-								num3 = 0f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = 0f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE2"))
 							{
-								num3 = num5;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE3"))
 							{
-								num3 = num5 * 2f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 2f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE4"))
 							{
-								num3 = num5 * 3f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 3f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE5"))
 							{
-								num3 = num5 * 4f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 4f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE6"))
 							{
-								num3 = num5 * 5f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 5f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE7"))
 							{
-								num3 = num5 * 6f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 6f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE8"))
 							{
-								num3 = num5 * 7f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 7f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE9"))
 							{
-								num3 = num5 * 8f;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = throttleStep * 8f;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE0"))
 							{
-								num3 = mNode.topForwardSpeed;
-								num4 = 0f;
-								flag2 = true;
+								forwardTarget = mNode.topForwardSpeed;
+								backwardTarget = 0f;
+								throttleSet = true;
 							}
 							else if (InputNeedButtonDown("CMD_THROTTLE_REV"))
 							{
-								float num6 = Mathf.Clamp(mNode.speedTarget, 0f, float.PositiveInfinity) / mNode.topForwardSpeed;
-								float num7 = Mathf.Abs(Mathf.Clamp(mNode.speedTarget, float.NegativeInfinity, 0f)) / Mathf.Abs(mNode.topBackwardSpeed);
-								num3 = num7 * mNode.topForwardSpeed;
-								num4 = num6 * mNode.topBackwardSpeed;
-								flag2 = true;
+								float forwardRatio = Mathf.Clamp(mNode.speedTarget, 0f, float.PositiveInfinity) / mNode.topForwardSpeed;
+								float backwardRatio = Mathf.Abs(Mathf.Clamp(mNode.speedTarget, float.NegativeInfinity, 0f)) / Mathf.Abs(mNode.topBackwardSpeed);
+								forwardTarget = backwardRatio * mNode.topForwardSpeed;
+								backwardTarget = forwardRatio * mNode.topBackwardSpeed;
+								throttleSet = true;
 							}
-							if (flag2)
+							if (throttleSet)
 							{
 								mNode.constantThrottle = true;
-								mNode.speedTarget = num3 + num4;
+								mNode.speedTarget = forwardTarget + backwardTarget;
 								if (networkedLocalPlayer)
 								{
 									NetBenchPacket data2 = Network_FloatPacket(NetWrapper.DataType.ConstantThrottleSpeed, mNode.speedTarget, -2);
@@ -3181,13 +3181,13 @@ public class Mech : MonoBehaviour
 						}
 						else
 						{
-							num3 = 0f;
-							num4 = 0f;
+							forwardTarget = 0f;
+							backwardTarget = 0f;
 						}
 					}
 					else
 					{
-						mNode.speedTarget = num3 + num4;
+						mNode.speedTarget = forwardTarget + backwardTarget;
 					}
 					mNode.leftNeed = (InputNeedButton("CMD_TURN_LEFT") && state == State.Motion && power);
 					mNode.rightNeed = (InputNeedButton("CMD_TURN_RIGHT") && state == State.Motion && power);
@@ -3216,35 +3216,35 @@ public class Mech : MonoBehaviour
 		}
 		if (power)
 		{
-			bool flag3 = _mascEngaged;
+			bool wasMasc = _mascEngaged;
 			if (InputNeedButtonDown("MASC") && variant.masc != null)
 			{
 				mascEngaged = !mascEngaged;
 			}
-			if (networkedLocalPlayer && mascEngaged != flag3)
+			if (networkedLocalPlayer && mascEngaged != wasMasc)
 			{
-				NetBenchPacket data3 = null;
+				NetBenchPacket mascPacket = null;
 				if (mascEngaged)
 				{
-					data3 = Network_TriggerPacket(NetWrapper.DataType.MASCon, -2);
+					mascPacket = Network_TriggerPacket(NetWrapper.DataType.MASCon, -2);
 				}
 				else
 				{
-					data3 = Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2);
+					mascPacket = Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2);
 				}
-				netBench.SendReliableFile(data3, 1);
+				netBench.SendReliableFile(mascPacket, 1);
 			}
-			bool flag4 = false;
-			bool flag5;
+			bool jumping = false;
+			bool jumpNeed;
 			if (controlMode == ControlMode.Player || networkedLocalPlayer)
 			{
-				flag5 = InputNeedButton("Jump");
+				jumpNeed = InputNeedButton("Jump");
 			}
 			else
 			{
-				flag5 = net_jumpNeed;
+				jumpNeed = net_jumpNeed;
 			}
-			if (flag5)
+			if (jumpNeed)
 			{
 				if (state == State.Motion)
 				{
@@ -3259,11 +3259,11 @@ public class Mech : MonoBehaviour
 						}
 					}
 				}
-				flag4 = true;
+				jumping = true;
 			}
 			if (networkedLocalPlayer)
 			{
-				net_jumping = flag4;
+				net_jumping = jumping;
 			}
 			if (InputNeedButtonDown("GetUp") && state == State.Fallen && myAnimator.customTimer >= 1f)
 			{
@@ -3315,16 +3315,16 @@ public class Mech : MonoBehaviour
 							weaponGroup = Critical.Group.Group1;
 							break;
 						}
-						bool flag6 = false;
+						bool groupHasWeapon = false;
 						foreach (Weapon weapon in weapons.Values)
 						{
 							if ((weapon.crit.group & weaponGroup) != 0)
 							{
-								flag6 = true;
+								groupHasWeapon = true;
 								break;
 							}
 						}
-						if (flag6)
+						if (groupHasWeapon)
 						{
 							break;
 						}
@@ -3352,34 +3352,34 @@ public class Mech : MonoBehaviour
 				}
 				torsoTwistLockToggleTimer = 0f;
 			}
-			float num8 = 1f;
+			float zoomFactor = 1f;
 			if (retZoom)
 			{
-				num8 = 0.5f;
+				zoomFactor = 0.5f;
 			}
-			float num9 = Main.torsoTwistMouseSens * num8;
-			torsoTwist.x += Input.GetAxis("Twist") * 11.25f * num9;
+			float twistSens = Main.torsoTwistMouseSens * zoomFactor;
+			torsoTwist.x += Input.GetAxis("Twist") * 11.25f * twistSens;
 			if (!Main.invertY)
 			{
-				torsoTwist.y += Input.GetAxis("Pitch") * 11.25f * num9;
+				torsoTwist.y += Input.GetAxis("Pitch") * 11.25f * twistSens;
 			}
 			else
 			{
-				torsoTwist.y -= Input.GetAxis("Pitch") * 11.25f * num9;
+				torsoTwist.y -= Input.GetAxis("Pitch") * 11.25f * twistSens;
 			}
 			if (torsoTwistLock)
 			{
 				MouseWrapper.SetMouse(Camera.main.pixelWidth / 2, Camera.main.pixelHeight / 2);
 				if (controlMode == ControlMode.Player)
 				{
-					torsoTwist.x += Input.GetAxis("Mouse X") * num9;
+					torsoTwist.x += Input.GetAxis("Mouse X") * twistSens;
 					if (!Main.invertY)
 					{
-						torsoTwist.y += Input.GetAxis("Mouse Y") * num9;
+						torsoTwist.y += Input.GetAxis("Mouse Y") * twistSens;
 					}
 					else
 					{
-						torsoTwist.y -= Input.GetAxis("Mouse Y") * num9;
+						torsoTwist.y -= Input.GetAxis("Mouse Y") * twistSens;
 					}
 				}
 				torsoTwist.z = 20f;
@@ -3437,11 +3437,10 @@ public class Mech : MonoBehaviour
 		}
 		torsoRecoil = Vector3.MoveTowards(torsoRecoil, Vector3.zero, Time.deltaTime * d);
 		torsoNudge = Vector3.Lerp(torsoNudge, Vector3.zero, Time.deltaTime);
-		RaycastHit raycastHit;
-		bool flag7 = Physics.Raycast(mNode.transform.position + Vector3.up * hipStandPosition.magnitude, Vector3.down, out raycastHit, hipStandPosition.magnitude * 0.9f, Main.layer_noWalknoDamage);
-		if (flag7)
+		RaycastHit groundHit;
+		if (Physics.Raycast(mNode.transform.position + Vector3.up * hipStandPosition.magnitude, Vector3.down, out groundHit, hipStandPosition.magnitude * 0.9f, Main.layer_noWalknoDamage))
 		{
-			mNode.transform.position = raycastHit.point;
+			mNode.transform.position = groundHit.point;
 		}
 		if (controlMode == ControlMode.Player && power)
 		{
@@ -3457,56 +3456,56 @@ public class Mech : MonoBehaviour
 				aimPoint.position = main.ScreenToWorldPoint(pos);
 				int layer = torsoCollider.gameObject.layer;
 				torsoCollider.gameObject.layer = 2;
-				bool flag8 = false;
-				Vector3 position = main.transform.position;
-				RaycastHit raycastHit2;
+				bool aimHitFound = false;
+				Vector3 rayStart = main.transform.position;
+				RaycastHit aimHit;
 				while (true)
 				{
-					flag8 = Physics.Linecast(position, aimPoint.position, out raycastHit2, Main.layer_WeaponCollidees);
-					if (!flag8)
+					aimHitFound = Physics.Linecast(rayStart, aimPoint.position, out aimHit, Main.layer_WeaponCollidees);
+					if (!aimHitFound)
 					{
 						break;
 					}
-					bool flag9 = true;
-					if (raycastHit2.collider.gameObject != null && raycastHit2.collider.gameObject.layer == 10)
+					bool hitOther = true;
+					if (aimHit.collider.gameObject != null && aimHit.collider.gameObject.layer == 10)
 					{
-						UnitColliderPart component = raycastHit2.collider.gameObject.GetComponent<UnitColliderPart>();
-						if (component != null && component.mechOwner == this)
+						UnitColliderPart part = aimHit.collider.gameObject.GetComponent<UnitColliderPart>();
+						if (part != null && part.mechOwner == this)
 						{
-							position = raycastHit2.point + (aimPoint.position - position).normalized * 0.125f;
-							flag8 = false;
-							flag9 = false;
+							rayStart = aimHit.point + (aimPoint.position - rayStart).normalized * 0.125f;
+							aimHitFound = false;
+							hitOther = false;
 						}
 					}
-					if (flag9)
+					if (hitOther)
 					{
 						break;
 					}
 				}
-				if (flag8)
+				if (aimHitFound)
 				{
-					aimPoint.position = raycastHit2.point;
-					aimedObject = raycastHit2.collider.gameObject;
+					aimPoint.position = aimHit.point;
+					aimedObject = aimHit.collider.gameObject;
 					if (InputNeedButtonDown("CMD_TARGET_CURSOR"))
 					{
-						object obj = null;
+						object newTarget = null;
 						if (aimedObject.layer == 10)
 						{
-							UnitColliderPart component2 = aimedObject.GetComponent<UnitColliderPart>();
-							if (component2 != null)
+							UnitColliderPart part = aimedObject.GetComponent<UnitColliderPart>();
+							if (part != null)
 							{
-								obj = component2.mechOwner;
+								newTarget = part.mechOwner;
 							}
 						}
-						if (obj == null && aimedZAnimRef != null && aimedZAnimRef.parentAnimDef != null && aimedZAnimRef.parentAnimDef.health > 0f)
+						if (newTarget == null && aimedZAnimRef != null && aimedZAnimRef.parentAnimDef != null && aimedZAnimRef.parentAnimDef.health > 0f)
 						{
 							AnimDef.AnimActivation activation = aimedZAnimRef.parentAnimDef.activation;
 							if (activation == AnimDef.AnimActivation.WeaponHit || activation == AnimDef.AnimActivation.WeaponOrCollideHit || activation == AnimDef.AnimActivation.CollideHit)
 							{
-								obj = aimedZAnimRef;
+								newTarget = aimedZAnimRef;
 							}
 						}
-						target = obj;
+						target = newTarget;
 					}
 				}
 				else if (InputNeedButtonDown("CMD_TARGET_CURSOR"))
