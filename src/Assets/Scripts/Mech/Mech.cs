@@ -4097,8 +4097,8 @@ public class Mech : MonoBehaviour
 			torso.localRotation = Quaternion.Slerp(torso.localRotation, torso.localRotation * Quaternion.Inverse(torso.parent.localRotation), 0.5f);
 			torso.localRotation = Quaternion.SlerpUnclamped(torso.localRotation, torso.localRotation * torso.localRotation, -1f);
 			torso.rotation = Quaternion.Slerp(torso.rotation, mNode.transform.rotation * Quaternion.Euler(0f, 180f, 0f), (1f - mNode.absoluteSpeedNormalized) * (1f - myAnimator.fallenBlend) * 0.5f);
-			Vector3 vector = Vector3.ProjectOnPlane(torso.forward, mNode.transform.up);
-			torso.LookAt(torso.position + vector, mNode.transform.up);
+			Vector3 flatForward = Vector3.ProjectOnPlane(torso.forward, mNode.transform.up);
+			torso.LookAt(torso.position + flatForward, mNode.transform.up);
 			torso.rotation = Quaternion.Slerp(rotation, torso.rotation, 0.5f);
 			torso.rotation = Quaternion.Slerp(torso.rotation, rotation, myAnimator.fallenBlend);
 		}
@@ -4123,9 +4123,9 @@ public class Mech : MonoBehaviour
 		Transform tr2 = transformOperator2.tr;
 		TransformOperator transformOperator3 = TransformOperator.Get();
 		Transform tr3 = transformOperator3.tr;
-		Vector3 vector2 = Vector3.RotateTowards(Vector3.up, mNode.slopeNormal, 0.5235988f, float.PositiveInfinity);
-		Vector3 vector3 = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, mNode.transform.up);
-		Vector3 vector4 = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, mNode.transform.up);
+		Vector3 slopeUp = Vector3.RotateTowards(Vector3.up, mNode.slopeNormal, 0.5235988f, float.PositiveInfinity);
+		Vector3 lFootFlat = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, mNode.transform.up);
+		Vector3 rFootFlat = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, mNode.transform.up);
 		tr.SetParent(mNode.transform);
 		tr.localPosition = Vector3.zero;
 		tr.localRotation = Quaternion.identity;
@@ -4135,28 +4135,28 @@ public class Mech : MonoBehaviour
 		tr3.transform.rotation = rFoot.transform.rotation;
 		tr2.SetParent(tr);
 		tr3.SetParent(tr);
-		tr.LookAt(mNode.transform.position + vector2, mNode.transform.forward);
+		tr.LookAt(mNode.transform.position + slopeUp, mNode.transform.forward);
 		tr.Rotate(90f, 0f, 0f, Space.Self);
 		tr.Rotate(0f, 180f, 0f, Space.Self);
 		lFoot.transform.position = tr2.transform.position;
 		lFoot.transform.rotation = tr2.transform.rotation;
 		rFoot.transform.position = tr3.transform.position;
 		rFoot.transform.rotation = tr3.transform.rotation;
-		Vector3 vector5 = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, vector2);
-		Vector3 vector6 = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, vector2);
-		Vector3 position = lFoot.transform.position;
-		Vector3 position2 = rFoot.transform.position;
-		if (vector5.y < vector3.y)
+		Vector3 lFootOnSlope = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, slopeUp);
+		Vector3 rFootOnSlope = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, slopeUp);
+		Vector3 lFootPos = lFoot.transform.position;
+		Vector3 rFootPos = rFoot.transform.position;
+		if (lFootOnSlope.y < lFootFlat.y)
 		{
-			legSlouch = Vector3.MoveTowards(legSlouch, vector5 - vector3, Time.deltaTime * 2f);
+			legSlouch = Vector3.MoveTowards(legSlouch, lFootOnSlope - lFootFlat, Time.deltaTime * 2f);
 		}
 		else
 		{
-			legSlouch = Vector3.MoveTowards(legSlouch, vector6 - vector4, Time.deltaTime * 2f);
+			legSlouch = Vector3.MoveTowards(legSlouch, rFootOnSlope - rFootFlat, Time.deltaTime * 2f);
 		}
 		torso.parent.Translate(legSlouch + torsoNudge, Space.World);
-		lFoot.transform.position = position;
-		rFoot.transform.position = position2;
+		lFoot.transform.position = lFootPos;
+		rFoot.transform.position = rFootPos;
 		tr3.SetParent(null);
 		tr2.SetParent(null);
 		tr.SetParent(null);
@@ -4164,13 +4164,13 @@ public class Mech : MonoBehaviour
 		lThigh.localRotation = Quaternion.identity;
 		rCalf.localRotation = Quaternion.identity;
 		lCalf.localRotation = Quaternion.identity;
-		Vector3 vector7 = mNode.transform.right;
+		Vector3 legPlane = mNode.transform.right;
 		if (!mechDfn.chicken)
 		{
-			vector7 = -vector7;
+			legPlane = -legPlane;
 		}
-		Mech.WholeLegIK(rThigh, rCalf, rFootLeaf, rFoot, vector7, mechDfn.chicken);
-		Mech.WholeLegIK(lThigh, lCalf, lFootLeaf, lFoot, vector7, mechDfn.chicken);
+		Mech.WholeLegIK(rThigh, rCalf, rFootLeaf, rFoot, legPlane, mechDfn.chicken);
+		Mech.WholeLegIK(lThigh, lCalf, lFootLeaf, lFoot, legPlane, mechDfn.chicken);
 		transformOperator3.Release();
 		transformOperator2.Release();
 		transformOperator.Release();
@@ -4195,9 +4195,8 @@ public class Mech : MonoBehaviour
 				{
 				case CameraMode.First:
 				{
-					Vector3 position3 = Vector3.zero;
-					position3 = mechDfn.attachCamera.desired_pos;
-					main.transform.position = torso.TransformPoint(position3);
+					Vector3 cameraPos = mechDfn.attachCamera.desired_pos;
+					main.transform.position = torso.TransformPoint(cameraPos);
 					main.transform.rotation = mNode.transform.rotation;
 					main.transform.localRotation *= turningRotationPush;
 					main.transform.localRotation *= Quaternion.Inverse(Main.MirrorQuaternion(torsoTwistCameraRotation, -Vector3.up));
