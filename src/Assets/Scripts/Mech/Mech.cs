@@ -4588,14 +4588,14 @@ public class Mech : MonoBehaviour
 			});
 			return null;
 		}
-		string text = animType.ToString();
+		string clipName = animType.ToString();
 		if (customName != null)
 		{
-			text = customName;
+			clipName = customName;
 		}
 		foreach (Mech.CachedMechAnimation cachedMechAnimation in Mech.cachedMechAnimations)
 		{
-			bool flag = cachedMechAnimation.mechChassis == chassis;
+			bool sameChassis = cachedMechAnimation.mechChassis == chassis;
 			if (customName == null)
 			{
 				switch (animType)
@@ -4612,7 +4612,7 @@ public class Mech : MonoBehaviour
 						{
 						case Chassis.Madcat:
 						case Chassis.Vulture:
-							flag = true;
+							sameChassis = true;
 							break;
 						}
 						break;
@@ -4620,7 +4620,7 @@ public class Mech : MonoBehaviour
 					break;
 				}
 			}
-			if (flag && cachedMechAnimation.animationName == text && cachedMechAnimation.mechAnimType == animType)
+			if (sameChassis && cachedMechAnimation.animationName == clipName && cachedMechAnimation.mechAnimType == animType)
 			{
 				if (cachedMechAnimation.hipStandPosition != null)
 				{
@@ -4826,13 +4826,13 @@ public class Mech : MonoBehaviour
 		GameObject meshObj = Main.FindByName(base.transform, chassisCodename).gameObject;
 		AnimationClip animationClip = Main.GenerateClip(motion, meshObj.transform);
 		animationClip.wrapMode = WrapMode.Loop;
-		animationClip.name = text;
-		Mech.CachedMechAnimation item4 = new Mech.CachedMechAnimation
+		animationClip.name = clipName;
+		Mech.CachedMechAnimation cached = new Mech.CachedMechAnimation
 		{
 			finalClip = animationClip,
 			mechChassis = chassis,
 			mechAnimType = animType,
-			animationName = text,
+			animationName = clipName,
 			hipStandPosition = hipStandOffset,
 			getupForwardOffset = getupOffset,
 			stepOffset = stepOffset,
@@ -4840,7 +4840,7 @@ public class Mech : MonoBehaviour
 			trotOffset = trotOffset,
 			runOffset = runOffset
 		};
-		Mech.cachedMechAnimations.AddLast(item4);
+		Mech.cachedMechAnimations.AddLast(cached);
 		return animationClip;
 	}
 
