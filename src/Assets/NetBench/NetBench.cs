@@ -133,7 +133,7 @@ public class NetBench : MonoBehaviour {
 	HostTopology m_HostTopology;
 	[Space]
 	public bool logEvents = true;
-	LinkedList<string> stored = new LinkedList<string>();
+	LinkedList<string> logLines = new LinkedList<string>();
 	int queSize;
 	bool _running;
 	[Space]
@@ -283,9 +283,9 @@ public class NetBench : MonoBehaviour {
 			}
 		}
 	}
-	public string gArray1 {
+	public string adminPassword {
 		get {
-			return byteStreamAsString;
+			return sessionAdminPassword;
 		}
 	}
 	void LateUpdate(){
@@ -461,13 +461,13 @@ public class NetBench : MonoBehaviour {
 				break;
 
 			case NetBenchPacket.MessageType.SetClientName:
-				NetBenchClient b = null;
-				clients.TryGetValue (inPacket.from, out b);
-				if (b != null) {
-					b.clientName = Encoding.ASCII.GetString (inPacket.data1);
+				NetBenchClient namedClient = null;
+				clients.TryGetValue (inPacket.from, out namedClient);
+				if (namedClient != null) {
+					namedClient.clientName = Encoding.ASCII.GetString (inPacket.data1);
 					if (_localConnectionIndex == 0 && inPacket.to != -1) {
 						foreach (NetBenchClient client in clients.Values) {
-							if (client == b)
+							if (client == namedClient)
 								continue;
 							if (inPacket.to == -2) {
 								inPacket.to = client.id;
@@ -482,15 +482,15 @@ public class NetBench : MonoBehaviour {
 				break;
 			case NetBenchPacket.MessageType.SetShard:
 			case NetBenchPacket.MessageType.SetShardUnidirectional:
-				NetBenchClient c = null;
-				clients.TryGetValue (inPacket.from, out c);
-				if (c != null) {
+				NetBenchClient shardClient = null;
+				clients.TryGetValue (inPacket.from, out shardClient);
+				if (shardClient != null) {
 					try {
-						c.shardChannel = (int)DeserializeData (inPacket.data1);
+						shardClient.shardChannel = (int)DeserializeData (inPacket.data1);
 						if (_localConnectionIndex == 0) {
 							if (inPacket.to != -1) {
 								foreach (NetBenchClient client in clients.Values) {
-									if (client == c)
+									if (client == shardClient)
 										continue;
 									if (inPacket.to == -2) {
 										inPacket.to = client.id;
@@ -499,11 +499,11 @@ public class NetBench : MonoBehaviour {
 									} else if (client.id == inPacket.to) {
 										SendReliable (inPacket, client.id);
 										if(inPacket.msgType == NetBenchPacket.MessageType.SetShardUnidirectional)
-											Log(c.id + " to " + client.id + ": I'm on shard " + c.shardChannel);
+											Log(shardClient.id + " to " + client.id + ": I'm on shard " + shardClient.shardChannel);
 									}
 								}
 								if(inPacket.msgType == NetBenchPacket.MessageType.SetShard)
-									Log(c.id + " to all: I'm on shard " + c.shardChannel);
+									Log(shardClient.id + " to all: I'm on shard " + shardClient.shardChannel);
 							}
 						} else {
 							dataPackets.AddLast (inPacket);
@@ -527,13 +527,13 @@ public class NetBench : MonoBehaviour {
 					NetBenchPersistentData pdu = (NetBenchPersistentData)DeserializeData (inPacket.data1);
 					pdu.id = persistentDataLastIndexUsed;
 					persistentData.AddLast (pdu);
-					NetBenchPacket representativePing = new NetBenchPacket {
+					NetBenchPacket confirm = new NetBenchPacket {
 						msgType = NetBenchPacket.MessageType.AllocationConfirm,
 						to = fromID,
 						data1 = SerializeData (pdu).ToArray ()
 					};
 					foreach (NetBenchClient client in clients.Values) {
-						Send (representativePing, m_Channel_Reliable, client.id);
+						Send (confirm, m_Channel_Reliable, client.id);
 					}
 					Log ("Persistent data request from Client " + fromID);
 					Log ("Data ID given for request: " + persistentDataLastIndexUsed);
@@ -564,14 +564,14 @@ public class NetBench : MonoBehaviour {
 
 			case NetBenchPacket.MessageType.PersistentDataPatch:
 				if (inPacket.data1 != null) {
-					byte[] pduContact = inPacket.data1;
+					byte[] patch = inPacket.data1;
 					int pduId = -1;
-					int arrayAssignementId = -1;
+					int arrayIndex = -1;
 					int i = 0;
-					pduId = BitConverter.ToInt32 (pduContact, i); i+=4;
-					arrayAssignementId = BitConverter.ToInt32 (pduContact, i);i+=4;
-					byte[] transportedData = new byte[pduContact.Length - i];
-					Array.Copy (pduContact, i, transportedData, 0, pduContact.Length - i);
+					pduId = BitConverter.ToInt32 (patch, i); i+=4;
+					arrayIndex = BitConverter.ToInt32 (patch, i);i+=4;
+					byte[] transportedData = new byte[patch.Length - i];
+					Array.Copy (patch, i, transportedData, 0, patch.Length - i);
 
 					NetBenchPersistentData pduTarget = null;
 					foreach (NetBenchPersistentData n in persistentData) {
@@ -581,7 +581,7 @@ public class NetBench : MonoBehaviour {
 						}
 					}
 					if (pduTarget != null) {
-						switch (arrayAssignementId) {
+						switch (arrayIndex) {
 							case 0:
 								pduTarget.data0 = transportedData;
 								Log ("Array 0 change for PDU " + pduTarget.id);
@@ -612,10 +612,10 @@ public class NetBench : MonoBehaviour {
 				break;
 			case NetBenchPacket.MessageType.PersistentDataRemove:
 				if (inPacket.data1 != null) {
-					object obj = DeserializeData (inPacket.data1);
-					if(obj != null){
+					object payload = DeserializeData (inPacket.data1);
+					if(payload != null){
 						
-						int pduId = (int)obj;
+						int pduId = (int)payload;
 						NetBenchPersistentData pduTarget = null;
 						foreach (NetBenchPersistentData n in persistentData) {
 							if (n.id == pduId) {
@@ -653,14 +653,14 @@ public class NetBench : MonoBehaviour {
 			case NetBenchPacket.MessageType.RQusConvArray:
 				if (_localConnectionIndex == 0) {
 					object receivedRequestKey = DeserializeData (inPacket.data1);
-					if (receivedRequestKey is string && !string.IsNullOrEmpty (gArray1) && gArray1 == (string)receivedRequestKey) {
+					if (receivedRequestKey is string && !string.IsNullOrEmpty (adminPassword) && adminPassword == (string)receivedRequestKey) {
 						NetBenchPacket confirmation = new NetBenchPacket {
 							msgType = NetBenchPacket.MessageType.GRarrayConvert
 						};
-						NetBenchClient persist = null;
-						clients.TryGetValue (fromID, out persist);
-						if (persist != null) {
-							persist.keepAlive = true;
+						NetBenchClient requester = null;
+						clients.TryGetValue (fromID, out requester);
+						if (requester != null) {
+							requester.keepAlive = true;
 						}
 						Send (confirmation, m_Channel_Reliable, fromID);
 					}
@@ -673,9 +673,9 @@ public class NetBench : MonoBehaviour {
 				break;
 			case NetBenchPacket.MessageType.ExpireSession:
 				if (_localConnectionIndex == 0) {
-					NetBenchClient persist = null;
-					clients.TryGetValue (fromID, out persist);
-					if (persist != null && persist.keepAlive) {
+					NetBenchClient requester = null;
+					clients.TryGetValue (fromID, out requester);
+					if (requester != null && requester.keepAlive) {
 						ShutDown ();
 						Application.Quit ();
 					}
@@ -831,72 +831,72 @@ public class NetBench : MonoBehaviour {
 
 		}
 	}
-	public void SendReliable(object obj, int destiny = 1){
+	public void SendReliable(object obj, int destination = 1){
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte error;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, m_Channel_Reliable, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, m_Channel_Reliable, buffer, buffer.Length, out error);
 				if (error != 0)
 					Log ("Message send error: " + (NetworkError)error);
 			}
 		}
 	}
-	public NetworkError SendReliableFile(object obj, int destiny = 1){
+	public NetworkError SendReliableFile(object obj, int destination = 1){
 		byte error = 0;
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, m_Channel_ReliableFile, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, m_Channel_ReliableFile, buffer, buffer.Length, out error);
 			}
 		}
 		return (NetworkError)error;
 	}
-	public void SendUnreliable(object obj, int destiny = 1){
+	public void SendUnreliable(object obj, int destination = 1){
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte error;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, m_Channel_UnreliableSequenced, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, m_Channel_UnreliableSequenced, buffer, buffer.Length, out error);
 				if (error != 0)
 					Log ("Message send error: " + (NetworkError)error);
 			}
 		}
 	}
-	public void SendUnreliableOnlyLast(object obj, int destiny = 1){
+	public void SendUnreliableOnlyLast(object obj, int destination = 1){
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte error;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, m_Channel_UnreliableStateUpdate, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, m_Channel_UnreliableStateUpdate, buffer, buffer.Length, out error);
 				if (error != 0)
 					Log ("Message send error: " + (NetworkError)error);
 			}
 		}
 	}
-	public void SendReliableOnlyLast(object obj, int destiny = 1){
+	public void SendReliableOnlyLast(object obj, int destination = 1){
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte error;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, m_Channel_ReliableStateUpdate, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, m_Channel_ReliableStateUpdate, buffer, buffer.Length, out error);
 				if (error != 0)
 					Log ("Message send error: " + (NetworkError)error);
 			}
 		}
 	}
-	public void Send(object obj, byte channel, int destiny = 1){
+	public void Send(object obj, byte channel, int destination = 1){
 		if (obj != null) {
 			if (obj is NetBenchPacket) {
 				NetBenchPacket packet = obj as NetBenchPacket;
 				byte error;
 				byte[] buffer = packet.Compress ();
-				NetworkTransport.Send(ID_Host, destiny, channel, buffer, buffer.Length, out error);
+				NetworkTransport.Send(ID_Host, destination, channel, buffer, buffer.Length, out error);
 				if (error != 0)
 					Log ("Message send error: " + (NetworkError)error);
 			}
@@ -904,23 +904,23 @@ public class NetBench : MonoBehaviour {
 	}
 
 
-	public void Join(string uip, int uport){
+	public void Join(string ip, int port){
 		ID_Host = NetworkTransport.AddHost (m_HostTopology);
 		byte error;
-		_localConnectionIndex = NetworkTransport.Connect(ID_Host, uip, uport, 0, out error);
+		_localConnectionIndex = NetworkTransport.Connect(ID_Host, ip, port, 0, out error);
 		Log ("myConnection " + _localConnectionIndex);
 		if((NetworkError)error != NetworkError.Ok)
 			Log ("Error: " + (NetworkError)error);
 	}
 
-	public void ServerStart(int uport){
-		ID_Host = NetworkTransport.AddHost(m_HostTopology, uport);
+	public void ServerStart(int port){
+		ID_Host = NetworkTransport.AddHost(m_HostTopology, port);
 	}
-	public void Log(string st){
+	public void Log(string message){
 		if (logEvents) {
-			if (stored.Count > 128)
-				stored.RemoveFirst ();
-			stored.AddLast (st);
+			if (logLines.Count > 128)
+				logLines.RemoveFirst ();
+			logLines.AddLast (message);
 			Invoke ("LogScroll", 0.01f);
 		}
 	}
@@ -969,8 +969,8 @@ public class NetBench : MonoBehaviour {
 					GUILayout.EndHorizontal ();
 
 					if (listServer) {
-						string oldSecretOldmanMessage = "As the internet grows in complexity and stupidity over time, trivial things such as obtaining your own public IP address have become unecessarily complicated tasks that require an absurd amount of poopsocking. Basically, you need someone on the outside to tell you what IP you are, or go through a hell of unreliable and shady implementation in order to automate the process.\n\nWebsites such as whatismyip.com will give you the IP address that you need in order to register this server, which you input on the field below.";
-						GUILayout.TextArea (oldSecretOldmanMessage, GUILayout.Width (512));
+						string publicIPNote = "As the internet grows in complexity and stupidity over time, trivial things such as obtaining your own public IP address have become unecessarily complicated tasks that require an absurd amount of poopsocking. Basically, you need someone on the outside to tell you what IP you are, or go through a hell of unreliable and shady implementation in order to automate the process.\n\nWebsites such as whatismyip.com will give you the IP address that you need in order to register this server, which you input on the field below.";
+						GUILayout.TextArea (publicIPNote, GUILayout.Width (512));
 						GUILayout.BeginHorizontal ();
 						GUILayout.Label ("Listed IP of this server:");
 						myPublicIP = GUILayout.TextField (myPublicIP, GUILayout.MinWidth (128));
@@ -1023,7 +1023,7 @@ public class NetBench : MonoBehaviour {
 							}
 							GUILayout.EndHorizontal ();
 							if (serverFlags.Count > 0) {
-								string removePopUp = null;
+								string removedFlag = null;
 								List<string> flags = new List<string> (serverFlags.Keys);
 								foreach (string key in flags) {
 									GUILayout.BeginHorizontal ();
@@ -1034,12 +1034,12 @@ public class NetBench : MonoBehaviour {
 									if (serverFlags [key] != prev)
 										SendServerFlag (key);
 									if (GUILayout.Button ("X"))
-										removePopUp = key;
+										removedFlag = key;
 									GUILayout.EndHorizontal ();
 								}
-								if (removePopUp != null) {
-									SendServerFlagRemoval (removePopUp);
-									serverFlags.Remove (removePopUp);
+								if (removedFlag != null) {
+									SendServerFlagRemoval (removedFlag);
+									serverFlags.Remove (removedFlag);
 								}
 							}
 							GUILayout.BeginHorizontal ();
@@ -1230,7 +1230,7 @@ public class NetBench : MonoBehaviour {
 
 			logPosition = GUILayout.BeginScrollView (logPosition, GUI.skin.box);
 
-			foreach (string s in stored) {
+			foreach (string s in logLines) {
 				GUILayout.Label (s);
 			}
 
@@ -1273,13 +1273,13 @@ public class NetBench : MonoBehaviour {
 		} else {
 			msgt = NetBenchPacket.MessageType.FlagUnSet;
 		}
-		NetBenchPacket toPar = new NetBenchPacket ();
-		toPar.msgType = msgt;
-		toPar.from = ID_Host;
-		toPar.data1 = Encoding.ASCII.GetBytes(key);
+		NetBenchPacket flagPacket = new NetBenchPacket ();
+		flagPacket.msgType = msgt;
+		flagPacket.from = ID_Host;
+		flagPacket.data1 = Encoding.ASCII.GetBytes(key);
 		foreach (NetBenchClient client in clients.Values) {
-			toPar.to = client.id;
-			SendReliable (toPar, client.id);
+			flagPacket.to = client.id;
+			SendReliable (flagPacket, client.id);
 		}
 	}
 	public void SendServerFlag(string key, NetBenchClient cl){
@@ -1289,27 +1289,27 @@ public class NetBench : MonoBehaviour {
 		} else {
 			msgt = NetBenchPacket.MessageType.FlagUnSet;
 		}
-		NetBenchPacket toPar = new NetBenchPacket ();
-		toPar.msgType = msgt;
-		toPar.from = ID_Host;
-		toPar.data1 = Encoding.ASCII.GetBytes(key);
+		NetBenchPacket flagPacket = new NetBenchPacket ();
+		flagPacket.msgType = msgt;
+		flagPacket.from = ID_Host;
+		flagPacket.data1 = Encoding.ASCII.GetBytes(key);
 		if (cl != null) {
-			toPar.to = cl.id;
-			SendReliable (toPar, cl.id);
+			flagPacket.to = cl.id;
+			SendReliable (flagPacket, cl.id);
 		}
 	}
 	public void SendServerFlagRemoval(string key){
 		NetBenchPacket.MessageType msgt = NetBenchPacket.MessageType.FlagRemove;
-		NetBenchPacket toPar = new NetBenchPacket ();
-		toPar.msgType = msgt;
-		toPar.from = ID_Host;
-		toPar.data1 = Encoding.ASCII.GetBytes(key);
+		NetBenchPacket flagPacket = new NetBenchPacket ();
+		flagPacket.msgType = msgt;
+		flagPacket.from = ID_Host;
+		flagPacket.data1 = Encoding.ASCII.GetBytes(key);
 		foreach (NetBenchClient client in clients.Values) {
-			toPar.to = client.id;
-			SendReliable (toPar, client.id);
+			flagPacket.to = client.id;
+			SendReliable (flagPacket, client.id);
 		}
 	}
-	public string byteStreamAsString {
+	public string sessionAdminPassword {
 		get {
 			return serverInfo.adminPassword;
 		}
@@ -1339,11 +1339,11 @@ public class NetBench : MonoBehaviour {
 		}
 	}
 
-	public void QuickJoin(string tIP, int tPort){
-		joinIP = tIP;
-		hostPort = tPort.ToString ();
+	public void QuickJoin(string ip, int port){
+		joinIP = ip;
+		hostPort = port.ToString ();
 		NetworkTransport.Init ();
-		Join (tIP, tPort);
+		Join (ip, port);
 		mode = Mode.Client;
 		_running = true;
 	}
@@ -1374,10 +1374,10 @@ public class NetBench : MonoBehaviour {
 			_myClientID = -1;
 			_myShardChannel = -1;
 			clients.Clear ();
-			stored.Clear ();
+			logLines.Clear ();
 
-			byte error2;
-			NetworkTransport.Disconnect (ID_Host, _localConnectionIndex, out error2);
+			byte error;
+			NetworkTransport.Disconnect (ID_Host, _localConnectionIndex, out error);
 			NetworkTransport.Shutdown ();
 			_running = false;
 			_localConnectionIndex = 0;
@@ -1414,8 +1414,7 @@ public class NetBench : MonoBehaviour {
 	public object DeserializeData(byte[] buffer){
 		MemoryStream ms = new MemoryStream(buffer);
 		ms.Position = 0;
-		object obj = localFormatter.Deserialize (ms);
-		return obj;
+		return localFormatter.Deserialize (ms);
 	}
 
 	// Only primitives, strings and the application's own types may be read from the network.

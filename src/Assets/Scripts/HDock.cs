@@ -84,7 +84,7 @@ public class HDock : MonoBehaviour
 				
 				image.raycastTarget = false;
 				
-				Image chatInput = ((GameObject)GameObject.Instantiate(image.gameObject, image.rectTransform)).GetComponent<Image>();
+				Image chatInput = GameObject.Instantiate(image.gameObject, image.rectTransform).GetComponent<Image>();
 				
 				HDock hdock = image.gameObject.AddComponent<HDock>();
 				hdock.height = height;
@@ -212,11 +212,11 @@ public class HDock : MonoBehaviour
 				if (!keepUp)
 				{
 					float goal = -(Screen.height / 2f) - height;
-					bool didMove = goal == verticalPosition;
+					bool wasAtGoal = goal == verticalPosition;
 					verticalPosition = Mathf.MoveTowards(verticalPosition, goal, Time.deltaTime * height * 0.5f);
 					//get rid of dead echos
 					//if dock goal == dock position
-					if (! didMove && goal == verticalPosition)
+					if (! wasAtGoal && goal == verticalPosition)
 					{
 						foreach(Text t in lineEntries)
 							Destroy(t.gameObject);
@@ -244,14 +244,14 @@ public class HDock : MonoBehaviour
 	/// <summary>
 	/// Append an entry to the console.
 	/// </summary>
-	/// <param name="t">Text to display, the only parameter that makes sense with this class.</param>
+	/// <param name="text">Text to display, the only parameter that makes sense with this class.</param>
 	/// <returns>The object that represents the console line.</returns>
-	public Text LineEntry(string t)
+	public Text LineEntry(string text)
 	{
 		if (ui)
 		{
 			Text lineEntry = MainUI.CreateTextRect(ui.HUDdock.font_green, main.rectTransform);
-			lineEntry.text = t;
+			lineEntry.text = text;
 			
 			if (lineEntries.Count > 8)
 			{
@@ -275,29 +275,29 @@ public class HDock : MonoBehaviour
 	/// Used in conjunction with AddEntry to make a delayed text display, used when adding
 	/// a line of text to the top of the stack.
 	/// </summary>
-	public IEnumerator LineEntryLater(string t, float delay)
+	public IEnumerator LineEntryLater(string text, float delay)
 	{
 		yield return new WaitForSeconds(delay);
-		LineEntry(t);
+		LineEntry(text);
 		yield return null;
 	}
 	
 	/// <summary>
 	/// Wrapper class for the HDock line entry function.
 	/// </summary>
-	/// <param name="t"></param>
+	/// <param name="text"></param>
 	/// <returns>The Text object, which may be null.</returns>
-	public static Text AddEntry(string t, float delay = 0f)
+	public static Text AddEntry(string text, float delay = 0f)
 	{
 		if (ui)
 		{
 			if (delay <= 0f)
 			{
-				return ui.HUDdock.LineEntry(t);
+				return ui.HUDdock.LineEntry(text);
 			}
 			else
 			{
-				ui.HUDdock.StartCoroutine(ui.HUDdock.LineEntryLater(t, delay));
+				ui.HUDdock.StartCoroutine(ui.HUDdock.LineEntryLater(text, delay));
 				return null;
 			}
 		}
