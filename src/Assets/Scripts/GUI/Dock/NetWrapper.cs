@@ -200,12 +200,12 @@ public class NetWrapper : MonoBehaviour {
 								object data = netBench.DeserializeData(pdu.data0);
 								if(data != null){
 									if(data is CustomAreaData){
-										CustomAreaData cad = data as CustomAreaData;
-										if(cad != null){
-											cad.pdu = pdu;
-											if(!customAreas.ContainsKey(cad.ID)){
-												Debug.Log("Area " + cad.ID + " added to list: " + cad.name);
-												customAreas.Add(cad.ID, cad);
+										CustomAreaData area = data as CustomAreaData;
+										if(area != null){
+											area.pdu = pdu;
+											if(!customAreas.ContainsKey(area.ID)){
+												Debug.Log("Area " + area.ID + " added to list: " + area.name);
+												customAreas.Add(area.ID, area);
 											}
 										}
 									}
@@ -326,14 +326,14 @@ public class NetWrapper : MonoBehaviour {
 								if(mechCopy != null){
 									object sequenced = SerializedBundle.Unsequence(dataBundle.data);
 									if(sequenced is byte[][]){
-										byte[][] sqB = sequenced as byte[][];
-										if(sqB != null){
-											foreach(byte[] segment in sqB){
-												CompactDataType thisSegment = CompactDataType.None;
+										byte[][] segments = sequenced as byte[][];
+										if(segments != null){
+											foreach(byte[] segment in segments){
+												CompactDataType segmentType = CompactDataType.None;
 												int readOffset = 0; //in-sequance
-												thisSegment = (CompactDataType)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
+												segmentType = (CompactDataType)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
 												if(mechCopy.enabled){
-													switch(thisSegment){
+													switch(segmentType){
 													case CompactDataType.Rotation:{
 															float eulerY = BitConverter.ToSingle(segment, readOffset); readOffset += sizeof(float);
 															try{
@@ -395,13 +395,13 @@ public class NetWrapper : MonoBehaviour {
 						case DataType.VariantData:{
 								object sequenced = SerializedBundle.Unsequence(dataBundle.data);
 								if(sequenced is byte[][]){
-									byte[][] sqB = sequenced as byte[][];
-									if(sqB != null){
-										foreach(byte[] segment in sqB){
-											CompactDataType thisSegment = CompactDataType.None;
+									byte[][] segments = sequenced as byte[][];
+									if(segments != null){
+										foreach(byte[] segment in segments){
+											CompactDataType segmentType = CompactDataType.None;
 											int readOffset = 0; //in-sequance
-											thisSegment = (CompactDataType)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
-											switch(thisSegment){
+											segmentType = (CompactDataType)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
+											switch(segmentType){
 											case CompactDataType.VariantHeader:{
 													NetBenchClient client = null;
 													netBench.clients.TryGetValue(packet.from, out client);
@@ -429,7 +429,7 @@ public class NetWrapper : MonoBehaviour {
 															int blueprintID = BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
 															Critical.MechPart myMechPart = (Critical.MechPart)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
 															int customInt1 = BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
-															Critical.Group grp = (Critical.Group)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
+															Critical.Group group = (Critical.Group)BitConverter.ToInt32(segment, readOffset); readOffset += sizeof(int);
 															bool customFlag1 = BitConverter.ToBoolean(segment, readOffset); readOffset++;
 															bool customFlag2 = BitConverter.ToBoolean(segment, readOffset); readOffset++;
 															bool customFlag3 = BitConverter.ToBoolean(segment, readOffset); readOffset++;
@@ -441,7 +441,7 @@ public class NetWrapper : MonoBehaviour {
 															c.blueprint = bp;
 															c.mechPart = myMechPart;
 															c.customInt1 = customInt1;
-															c.group = grp;
+															c.group = group;
 															c.customFlag1 = customFlag1;
 															c.customFlag2 = customFlag2;
 															c.customFlag3 = customFlag3;
@@ -604,8 +604,8 @@ public class NetWrapper : MonoBehaviour {
 									Variant currentNetVariant = null;
 									incomingVariants.TryGetValue(client.id, out currentNetVariant);
 									if(currentNetVariant != null){
-										GameObject gObj = new GameObject("Online Mech " + client.id);
-										Mech mech = gObj.AddComponent<Mech>();
+										GameObject mechObject = new GameObject("Online Mech " + client.id);
+										Mech mech = mechObject.AddComponent<Mech>();
 										mech.variant = currentNetVariant;
 										mech.controlMode = Mech.ControlMode.Networked;
 										mech.iff = IFF.teams[1];
@@ -617,159 +617,158 @@ public class NetWrapper : MonoBehaviour {
 							break;
 						}
 					}
-					Mech mech2 = mechCopy;
-					if(mech2 != null){
+					if(mechCopy != null){
 						switch(dataBundle.dType){
 						case DataType.JumpNeed:{
-								mech2.net_jumpNeed = true;
+								mechCopy.net_jumpNeed = true;
 							}
 							break;
 						case DataType.JumpUnNeed:{
-								mech2.net_jumpNeed = false;
+								mechCopy.net_jumpNeed = false;
 							}
 							break;
 						case DataType.ConstantThrottleSpeed:{
 								float constSpeed = BitConverter.ToSingle(dataBundle.data, 0);
-								mech2.mNode.speedTarget = constSpeed;
-								mech2.mNode.constantThrottle = true;
+								mechCopy.mNode.speedTarget = constSpeed;
+								mechCopy.mNode.constantThrottle = true;
 							}
 							break;
 						case DataType.Speed:{
-								float dataGather = BitConverter.ToSingle(dataBundle.data, 0);
-								mech2.mNode.speedForward = Mathf.Clamp(dataGather, 0, float.PositiveInfinity);
-								mech2.mNode.speedBackward = Mathf.Clamp(dataGather, float.NegativeInfinity, 0);
+								float speed = BitConverter.ToSingle(dataBundle.data, 0);
+								mechCopy.mNode.speedForward = Mathf.Clamp(speed, 0, float.PositiveInfinity);
+								mechCopy.mNode.speedBackward = Mathf.Clamp(speed, float.NegativeInfinity, 0);
 							}
 							break;
 						case DataType.LeftNeed:{
 
-								mech2.mNode.leftNeed = true;
+								mechCopy.mNode.leftNeed = true;
 							}
 							break;
 						case DataType.LeftUnNeed:{
-								mech2.mNode.leftNeed = false;
+								mechCopy.mNode.leftNeed = false;
 							}
 							break;
 						case DataType.RightNeed:{
 
-								mech2.mNode.rightNeed = true;
+								mechCopy.mNode.rightNeed = true;
 							}
 							break;
 						case DataType.RightUnNeed:{
-								mech2.mNode.rightNeed = false;
+								mechCopy.mNode.rightNeed = false;
 							}
 							break;
 						case DataType.ForwardNeed: {
-								mech2.mNode.net_fwdTarget = true;
-								mech2.mNode.constantThrottle = false;
+								mechCopy.mNode.net_fwdTarget = true;
+								mechCopy.mNode.constantThrottle = false;
 							}
 							break;
 						case DataType.ForwardUnNeed: {
-								mech2.mNode.net_fwdTarget = false;
+								mechCopy.mNode.net_fwdTarget = false;
 							}
 							break;
 						case DataType.BackwardNeed:{
-								mech2.mNode.net_bwdTarget = true;
-								mech2.mNode.constantThrottle = false;
+								mechCopy.mNode.net_bwdTarget = true;
+								mechCopy.mNode.constantThrottle = false;
 							}
 							break;
 						case DataType.BackwardUnNeed:{
-								mech2.mNode.net_bwdTarget = false;
+								mechCopy.mNode.net_bwdTarget = false;
 							}
 							break;
 						case DataType.ConstantThrottleOn:{
 
-								mech2.mNode.constantThrottle = true;
+								mechCopy.mNode.constantThrottle = true;
 							}
 							break;
 						case DataType.ConstantThrottleOff:{
 
-								mech2.mNode.constantThrottle = false;
+								mechCopy.mNode.constantThrottle = false;
 							}
 							break;
 						case DataType.FireWeapG:{
-								mech2.fireNeed = (Critical.Group)BitConverter.ToInt32 (dataBundle.data, 0);
+								mechCopy.fireNeed = (Critical.Group)BitConverter.ToInt32 (dataBundle.data, 0);
 							}
 							break;
 						case DataType.FireMode:{
-								mech2.fireMode = (Mech.FireMode)BitConverter.ToInt32 (dataBundle.data, 0);
+								mechCopy.fireMode = (Mech.FireMode)BitConverter.ToInt32 (dataBundle.data, 0);
 							}
 							break;
 						case DataType.ChangedAmmo:{
-								mech2.NextAmmo();
+								mechCopy.NextAmmo();
 							}
 							break;
 						case DataType.ShutDown:{
-								mech2.power = false;
+								mechCopy.power = false;
 							}
 							break;
 						case DataType.PowerUp:{
-								mech2.power = true;
+								mechCopy.power = true;
 							}
 							break;
 						case DataType.FallenB:{
-								mech2.myAnimator.state = CustomAnimator.State.FallenBackward;
+								mechCopy.myAnimator.state = CustomAnimator.State.FallenBackward;
 							}
 							break;
 						case DataType.FallenF:{
-								mech2.myAnimator.state = CustomAnimator.State.FallenForward;
+								mechCopy.myAnimator.state = CustomAnimator.State.FallenForward;
 							}
 							break;
 						case DataType.GetUp:{
-								if(mech2.state == Mech.State.Fallen){
-									mech2.state = Mech.State.GetUp;
+								if(mechCopy.state == Mech.State.Fallen){
+									mechCopy.state = Mech.State.GetUp;
 								}
 							}
 							break;
 						case DataType.Destroyed:{
-								mech2.state = Mech.State.Destroyed;
+								mechCopy.state = Mech.State.Destroyed;
 								float maxThreat = 0;
-								Mech assasin = null;
-								foreach(KeyValuePair<Mech,float> threat in mech2.threats){
-									if(assasin == null){
-										assasin = threat.Key;
+								Mech killer = null;
+								foreach(KeyValuePair<Mech,float> threat in mechCopy.threats){
+									if(killer == null){
+										killer = threat.Key;
 										maxThreat = threat.Value;
 									}else{
 										if(threat.Value > maxThreat){
-											assasin = threat.Key;
+											killer = threat.Key;
 											maxThreat = threat.Value;
 										}
 									}
 								}
-								if(assasin != null){
-									if(assasin != reader.playerMech){
-										string assasinName = assasin.name;
-										if(assasin.myNetworkController != null && assasin.myNetworkController.myClientData != null){
-											assasinName = assasin.myNetworkController.myClientData.clientName;
+								if(killer != null){
+									if(killer != reader.playerMech){
+										string killerName = killer.name;
+										if(killer.myNetworkController != null && killer.myNetworkController.myClientData != null){
+											killerName = killer.myNetworkController.myClientData.clientName;
 										}
-										HDock.AddEntry(mech2.myNetworkController.myClientData.clientName + " has been defeated mostly by " + assasinName, 2);
+										HDock.AddEntry(mechCopy.myNetworkController.myClientData.clientName + " has been defeated mostly by " + killerName, 2);
 									}else{
-										HDock.AddEntry(mech2.myNetworkController.myClientData.clientName + " has been defeated mostly by you.", 2);
+										HDock.AddEntry(mechCopy.myNetworkController.myClientData.clientName + " has been defeated mostly by you.", 2);
 									}
 								}
 							}
 							break;
 						case DataType.WeapSelect:{
-								mech2.currentWeapon = mech2.weapons[BitConverter.ToInt32(dataBundle.data, 0)];
+								mechCopy.currentWeapon = mechCopy.weapons[BitConverter.ToInt32(dataBundle.data, 0)];
 							}
 							break;
 						case DataType.LimbLoss:{
-								Critical.MechPart locaction = (Critical.MechPart)BitConverter.ToInt32(dataBundle.data, 0);
-								mech2.variant.PartBlowOff(locaction);
+								Critical.MechPart part = (Critical.MechPart)BitConverter.ToInt32(dataBundle.data, 0);
+								mechCopy.variant.PartBlowOff(part);
 							}
 							break;
 						case DataType.TargetChange:{
-								int neoT = BitConverter.ToInt32(dataBundle.data, 0);
+								int targetID = BitConverter.ToInt32(dataBundle.data, 0);
 								foreach(Mech mech in reader.mechs){
 									if(mech.myNetworkController != null){
 										if(mech.myNetworkController.myClientData != null){
-											if(mech.myNetworkController.myClientData.id == neoT){
-												mech2.target = mech;
+											if(mech.myNetworkController.myClientData.id == targetID){
+												mechCopy.target = mech;
 												break;
 											}
 										}else{
-											if(neoT == netBench.myClientID){
+											if(targetID == netBench.myClientID){
 												if(reader.playerMech != null){
-													mech2.target = reader.playerMech;
+													mechCopy.target = reader.playerMech;
 												}
 											}
 										}
@@ -778,26 +777,26 @@ public class NetWrapper : MonoBehaviour {
 							}
 							break;
 						case DataType.IFF:{
-								mech2.iff = IFF.teams[BitConverter.ToInt32(dataBundle.data, 0)];
+								mechCopy.iff = IFF.teams[BitConverter.ToInt32(dataBundle.data, 0)];
 							}
 							break;
 						case DataType.FlushCoolant:{
-								if(mech2.coolantPod != null){
-									mech2.Sound_Flush();
-									mech2.coolantPod.customInt1 = mech2.coolantPod.customInt1 + 1;
+								if(mechCopy.coolantPod != null){
+									mechCopy.Sound_Flush();
+									mechCopy.coolantPod.customInt1 = mechCopy.coolantPod.customInt1 + 1;
 								}
 							}
 							break;
 						case DataType.MASCon:{
-								mech2.mascEngaged = true;
+								mechCopy.mascEngaged = true;
 							}
 							break;
 						case DataType.MASCoff:{
-								mech2.mascEngaged = false;
+								mechCopy.mascEngaged = false;
 							}
 							break;
 						case DataType.Respawn:{
-								mech2.Respawn();
+								mechCopy.Respawn();
 							}
 							break;
 						}
@@ -823,7 +822,7 @@ public class NetWrapper : MonoBehaviour {
 		}
 	}
 
-	void UpdateSceneShard(int destiny = -2, bool unidirectional = false){
+	void UpdateSceneShard(int destination = -2, bool unidirectional = false){
 		if(netBench != null){
 			if(netBench.mode == NetBench.Mode.Client && netBench.myClientID != -1 && netBench.fullAuthLocal){
 				int newShard = Main.worldID;
@@ -836,7 +835,7 @@ public class NetWrapper : MonoBehaviour {
 					msgType = msgType,
 					data1 = netBench.SerializeData(netBench.myShardChannel).ToArray(),
 					from = netBench.myClientID,
-					to = destiny
+					to = destination
                     
 				});
 			}
@@ -845,14 +844,14 @@ public class NetWrapper : MonoBehaviour {
 
 
 
-	void SendPlayerName(int destiny = -2){
+	void SendPlayerName(int destination = -2){
 		if(netBench != null){
 			if(netBench.mode == NetBench.Mode.Client && netBench.myClientID != -1 && netBench.fullAuthLocal){
 				netBench.SendReliable(new NetBenchPacket(){
 					msgType = NetBenchPacket.MessageType.SetClientName,
 					data1 = System.Text.Encoding.ASCII.GetBytes(reader.quickSettings.playerName),
 					from = netBench.myClientID,
-					to = destiny
+					to = destination
 				});
 			}
 		}
