@@ -212,7 +212,7 @@ public class Main : MonoBehaviour
 
 	public static LayerMask layer_WeaponCollidees
 	{
-		get { return (LayerMask)((int)layer_damageCollider | (int)1); }
+		get { return (LayerMask)((int)layer_damageCollider | 1); }
 	}
 
 	private static EnginesReader _engines;
@@ -454,8 +454,8 @@ public class Main : MonoBehaviour
 		Sounds.ReadWaveCb callback = (filename, channels, frequency, samples) =>
 			{
 				string name = Path.GetFileNameWithoutExtension(filename);
-				int lenght = samples.Length / channels;
-				var clip = AudioClip.Create(name, lenght, channels, frequency, false);
+				int length = samples.Length / channels;
+				var clip = AudioClip.Create(name, length, channels, frequency, false);
 				clip.SetData(samples, 0);
 				sounds[name] = new ZSound
 				{
@@ -475,11 +475,11 @@ public class Main : MonoBehaviour
 		}
 
 		string[] allFiles = Directory.GetFiles(zbdPath);
-		foreach (string b in allFiles)
+		foreach (string file in allFiles)
 		{
-			if (b.EndsWith(".wav"))
+			if (file.EndsWith(".wav"))
 			{
-				Sounds.ReadSoundAsWav(b, callback);
+				Sounds.ReadSoundAsWav(file, callback);
 			}
 		}
 
@@ -585,9 +585,9 @@ public class Main : MonoBehaviour
 			quickSettings.chassis = Mech.Chassis.Shadowcat;
 		}
 
-		string st11 = UnityEngine.JsonUtility.ToJson(quickSettings);
+		string json = UnityEngine.JsonUtility.ToJson(quickSettings);
 
-		File.WriteAllText(Application.dataPath + "/../unMech3Settings.json", st11);
+		File.WriteAllText(Application.dataPath + "/../unMech3Settings.json", json);
 	}
 	#endregion
 
@@ -629,14 +629,14 @@ public class Main : MonoBehaviour
 					defaultMaterialAlpha = Instantiate(Resources.Load("Materials/DefaultZ_Trans") as Material);
 					dummyMaterial = Instantiate(Resources.Load("Materials/Dummy") as Material);
 
-					foreach (Wrapper.RawDataBlock rawmain in rawMainReaderData)
+					foreach (Wrapper.RawDataBlock block in rawMainReaderData)
 					{
-						if (rawmain.fileName == "weapons.zrd")
+						if (block.fileName == "weapons.zrd")
 						{
-							ZBallistic[] blistix = ZBallistic.ReadFromZRD(rawmain.dataAsText);
+							ZBallistic[] weapons = ZBallistic.ReadFromZRD(block.dataAsText);
 
-							int idc = 1;
-							foreach (ZBallistic b in blistix)
+							int nextId = 1;
+							foreach (ZBallistic b in weapons)
 							{
 								CriticalBlueprint.SpecificType cType = CriticalBlueprint.SpecificType.None;
 
@@ -684,12 +684,12 @@ public class Main : MonoBehaviour
 										c.specificType = cType;
 										c.weaponDfn = b;
 										c.tech = CriticalBlueprint.Tech.Clan;
-										c.id = idc;
+										c.id = nextId;
 										c.NameFromWeaponDefCodename();
 
 										classicVault.stockpile.Add(c.id, c);
 
-										idc++;
+										nextId++;
 									}
 									if (b.mass.sphere != null)
 									{
@@ -697,12 +697,12 @@ public class Main : MonoBehaviour
 										c.specificType = cType;
 										c.weaponDfn = b;
 										c.tech = CriticalBlueprint.Tech.Sphere;
-										c.id = idc;
+										c.id = nextId;
 										c.NameFromWeaponDefCodename();
 
 										classicVault.stockpile.Add(c.id, c);
 
-										idc++;
+										nextId++;
 									}
 								}
 							}
@@ -713,7 +713,7 @@ public class Main : MonoBehaviour
 					IFF blue = new IFF("Eridani Light Horse", "Mercenary", IFF.TeamType.Mercenary);
 					IFF jag = new IFF("Smoke Jaguar", "Jaguar", IFF.TeamType.Clan);
 					IFF falc = new IFF("Jade Falcon", "Falcon", IFF.TeamType.Clan);
-					IFF ow = new IFF("Wolf", "Wolf", IFF.TeamType.Clan);
+					IFF wolf = new IFF("Wolf", "Wolf", IFF.TeamType.Clan);
 					IFF gb = new IFF("Ghost Bear", "Ghost Bear", IFF.TeamType.Clan);
 					IFF fed = new IFF("Federated Suns", "Federal", IFF.TeamType.InnerSphere);
 					IFF lyra = new IFF("Lyran Commonwealth", "Lyran", IFF.TeamType.InnerSphere);
@@ -753,7 +753,7 @@ public class Main : MonoBehaviour
 							}
 						}
 					}
-					ow.SetBelligerance(falc, IFF.Belligerance.Enemy, true);
+					wolf.SetBelligerance(falc, IFF.Belligerance.Enemy, true);
 
 					rawBlueprints.AddToVault(vault);
 				}
@@ -797,9 +797,9 @@ public class Main : MonoBehaviour
 			{
 				if (cCustomArea.spawnPoints != null && cCustomArea.spawnPoints.Length > 0)
 				{
-					Vector3 one = cCustomArea.spawnPoints[0];
+					Vector3 spawnPoint = cCustomArea.spawnPoints[0];
 
-					t.transform.position = one;
+					t.transform.position = spawnPoint;
 				}
 
 				return;
@@ -807,16 +807,16 @@ public class Main : MonoBehaviour
 
 			else if (world.waynet != null)
 			{
-				AStar.Node ier = null;
-				world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out ier);
-				if (ier == null)
+				AStar.Node startNode = null;
+				world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out startNode);
+				if (startNode == null)
 				{
-					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out startNode);
 				}
 
-				if (ier != null)
+				if (startNode != null)
 				{
-					t.transform.position = ier.position;
+					t.transform.position = startNode.position;
 				}
 				else
 				{
@@ -835,9 +835,9 @@ public class Main : MonoBehaviour
 			{
 				if (cCustomArea.spawnPoints != null && cCustomArea.spawnPoints.Length > 0)
 				{
-					Vector3 one = cCustomArea.spawnPoints[UnityEngine.Random.Range(0, cCustomArea.spawnPoints.Length)];
+					Vector3 spawnPoint = cCustomArea.spawnPoints[UnityEngine.Random.Range(0, cCustomArea.spawnPoints.Length)];
 
-					t.transform.position = one;
+					t.transform.position = spawnPoint;
 				}
 
 				return;
@@ -845,20 +845,20 @@ public class Main : MonoBehaviour
 
 			else if (world.waynet != null)
 			{
-				AStar.Node ier = null;
+				AStar.Node node = null;
 				if (world.waynet.sortedNodes.Values.Count > 0)
 				{
-					ier = world.waynet.sortedNodes.ElementAt(UnityEngine.Random.Range(0, world.waynet.sortedNodes.Count)).Value;
+					node = world.waynet.sortedNodes.ElementAt(UnityEngine.Random.Range(0, world.waynet.sortedNodes.Count)).Value;
 				}
 
-				if (ier == null)
+				if (node == null)
 				{
-					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out node);
 				}
 
-				if (ier != null)
+				if (node != null)
 				{
-					t.transform.position = ier.position;
+					t.transform.position = node.position;
 				}
 				else
 				{
@@ -946,28 +946,28 @@ public class Main : MonoBehaviour
 			string wayNetNumber = null;
 			if (cMap.Length > 6)
 			{
-				string islice = cMap.Substring(6);
+				string suffix = cMap.Substring(6);
 
-				if (islice.Length >= 2)
+				if (suffix.Length >= 2)
 				{
-					string submissiontype = islice.Substring(0, 2);
-					switch (submissiontype)
+					string missionType = suffix.Substring(0, 2);
+					switch (missionType)
 					{
 						case "ia":
 						case "mp":
 							int miaNum = -1;
-							if (!Int32.TryParse(islice.Substring(2), out miaNum)) miaNum = -1;
+							if (!Int32.TryParse(suffix.Substring(2), out miaNum)) miaNum = -1;
 							if (miaNum != -1)
 							{
-								wayNetNumber = submissiontype + miaNum.ToString();
+								wayNetNumber = missionType + miaNum.ToString();
 							}
 							break;
 
 						default:
-							if (islice.Substring(0, 1) == "m")
+							if (suffix.Substring(0, 1) == "m")
 							{
 								int mNum = -1;
-								if (!Int32.TryParse(islice.Substring(1), out mNum)) mNum = -1;
+								if (!Int32.TryParse(suffix.Substring(1), out mNum)) mNum = -1;
 								if (mNum != -1)
 								{
 									wayNetNumber = mNum.ToString();
@@ -986,10 +986,10 @@ public class Main : MonoBehaviour
 					world.waynet.netType = AStar.Net.NetType.WayNet;
 					foreach (AStar.Node node in world.waynet.nodes)
 					{
-						GameObject n_node = new GameObject("OP Point "+node.name);
-						n_node.transform.localScale = Vector3.one * 5;
-						n_node.transform.position = node.position;
-						if (world.nodes.ContainsKey(0)) n_node.transform.SetParent(world.nodes[0].unityOb.transform, true);
+						GameObject pointOb = new GameObject("OP Point "+node.name);
+						pointOb.transform.localScale = Vector3.one * 5;
+						pointOb.transform.position = node.position;
+						if (world.nodes.ContainsKey(0)) pointOb.transform.SetParent(world.nodes[0].unityOb.transform, true);
 					}
 				}
 				else
@@ -1013,11 +1013,11 @@ public class Main : MonoBehaviour
 			if (JSONworld != null)
 			{
 				string basicMissionAnimCallName = "start_single_player";
-				string truncatedMisionName = string.Empty;
+				string truncatedMissionName = string.Empty;
 				switch (cWorld)
 				{
 					case "c4b":
-						truncatedMisionName = "m4";
+						truncatedMissionName = "m4";
 						break;
 
 					case "t1":
@@ -1025,7 +1025,7 @@ public class Main : MonoBehaviour
 						break;
 
 					default:
-						truncatedMisionName = "m1";
+						truncatedMissionName = "m1";
 						break;
 
 				}
@@ -1034,7 +1034,7 @@ public class Main : MonoBehaviour
 				AnimDef specific = null;
 
 				world.worldAnimation.TryGetValue(basicMissionAnimCallName, out generic);
-				world.worldAnimation.TryGetValue(basicMissionAnimCallName + "_" + truncatedMisionName, out specific);
+				world.worldAnimation.TryGetValue(basicMissionAnimCallName + "_" + truncatedMissionName, out specific);
 
 				if (generic != null)
 				{
@@ -1046,9 +1046,9 @@ public class Main : MonoBehaviour
 					specific.ReInit(AnimDef.AnimActivation.OnCall, false);
 				}
 
-				JSONNode fogCol = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/color");
-				JSONNode fogRange = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/range");
-				JSONNode fogHeight = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/altitude");
+				JSONNode fogCol = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/color");
+				JSONNode fogRange = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/range");
+				JSONNode fogHeight = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/altitude");
 
 				Shader.SetGlobalColor("_FogColorOriginal", new Color(fogCol[0], fogCol[1], fogCol[2], 1));
 				Shader.SetGlobalColor("_FogColor", new Color(fogCol[0], fogCol[1], fogCol[2], 1));
@@ -1097,21 +1097,21 @@ public class Main : MonoBehaviour
 			}
 		}
 
-		foreach (ZNode ptr in world.nodes.Values)
+		foreach (ZNode node in world.nodes.Values)
 		{
-			if (ptr.unityOb != null && ptr.name == "horizon")
+			if (node.unityOb != null && node.name == "horizon")
 			{
-				ptr.unityOb.AddComponent<Horizon>();
+				node.unityOb.AddComponent<Horizon>();
 				break;
 			}
 		}
 
 		//Hide inout gameObject
-		foreach (ZNode x in world.nodes.Values)
+		foreach (ZNode node in world.nodes.Values)
 		{
-			if (x.unityOb != null && x.name == cWorld)
+			if (node.unityOb != null && node.name == cWorld)
 			{
-				Transform walls = FindByName(x.unityOb.transform, "inout");
+				Transform walls = FindByName(node.unityOb.transform, "inout");
 				if (walls != null)
 				{
 					Transform wall = null;
@@ -1120,11 +1120,11 @@ public class Main : MonoBehaviour
 						switch (cWorld)
 						{
 							case "t1":
-								wall = FindByName(x.unityOb.transform, "inoutt");
+								wall = FindByName(node.unityOb.transform, "inoutt");
 								break;
 
 							default:
-								wall = FindByName(x.unityOb.transform, "inout" + cMap.Substring(Mathf.Min(6, cMap.Length)));
+								wall = FindByName(node.unityOb.transform, "inout" + cMap.Substring(Mathf.Min(6, cMap.Length)));
 								break;
 						}
 					}
@@ -1155,23 +1155,23 @@ public class Main : MonoBehaviour
 		yield return null;
 		{
 			//spawn player
-			GameObject playerCall = new GameObject("Mech");
-			MoveToFirstAvailNavNode(playerCall);
-			Mech script = playerCall.AddComponent<Mech>();
+			GameObject playerOb = new GameObject("Mech");
+			MoveToFirstAvailNavNode(playerOb);
+			Mech player = playerOb.AddComponent<Mech>();
 			quickSettings.chassis = lastMechlabVariant.chassis;
-			script.variant = lastMechlabVariant;
-			script.chassis = lastMechlabVariant.chassis;
+			player.variant = lastMechlabVariant;
+			player.chassis = lastMechlabVariant.chassis;
 
 			if (!networked)
 			{
-				script.iff = IFF.teams[0];
+				player.iff = IFF.teams[0];
 			}
 			else
 			{
-				script.iff = IFF.teams[quickSettings.team];
+				player.iff = IFF.teams[quickSettings.team];
 			}
 
-			script.SetUp();
+			player.SetUp();
 		}
 
 		ui.ProgressLoadingBar(1f);
@@ -1185,20 +1185,20 @@ public class Main : MonoBehaviour
 				Mech host = null;
 				if (!Input.GetKey(KeyCode.U))
 				{
-					GameObject playerCall1 = new GameObject("Mech");
+					GameObject allyOb = new GameObject("Mech");
 
 					if (world.waynet != null)
 					{
-						AStar.Node ier = null;
-						world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out ier);
-						if (ier == null)
+						AStar.Node startNode = null;
+						world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out startNode);
+						if (startNode == null)
 						{
-							world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+							world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out startNode);
 						}
 
-						if (ier != null)
+						if (startNode != null)
 						{
-							playerCall1.transform.position = ier.position;
+							allyOb.transform.position = startNode.position;
 						}
 						else
 						{
@@ -1206,29 +1206,29 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					playerCall1.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
-					Mech script1 = playerCall1.AddComponent<Mech>();
-					Dictionary<string, Variant> listVaris = MainUI.MechLab.allVariants[Mech.randomValidChassis];
-					VariantMini varyboi = (VariantMini)listVaris.ElementAt(UnityEngine.Random.Range(0, listVaris.Values.Count)).Value;
-					script1.variant = varyboi;
-					script1.controlMode = Mech.ControlMode.AI;
-					script1.iff = playerMech.iff;
-					script1.task.taskType = Mech.Task.TaskType.Escort;
+					allyOb.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
+					Mech ally = allyOb.AddComponent<Mech>();
+					Dictionary<string, Variant> variants = MainUI.MechLab.allVariants[Mech.randomValidChassis];
+					VariantMini variant = (VariantMini)variants.ElementAt(UnityEngine.Random.Range(0, variants.Values.Count)).Value;
+					ally.variant = variant;
+					ally.controlMode = Mech.ControlMode.AI;
+					ally.iff = playerMech.iff;
+					ally.task.taskType = Mech.Task.TaskType.Escort;
 
-					script1.SetUp();
+					ally.SetUp();
 
-					host = script1;
+					host = ally;
 				}
 
 				for (int i = 0; i < 1; i++)
 				{
-					GameObject bvcdasd = new GameObject("Mech");
+					GameObject enemyOb = new GameObject("Mech");
 
 					if (world.waynet != null)
 					{
 						try
 						{
-							bvcdasd.transform.position = world.waynet.nodes.Last.Value.position;
+							enemyOb.transform.position = world.waynet.nodes.Last.Value.position;
 						}
 						catch
 						{
@@ -1236,22 +1236,22 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					bvcdasd.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
-					Mech script1 = bvcdasd.AddComponent<Mech>();
-					Dictionary<string, Variant> listVaris = MainUI.MechLab.allVariants[Mech.randomValidChassis];
-					VariantMini varyboi = (VariantMini)listVaris.ElementAt(UnityEngine.Random.Range(0, listVaris.Values.Count)).Value;
-					script1.variant = varyboi;
-					script1.controlMode = Mech.ControlMode.AI;
-					script1.iff = IFF.teams[1];
-					script1.task.taskType = Mech.Task.TaskType.EngageAtWill;
+					enemyOb.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
+					Mech enemy = enemyOb.AddComponent<Mech>();
+					Dictionary<string, Variant> variants = MainUI.MechLab.allVariants[Mech.randomValidChassis];
+					VariantMini variant = (VariantMini)variants.ElementAt(UnityEngine.Random.Range(0, variants.Values.Count)).Value;
+					enemy.variant = variant;
+					enemy.controlMode = Mech.ControlMode.AI;
+					enemy.iff = IFF.teams[1];
+					enemy.task.taskType = Mech.Task.TaskType.EngageAtWill;
 
-					script1.target = host;
+					enemy.target = host;
 
-					script1.SetUp();
+					enemy.SetUp();
 
 					if (host != null)
 					{
-						host.target = script1;
+						host.target = enemy;
 						host.task.taskType = Mech.Task.TaskType.EngageAtWill;
 					}
 				}
