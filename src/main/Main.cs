@@ -1484,7 +1484,7 @@ public class Main : MonoBehaviour
 		{
 			float inTangent = 0;
 			float outTangent = 0;
-			bool intangentSet = false;
+			bool inTangentSet = false;
 			bool outTangentSet = false;
 			Vector2 point1;
 			Vector2 point2;
@@ -1493,7 +1493,7 @@ public class Main : MonoBehaviour
 
 			if (i == 0)
 			{
-				intangentSet = true;
+				inTangentSet = true;
 			}
 
 			if (i == curve.keys.Length - 1)
@@ -1501,7 +1501,7 @@ public class Main : MonoBehaviour
 				outTangentSet = true;
 			}
 
-			if (!intangentSet)
+			if (!inTangentSet)
 			{
 				point1.x = curve.keys[i - 1].time;
 				point1.y = curve.keys[i - 1].value;
@@ -1531,16 +1531,16 @@ public class Main : MonoBehaviour
 		}
 	}
 
-	public static Transform FindByName(Transform parnt, string name)
+	public static Transform FindByName(Transform parent, string name)
 	{
 		Transform ret = null;
-		if (parnt.gameObject.name.ToLowerInvariant() == name.ToLowerInvariant())
+		if (parent.gameObject.name.ToLowerInvariant() == name.ToLowerInvariant())
 		{
-			ret = parnt;
+			ret = parent;
 		}
 		else
 		{
-			foreach (Transform trans in parnt)
+			foreach (Transform trans in parent)
 			{
 				Transform childRet = FindByName(trans, name);
 				if (childRet != null)
@@ -1554,16 +1554,16 @@ public class Main : MonoBehaviour
 		return ret;
 	}
 
-	public static Transform FindContainingName(Transform parnt, string name)
+	public static Transform FindContainingName(Transform parent, string name)
 	{
 		Transform ret = null;
-		if (parnt.gameObject.name.ToLowerInvariant().Contains(name.ToLowerInvariant()))
+		if (parent.gameObject.name.ToLowerInvariant().Contains(name.ToLowerInvariant()))
 		{
-			ret = parnt;
+			ret = parent;
 		}
 		else
 		{
-			foreach (Transform trans in parnt)
+			foreach (Transform trans in parent)
 			{
 				Transform childRet = FindContainingName(trans, name);
 				if (childRet != null)
@@ -1579,14 +1579,14 @@ public class Main : MonoBehaviour
 
 	public static Vector3 ProjectOnLine(Vector3 origin, Vector3 end, Vector3 point)
 	{
-		Vector3 pointVar = end - origin;
-		float distance = pointVar.magnitude;
-		pointVar.Normalize();
+		Vector3 direction = end - origin;
+		float distance = direction.magnitude;
+		direction.Normalize();
 
-		Vector3 vector2 = point - origin;
-		float dot = Vector3.Dot(vector2, pointVar);
+		Vector3 toPoint = point - origin;
+		float dot = Vector3.Dot(toPoint, direction);
 		dot = Mathf.Clamp(dot, 0f, distance);
-		return origin + pointVar * dot;
+		return origin + direction * dot;
 	}
 
 	public static float SignedVectorAngle(Vector3 a, Vector3 b, Vector3 n)
@@ -1673,14 +1673,14 @@ public class Main : MonoBehaviour
 			{
 				if (n.object3D.mesh_index != -1 && n.unityOb != null)
 				{
-					var meshR = n.unityOb.GetComponent<MeshFilter>();
+					var meshFilter = n.unityOb.GetComponent<MeshFilter>();
 
-					if (meshR == null)
+					if (meshFilter == null)
 					{
-						meshR = n.unityOb.AddComponent<MeshFilter>();
+						meshFilter = n.unityOb.AddComponent<MeshFilter>();
 					}
 
-					meshR.sharedMesh = meshArray[n.object3D.mesh_index].finalMesh;
+					meshFilter.sharedMesh = meshArray[n.object3D.mesh_index].finalMesh;
 
 					var mRend = n.unityOb.GetComponent<MeshRenderer>();
 					if (mRend == null)
@@ -1744,22 +1744,22 @@ public class Main : MonoBehaviour
 				ZMaterial newMat = new ZMaterial();
 				if (jMat["Textured"] != null)
 				{
-					JSONNode bob = jMat["Textured"];
+					JSONNode jTextured = jMat["Textured"];
 					ZTextured tex = new ZTextured();
-					tex.texture = Path.GetFileNameWithoutExtension(bob["texture"]).ToLowerInvariant();
-					tex.unk32 = bob["unk32"];
-					tex.flag = bob["flag"];
-					tex.pointer = bob["pointer"];
+					tex.texture = Path.GetFileNameWithoutExtension(jTextured["texture"]).ToLowerInvariant();
+					tex.unk32 = jTextured["unk32"];
+					tex.flag = jTextured["flag"];
+					tex.pointer = jTextured["pointer"];
 
 					//prevent duplicate textures
 					//load lazily
 					bool found = false;
 					if (textures != null)
 					{
-						ZTexture checkletmee = null;
-						if (textures.TryGetValue(tex.texture, out checkletmee))
+						ZTexture cached = null;
+						if (textures.TryGetValue(tex.texture, out cached))
 						{
-							tex.ztManifest = checkletmee;
+							tex.ztManifest = cached;
 							found = true;
 						}
 					}
@@ -1774,10 +1774,10 @@ public class Main : MonoBehaviour
 							{
 								if (reader.world.manifestTextures != null)
 								{
-									ZTexture checkletmee = null;
-									if (reader.world.manifestTextures.TryGetValue(tex.texture, out checkletmee))
+									ZTexture cached = null;
+									if (reader.world.manifestTextures.TryGetValue(tex.texture, out cached))
 									{
-										tex.ztManifest = checkletmee;
+										tex.ztManifest = cached;
 										found = true;
 									}
 								}
@@ -1791,16 +1791,16 @@ public class Main : MonoBehaviour
 
 				if (jMat["Colored"] != null)
 				{
-					JSONNode bob = jMat["Colored"];
+					JSONNode jColored = jMat["Colored"];
 					ZColored col = new ZColored();
 					col.color = new Color32
 					{
-						r = (byte)bob["color"][0].AsInt,
-						g = (byte)bob["color"][1].AsInt,
-						b = (byte)bob["color"][2].AsInt,
+						r = (byte)jColored["color"][0].AsInt,
+						g = (byte)jColored["color"][1].AsInt,
+						b = (byte)jColored["color"][2].AsInt,
 						a = 0 //glass on this thing, doesnt appear to have any immediate use
 					};
-					col.unk00 = bob["unk00"];
+					col.unk00 = jColored["unk00"];
 					newMat.colored = col;
 				}
 
@@ -1845,58 +1845,58 @@ public class Main : MonoBehaviour
 
 			foreach (KeyValuePair<int, ZNode> q in nodeRefs)
 			{
-				ZNode guy = q.Value;
-				bool exited = false;
-				if (guy.parent == 0)
+				ZNode node = q.Value;
+				bool inPartition = false;
+				if (node.parent == 0)
 				{
-					ZPartition.Indices indice = null;
-					switch (guy.nodeType)
+					ZPartition.Indices indices = null;
+					switch (node.nodeType)
 					{
 						case ZNode.NodeType.Empty:
-							indice = guy.empty.area_partition;
+							indices = node.empty.area_partition;
 							break;
 
 						case ZNode.NodeType.Object3d:
-							indice = guy.object3D.area_partition;
+							indices = node.object3D.area_partition;
 							break;
 					}
-					if (indice != null)
+					if (indices != null)
 					{
 						//find partition
-						Dictionary<int, ZPartition> localDick = null;
-						referenceWorld.partitions.TryGetValue(indice.y, out localDick);
-						if (localDick != null)
+						Dictionary<int, ZPartition> row = null;
+						referenceWorld.partitions.TryGetValue(indices.y, out row);
+						if (row != null)
 						{
-							ZPartition par = null;
-							localDick.TryGetValue(indice.x, out par);
-							if (par != null)
+							ZPartition partition = null;
+							row.TryGetValue(indices.x, out partition);
+							if (partition != null)
 							{
-								guy.unityOb.transform.SetParent(par.partitionCenter.transform);
-								exited = true;
+								node.unityOb.transform.SetParent(partition.partitionCenter.transform);
+								inPartition = true;
 							}
 						}
 					}
 				} //misc objects
-				if (guy.parent > -1 && guy.parent != guy.realIndex)
+				if (node.parent > -1 && node.parent != node.realIndex)
 				{
 					Transform previousParent = null;
-					if (exited)
+					if (inPartition)
 					{
-						previousParent = guy.unityOb.transform.parent;
+						previousParent = node.unityOb.transform.parent;
 					}
-					ZNode him = null;
-					nodeRefs.TryGetValue(guy.parent, out him);
-					if (him != null)
+					ZNode parentNode = null;
+					nodeRefs.TryGetValue(node.parent, out parentNode);
+					if (parentNode != null)
 					{
-						if (him != guy)
+						if (parentNode != node)
 						{
-							GeneratedNodeGameObject_Setparent(guy, him);
+							GeneratedNodeGameObject_Setparent(node, parentNode);
 						}
 					}
 
-					if (exited)
+					if (inPartition)
 					{
-						guy.unityOb.transform.SetParent(previousParent);
+						node.unityOb.transform.SetParent(previousParent);
 					}
 				}
 			}
@@ -1951,12 +1951,12 @@ public class Main : MonoBehaviour
 
 				//ref child is ignored
 
-				JSONNode arrway = iType["area_partition"];
-				if (arrway != null)
+				JSONNode jPartition = iType["area_partition"];
+				if (jPartition != null)
 				{
-					if (arrway.Count == 2)
+					if (jPartition.Count == 2)
 					{
-						emp.area_partition = new ZPartition.Indices(arrway[0], arrway[1]);
+						emp.area_partition = new ZPartition.Indices(jPartition[0], jPartition[1]);
 					}
 				}
 
@@ -2051,12 +2051,12 @@ public class Main : MonoBehaviour
 				}
 				//ref child = ignored
 
-				JSONNode arrway = iType["area_partition"];
-				if (arrway != null)
+				JSONNode jPartition = iType["area_partition"];
+				if (jPartition != null)
 				{
-					if (arrway.Count == 2)
+					if (jPartition.Count == 2)
 					{
-						o3d.area_partition = new ZPartition.Indices(arrway[0], arrway[1]);
+						o3d.area_partition = new ZPartition.Indices(jPartition[0], jPartition[1]);
 					}
 				}
 
@@ -2094,53 +2094,53 @@ public class Main : MonoBehaviour
 			else if (node["Lod"] != null)
 			{
 				JSONNode iType = node["Lod"];
-				ZLod lodon = new ZLod();
-				lodon.level = iType["level"];
+				ZLod lod = new ZLod();
+				lod.level = iType["level"];
 
-				string rangebuffer = "range";
-				if (iType[rangebuffer] != null)
+				string rangeKey = "range";
+				if (iType[rangeKey] != null)
 				{
-					lodon.range = new float[iType[rangebuffer].Count];
-					for (int j = 0; j < iType[rangebuffer].Count; j++)
+					lod.range = new float[iType[rangeKey].Count];
+					for (int j = 0; j < iType[rangeKey].Count; j++)
 					{
-						lodon.range[j] = iType[rangebuffer][j];
+						lod.range[j] = iType[rangeKey][j];
 					}
 				}
-				lodon.unk60 = iType["unk60"];
-				lodon.unk76 = iType["unk76"];
+				lod.unk60 = iType["unk60"];
+				lod.unk76 = iType["unk76"];
 
-				lodon.flags = ZNodeBitFlags.FromJSONNode(iType["flags"]);
+				lod.flags = ZNodeBitFlags.FromJSONNode(iType["flags"]);
 
-				lodon.zone_id = iType["zone_id"];
-				lodon.area_partition = iType["area_partition"];
+				lod.zone_id = iType["zone_id"];
+				lod.area_partition = iType["area_partition"];
 
-				lodon.parent = iType["parent"];
+				lod.parent = iType["parent"];
 				if (iType["children"] != null)
 				{
-					lodon.children = new object[iType["children"].Count];
+					lod.children = new object[iType["children"].Count];
 					for (int j = 0; j < iType["children"].Count; j++)
 					{
-						lodon.children[j] = iType["children"][j];
+						lod.children[j] = iType["children"][j];
 					}
 				}
-				lodon.data_ptr = iType["data_ptr"];
-				lodon.parent_array_ptr = iType["parent_array_ptr"];
-				lodon.children_array_ptr = iType["children_array_ptr"];
+				lod.data_ptr = iType["data_ptr"];
+				lod.parent_array_ptr = iType["parent_array_ptr"];
+				lod.children_array_ptr = iType["children_array_ptr"];
 
-				string raggedbuff1 = "unk116";
-				if (iType[raggedbuff1] != null)
+				string unk116Key = "unk116";
+				if (iType[unk116Key] != null)
 				{
-					lodon.unk116 = new float[iType[raggedbuff1].Count];
-					for (int j = 0; j < iType[raggedbuff1].Count; j++)
+					lod.unk116 = new float[iType[unk116Key].Count];
+					for (int j = 0; j < iType[unk116Key].Count; j++)
 					{
-						lodon.unk116[j] = iType[raggedbuff1][j];
+						lod.unk116[j] = iType[unk116Key][j];
 					}
 				}
 
-				lodon.name = iType["name"];
+				lod.name = iType["name"];
 
 				ret.abstractNodeType = ZNode.NodeType.Lod;
-				ret.obj = lodon;
+				ret.obj = lod;
 			}
 			else if (node["World"] != null)
 			{
@@ -2152,12 +2152,12 @@ public class Main : MonoBehaviour
 				if (partition != null)
 				{
 					int index = 0;
-					foreach (JSONNode outterLayer in partition)
+					foreach (JSONNode row in partition)
 					{
-						Dictionary<int, ZPartition> partbox = new Dictionary<int, ZPartition>();
-						world.partitions.Add(index, partbox);
+						Dictionary<int, ZPartition> rowPartitions = new Dictionary<int, ZPartition>();
+						world.partitions.Add(index, rowPartitions);
 						int ind = 0;
-						foreach (JSONNode p in outterLayer)
+						foreach (JSONNode p in row)
 						{
 							ZPartition zp = new ZPartition();
 
@@ -2166,16 +2166,16 @@ public class Main : MonoBehaviour
 							zp.ptr = p["ptr"];
 
 							zp.unk = new Vector3(p["unk"][0], p["unk"][1], p["unk"][2]);
-							Vector3 mcoords = new Vector3((float)zp.x, 0f, (float)zp.y);
+							Vector3 center = new Vector3((float)zp.x, 0f, (float)zp.y);
 							if (mirrorData)
 							{
-								mcoords = Vector3.Reflect(mcoords, Vector3.right);
+								center = Vector3.Reflect(center, Vector3.right);
 							}
 
 							zp.partitionCenter = new GameObject("Partition");
-							zp.partitionCenter.transform.position = mcoords;
+							zp.partitionCenter.transform.position = center;
 
-							partbox.Add(ind, zp);
+							rowPartitions.Add(ind, zp);
 							ind++;
 						}
 
@@ -2240,11 +2240,11 @@ public class Main : MonoBehaviour
 				switch (zn.nodeType)
 				{
 					case ZNode.NodeType.World:
-						foreach (Dictionary<int, ZPartition> second in zn.zWorld.partitions.Values)
+						foreach (Dictionary<int, ZPartition> row in zn.zWorld.partitions.Values)
 						{
-							foreach (ZPartition third in second.Values)
+							foreach (ZPartition partition in row.Values)
 							{
-								third.partitionCenter.transform.SetParent(zn.unityOb.transform);
+								partition.partitionCenter.transform.SetParent(zn.unityOb.transform);
 							}
 						}
 						break;
@@ -2276,8 +2276,8 @@ public class Main : MonoBehaviour
 							RenderSettings.ambientLight = new Color(zn.light.color.x, zn.light.color.y, zn.light.color.z, 1f) * (1 - zn.light.ambient);
 
 							//conv
-							Quaternion heh = Quaternion.Euler(-zn.light.direction * 57.29578f);
-							Vector3 conv = heh.eulerAngles;
+							Quaternion rotation = Quaternion.Euler(-zn.light.direction * Mathf.Rad2Deg);
+							Vector3 conv = rotation.eulerAngles;
 							conv.y += 180;
 							zn.unityOb.transform.rotation = Quaternion.Euler(conv);
 						}
@@ -2286,10 +2286,10 @@ public class Main : MonoBehaviour
 					case ZNode.NodeType.Display:
 						if (zn.display != null)
 						{
-							Camera macam = Camera.main;
-							if (macam != null)
+							Camera cam = Camera.main;
+							if (cam != null)
 							{
-								macam.backgroundColor = new Color(zn.display.clear_color.x, zn.display.clear_color.y, zn.display.clear_color.z, 1f);
+								cam.backgroundColor = new Color(zn.display.clear_color.x, zn.display.clear_color.y, zn.display.clear_color.z, 1f);
 							}
 						}
 						break;
@@ -2319,7 +2319,7 @@ public class Main : MonoBehaviour
 							}
 							else
 							{
-								node.unityOb.transform.localEulerAngles = node.object3D.transformation.rotation * 57.29578f;
+								node.unityOb.transform.localEulerAngles = node.object3D.transformation.rotation * Mathf.Rad2Deg;
 								node.unityOb.transform.localPosition = node.object3D.transformation.translation;
 							}
 						}
@@ -2345,8 +2345,8 @@ public class Main : MonoBehaviour
 				{
 					//SimpleJSON based approach
 					JSONNode jMeshes = JSON.Parse(world.meshesJS);
-					Dictionary<int, ZMesh> forPass = RawJsonZMeshes(jMeshes);
-					world.meshes = forPass.Values.ToArray();
+					Dictionary<int, ZMesh> meshesByIndex = RawJsonZMeshes(jMeshes);
+					world.meshes = meshesByIndex.Values.ToArray();
 					CleanupRawMeshes(world.meshes);
 				}
 			}
