@@ -2551,7 +2551,7 @@ public class Main : MonoBehaviour
 
 	public static Dictionary<int, ZMesh> RawJsonZMeshes(JSONNode data)
 	{
-		Dictionary<int, ZMesh> outin = new Dictionary<int, ZMesh>();
+		Dictionary<int, ZMesh> meshes = new Dictionary<int, ZMesh>();
 
 		//JSON Mapping over
 		int index = 0;
@@ -2578,27 +2578,27 @@ public class Main : MonoBehaviour
 					}
 				}
 
-				outin.Add(index, mMesh);
+				meshes.Add(index, mMesh);
 
 				//add normals if any
 				if (jMesh["normals"] != null)
 				{
 					LinkedList<ZNormal> jWorldNormals = new LinkedList<ZNormal>();
-					foreach (JSONNode mNorm in jMesh["normals"])
+					foreach (JSONNode jNormal in jMesh["normals"])
 					{
-						ZNormal newTex = new ZNormal
+						ZNormal newNormal = new ZNormal
 						{
-							x = mNorm[0],
-							y = mNorm[1],
-							z = mNorm[3] //normals are incomplete, for the purpose of actual simple UnityEngine normals
+							x = jNormal[0],
+							y = jNormal[1],
+							z = jNormal[3] //normals are incomplete, for the purpose of actual simple UnityEngine normals
 										 //also never is the l ordinal used in the original structure
 						};
 						if (mirrorData)
 						{
-							newTex.normal = Vector3.Reflect(newTex.normal, Vector3.right);
-							newTex.normal = newTex.normal.normalized;
+							newNormal.normal = Vector3.Reflect(newNormal.normal, Vector3.right);
+							newNormal.normal = newNormal.normal.normalized;
 						}
-						jWorldNormals.AddLast(newTex);
+						jWorldNormals.AddLast(newNormal);
 					}
 
 					mMesh.normals = new ZNormal[jWorldNormals.Count];
@@ -2673,7 +2673,7 @@ public class Main : MonoBehaviour
 			index++;
 		}
 
-		return outin;
+		return meshes;
 	}
 
 	public static void CleanupRawMeshes(ZMesh[] meshes)
@@ -2691,82 +2691,82 @@ public class Main : MonoBehaviour
 					LinkedList<VertexShift> miniPoly = new LinkedList<VertexShift>();
 					for (int ip = 0; ip < p.vertex_indices.Length; ip++)
 					{
-						VertexShift haha = new VertexShift();
-						haha.vec = m.vertices[p.vertex_indices[ip]];
-						haha.oldIndx = p.vertex_indices[ip];
-						haha.isolatedUV = p.uv_coords[ip].uv;
-						haha.zPol = p;
-						miniPoly.AddLast(haha);
+						VertexShift shift = new VertexShift();
+						shift.vec = m.vertices[p.vertex_indices[ip]];
+						shift.oldIndx = p.vertex_indices[ip];
+						shift.isolatedUV = p.uv_coords[ip].uv;
+						shift.zPol = p;
+						miniPoly.AddLast(shift);
 					}
 					uncompiledPolygons.AddLast(miniPoly);
 				}
 
 				//we will be compiling them into the following lists
-				LinkedList<ZVertex> seriouslolwhat = new LinkedList<ZVertex>();
-				LinkedList<ZNormal> bobnormie = new LinkedList<ZNormal>();
-				LinkedList<ZPolygon> bobpoly = new LinkedList<ZPolygon>();
+				LinkedList<ZVertex> newVertices = new LinkedList<ZVertex>();
+				LinkedList<ZNormal> newNormals = new LinkedList<ZNormal>();
+				LinkedList<ZPolygon> newPolygons = new LinkedList<ZPolygon>();
 
 				int index = 0;
 
-				foreach (LinkedList<VertexShift> polys in uncompiledPolygons)
+				foreach (LinkedList<VertexShift> poly in uncompiledPolygons)
 				{
-					Dictionary<int, Vector2> oldvertexmatch = new Dictionary<int, Vector2>();
+					Dictionary<int, Vector2> uvByIndex = new Dictionary<int, Vector2>();
 					ZPolygon newpoly = new ZPolygon();
-					int internalNormie = 0;
-					foreach (VertexShift vert in polys)
+					int polyVertex = 0;
+					foreach (VertexShift vert in poly)
 					{
 						ZVertex newvert = new ZVertex();
 						newvert.myIndex = index;
 						newvert.vertex = vert.vec.vertex;
-						seriouslolwhat.AddLast(newvert);
+						newVertices.AddLast(newvert);
 						//the first set is the proper bloody order
 						if (vert.zPol.normal_indices != null)
 						{
-							if (((vert.zPol.normal_indices.Length - 1) >= internalNormie) && (vert.zPol.normal_indices[internalNormie] != null))
+							if (((vert.zPol.normal_indices.Length - 1) >= polyVertex) && (vert.zPol.normal_indices[polyVertex] != null))
 							{
-								bobnormie.AddLast(vert.zPol.normal_indices[internalNormie]);
+								newNormals.AddLast(vert.zPol.normal_indices[polyVertex]);
 							}
 						}
 
 						vert.newIndx = index;
-						oldvertexmatch.Add(vert.newIndx, vert.isolatedUV);
+						uvByIndex.Add(vert.newIndx, vert.isolatedUV);
 						newpoly.texture_info = vert.zPol.texture_info;
 						newpoly.texture_index = vert.zPol.texture_index;
 						index++;
-						internalNormie++;
+						polyVertex++;
 					}
 
-					newpoly.vertex_indices = oldvertexmatch.Keys.ToArray();
+					newpoly.vertex_indices = uvByIndex.Keys.ToArray();
 
-					newpoly.uv_coords = new Zuv[oldvertexmatch.Count];
-					int inind = 0;
-					foreach (Vector2 vfm in oldvertexmatch.Values)
+					newpoly.uv_coords = new Zuv[uvByIndex.Count];
+					int uvIndex = 0;
+					foreach (Vector2 uv in uvByIndex.Values)
 					{
-						newpoly.uv_coords[inind] = new Zuv();
-						newpoly.uv_coords[inind].vIndex = newpoly.vertex_indices[inind];
-						newpoly.uv_coords[inind].uv = vfm;
-						inind++;
+						newpoly.uv_coords[uvIndex] = new Zuv();
+						newpoly.uv_coords[uvIndex].vIndex = newpoly.vertex_indices[uvIndex];
+						newpoly.uv_coords[uvIndex].uv = uv;
+						uvIndex++;
 					}
 
-					bobpoly.AddLast(newpoly);
+					newPolygons.AddLast(newpoly);
 				}
 
 
 				//stuff everything back into the mesh
 
-				m.vertices = new ZVertex[seriouslolwhat.Count];
-				seriouslolwhat.CopyTo(m.vertices, 0);
-				m.polygons = new ZPolygon[bobpoly.Count];
-				bobpoly.CopyTo(m.polygons, 0);
-				m.normals = new ZNormal[bobnormie.Count];
-				bobnormie.CopyTo(m.normals, 0);
+				m.vertices = new ZVertex[newVertices.Count];
+				newVertices.CopyTo(m.vertices, 0);
+				m.polygons = new ZPolygon[newPolygons.Count];
+				newPolygons.CopyTo(m.polygons, 0);
+				m.normals = new ZNormal[newNormals.Count];
+				newNormals.CopyTo(m.normals, 0);
 			}
 		}
 	}
 
 	public static void BakeMeshes(ZMesh[] meshes, object reader = null)
 	{
-		int cnt = 0;
+		int bakedCount = 0;
 		foreach (ZMesh m in meshes)
 		{
 			if (m.finalMesh == null)
@@ -2777,9 +2777,9 @@ public class Main : MonoBehaviour
 				{
 					if (!compilation.ContainsKey(p.texture_index))
 					{
-						LinkedList<ZPolygon> bob = new LinkedList<ZPolygon>();
-						bob.AddLast(p);
-						compilation.Add(p.texture_index, bob);
+						LinkedList<ZPolygon> polygons = new LinkedList<ZPolygon>();
+						polygons.AddLast(p);
+						compilation.Add(p.texture_index, polygons);
 					}
 					else
 					{
@@ -2788,7 +2788,7 @@ public class Main : MonoBehaviour
 				}
 
 				//force little name or no name at all if the mesh became a child or 3d object
-				string forRet = "";
+				string namePrefix = "";
 
 				Mesh newMesh = new Mesh();
 				newMesh.name = m.realIndex.ToString();
@@ -2797,34 +2797,34 @@ public class Main : MonoBehaviour
 				//MAKE THE VERTICES HERE~
 				newMesh.vertices = new Vector3[m.vertices.Length];
 				//can and might not stack these things
-				Vector3[] pass1 = new Vector3[m.vertices.Length];
+				Vector3[] positions = new Vector3[m.vertices.Length];
 				Vector2[] realUV = new Vector2[m.vertices.Length];
 				for (int h = 0; h < m.vertices.Length; h++)
 				{
-					pass1[h] = m.vertices[h].vertex;
+					positions[h] = m.vertices[h].vertex;
 				}
-				newMesh.vertices = pass1;
+				newMesh.vertices = positions;
 
-				LinkedList<int> mtRef = new LinkedList<int>();
-				int ig = 0;
+				LinkedList<int> materialIndices = new LinkedList<int>();
+				int subMesh = 0;
 				foreach (KeyValuePair<int, LinkedList<ZPolygon>> n in compilation)
 				{
 					LinkedList<ZVertex> indexBuffer = new LinkedList<ZVertex>();
 					//store the texture index here, check for sanity
-					int smallTex = -1;
+					int textureIndex = -1;
 					foreach (ZPolygon p in n.Value)
 					{
-						smallTex = p.texture_index;
+						textureIndex = p.texture_index;
 						if (p.vertex_indices.Length <= 8)
 						{
-							int ithdx = 0;
+							int corner = 0;
 							for (int k = 0; k < p.vertex_indices.Length; k++)
 							{
 								indexBuffer.AddLast(m.vertices[p.vertex_indices[k]]);
-								ithdx++;
-								if (ithdx >= 3)
+								corner++;
+								if (corner >= 3)
 								{
-									if (ithdx < p.vertex_indices.Length)
+									if (corner < p.vertex_indices.Length)
 									{
 										indexBuffer.AddLast(m.vertices[p.vertex_indices[0]]);
 										indexBuffer.AddLast(m.vertices[p.vertex_indices[k]]);
@@ -2843,9 +2843,9 @@ public class Main : MonoBehaviour
 							//Triangulator
 							Triangulator tri = new Triangulator(zArr);
 							int[] triLut = tri.Triangulate().Reverse().ToArray();
-							foreach (int amt in triLut)
+							foreach (int triIndex in triLut)
 							{
-								indexBuffer.AddLast(zArr[amt]);
+								indexBuffer.AddLast(zArr[triIndex]);
 							}
 						}
 
@@ -2859,17 +2859,17 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					if (smallTex != -1)
+					if (textureIndex != -1)
 					{
-						mtRef.AddLast(smallTex);
+						materialIndices.AddLast(textureIndex);
 					}
 
 					int[] triangles = new int[indexBuffer.Count];
-					int smallestIndex = 0;
+					int slot = 0;
 					foreach (ZVertex vert in indexBuffer)
 					{
-						triangles[smallestIndex] = vert.myIndex;
-						smallestIndex++;
+						triangles[slot] = vert.myIndex;
+						slot++;
 					}
 
 
@@ -2880,8 +2880,8 @@ public class Main : MonoBehaviour
 
 					if (triangles.Length > 0)
 					{
-						newMesh.SetTriangles(triangles, ig);
-						ig++;
+						newMesh.SetTriangles(triangles, subMesh);
+						subMesh++;
 					}
 					else
 					{
@@ -2889,7 +2889,7 @@ public class Main : MonoBehaviour
 					}
 				}
 
-				m.subMeshMaterialIndices = mtRef;
+				m.subMeshMaterialIndices = materialIndices;
 
 				newMesh.uv = realUV;
 				newMesh.RecalculateNormals();
@@ -2900,19 +2900,19 @@ public class Main : MonoBehaviour
 					{
 						if (m.normals.Length == m.vertices.Length)
 						{
-							Vector3[] tnorm = newMesh.normals;
-							for (int tit = 0; tit < tnorm.Length; tit++)
+							Vector3[] normals = newMesh.normals;
+							for (int i = 0; i < normals.Length; i++)
 							{
-								tnorm[tit] = m.normals[tit].normal;
+								normals[i] = m.normals[i].normal;
 							}
-							newMesh.normals = tnorm;
+							newMesh.normals = normals;
 						}
 					}
 				}
 				newMesh.RecalculateTangents();
 				newMesh.RecalculateBounds();
 
-				m.meshGameObject = new GameObject(forRet + cnt.ToString());
+				m.meshGameObject = new GameObject(namePrefix + bakedCount.ToString());
 				MeshFilter mf = m.meshGameObject.AddComponent<MeshFilter>();
 				mf.mesh = newMesh;
 
@@ -2924,7 +2924,7 @@ public class Main : MonoBehaviour
 
 				m.meshGameObject.hideFlags = HideFlags.HideInHierarchy;
 
-				cnt++;
+				bakedCount++;
 			}
 
 			if (reader != null)
@@ -2938,9 +2938,9 @@ public class Main : MonoBehaviour
 						mats[i] = (reader as Main).GetMaterial(m.subMeshMaterialIndices.ElementAt(i));
 					}
 
-					foreach (ZNode wb in (reader as Main).world.nodes.Values)
+					foreach (ZNode node in (reader as Main).world.nodes.Values)
 					{
-						Object3d_ApplyMesh(wb, m, m.meshGameObject.GetComponent<MeshRenderer>(), mats);
+						Object3d_ApplyMesh(node, m, m.meshGameObject.GetComponent<MeshRenderer>(), mats);
 					}
 				}
 			}
@@ -2953,27 +2953,25 @@ public class Main : MonoBehaviour
 		{
 			if (zn.object3D.mesh_index == zMesh.realIndex)
 			{
-				ZNodeBitFlags zf = zn.object3D.flags;
+				MeshFilter meshFilter = zn.unityOb.GetComponent<MeshFilter>();
 
-				MeshFilter mer = zn.unityOb.GetComponent<MeshFilter>();
-
-				if (mer == null)
+				if (meshFilter == null)
 				{
-					mer = zn.unityOb.AddComponent<MeshFilter>();
+					meshFilter = zn.unityOb.AddComponent<MeshFilter>();
 				}
 
-				mer.sharedMesh = zMesh.finalMesh;
+				meshFilter.sharedMesh = zMesh.finalMesh;
 
-				MeshRenderer meshR = zn.unityOb.GetComponent<MeshRenderer>();
+				MeshRenderer meshRenderer = zn.unityOb.GetComponent<MeshRenderer>();
 
-				if (meshR == null)
+				if (meshRenderer == null)
 				{
-					meshR = zn.unityOb.AddComponent<MeshRenderer>();
+					meshRenderer = zn.unityOb.AddComponent<MeshRenderer>();
 				}
 
-				meshR.materials = matArray;
+				meshRenderer.materials = matArray;
 
-				bool dontColide = false;
+				bool dontCollide = false;
 
 				if (matArray != null)
 				{
@@ -2986,7 +2984,7 @@ public class Main : MonoBehaviour
 							{
 								if (matArray[0].shader.name == defaultMaterialAlpha.shader.name)
 								{
-									dontColide = true;
+									dontCollide = true;
 								}
 							}
 						}
@@ -2994,7 +2992,7 @@ public class Main : MonoBehaviour
 				}
 
 
-				if (!dontColide)
+				if (!dontCollide)
 				{
 					if (zn.unityOb.GetComponent<MeshCollider>() == null)
 					{
@@ -3034,9 +3032,9 @@ public class Main : MonoBehaviour
 
 		if ((world.sceneMaterials.Length - 1) < ind)
 		{
-			Material[] passit = new Material[ind + 1];
-			world.sceneMaterials.CopyTo(passit, 0);
-			world.sceneMaterials = passit;
+			Material[] grown = new Material[ind + 1];
+			world.sceneMaterials.CopyTo(grown, 0);
+			world.sceneMaterials = grown;
 		}
 
 		try
@@ -3045,13 +3043,13 @@ public class Main : MonoBehaviour
 			{
 				if (world.sceneMaterials[ind] == null)
 				{
-					ZMaterial mtd = world.materials[ind];
+					ZMaterial mat = world.materials[ind];
 
-					if (mtd != null)
+					if (mat != null)
 					{
-						if (mtd.textured != null)
+						if (mat.textured != null)
 						{
-							switch (mtd.textured.ztManifest != null ? mtd.textured.ztManifest.alpha : ZTexture.AlphaMode.None)
+							switch (mat.textured.ztManifest != null ? mat.textured.ztManifest.alpha : ZTexture.AlphaMode.None)
 							{
 								case ZTexture.AlphaMode.None:
 									world.sceneMaterials[ind] = Instantiate(defaultMaterial);
@@ -3087,10 +3085,10 @@ public class Main : MonoBehaviour
 							world.sceneMaterials[ind].SetTexture("_MainTex", world.materials[ind].textured.ztManifest?.texture);
 							world.sceneMaterials[ind].SetTexture("_OcclusionMap", world.materials[ind].textured.ztManifest?.texture);
 						}
-						else if (mtd.colored != null)
+						else if (mat.colored != null)
 						{
 							world.sceneMaterials[ind] = Instantiate(defaultColored);
-							world.sceneMaterials[ind].color = mtd.colored.color;
+							world.sceneMaterials[ind].color = mat.colored.color;
 							world.sceneMaterials[ind].color = new Color(world.sceneMaterials[ind].color.r, world.sceneMaterials[ind].color.g, world.sceneMaterials[ind].color.b, world.sceneMaterials[ind].color.a);
 						}
 					}
@@ -3109,7 +3107,7 @@ public class Main : MonoBehaviour
 	{
 		if (mech != null)
 		{
-			LinkedList<ZNode> world = new LinkedList<ZNode>();
+			LinkedList<ZNode> roots = new LinkedList<ZNode>();
 
 			//load object into world
 			//find the destinated "world script"
@@ -3119,13 +3117,13 @@ public class Main : MonoBehaviour
 				if (node != null)
 				{
 					GenerateObject3DNodeIndices(node, 0);
-					world.AddLast(node);
+					roots.AddLast(node);
 				}
 			}
 
 			//Have to generate GAMEOBJECTS AND NODETREE BEFORE setting sharedmesh or they just come up as NULL
 
-			foreach (ZNode n in world)
+			foreach (ZNode n in roots)
 			{
 				GenerateNodeGameObject(n);
 			}
@@ -3133,17 +3131,17 @@ public class Main : MonoBehaviour
 			if (mech["meshes"] != null)
 			{
 				//SimpleJSON based approach
-				ZMesh[] forPass = JsonZmesh.Meshes(mech);
+				ZMesh[] meshes = JsonZmesh.Meshes(mech);
 
-				foreach (ZNode n in world)
+				foreach (ZNode n in roots)
 				{
-					ApplyObject3DMeshes(n, forPass, useTheseMaterials);
+					ApplyObject3DMeshes(n, meshes, useTheseMaterials);
 				}
 			}
 
-			if (world.First != null)
+			if (roots.First != null)
 			{
-				return world.First.Value.unityOb;
+				return roots.First.Value.unityOb;
 			}
 			return null;
 		}
@@ -3190,8 +3188,7 @@ public class Main : MonoBehaviour
 
 		axis = Vector3.Reflect(axis, plane);
 
-		Quaternion dq = Quaternion.AngleAxis(angle, axis);
-		return dq;
+		return Quaternion.AngleAxis(angle, axis);
 	}
 
 
