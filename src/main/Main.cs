@@ -2094,53 +2094,53 @@ public class Main : MonoBehaviour
 			else if (node["Lod"] != null)
 			{
 				JSONNode iType = node["Lod"];
-				ZLod lod = new ZLod();
-				lod.level = iType["level"];
+				ZLod lodon = new ZLod();
+				lodon.level = iType["level"];
 
 				string rangeKey = "range";
 				if (iType[rangeKey] != null)
 				{
-					lod.range = new float[iType[rangeKey].Count];
+					lodon.range = new float[iType[rangeKey].Count];
 					for (int j = 0; j < iType[rangeKey].Count; j++)
 					{
-						lod.range[j] = iType[rangeKey][j];
+						lodon.range[j] = iType[rangeKey][j];
 					}
 				}
-				lod.unk60 = iType["unk60"];
-				lod.unk76 = iType["unk76"];
+				lodon.unk60 = iType["unk60"];
+				lodon.unk76 = iType["unk76"];
 
-				lod.flags = ZNodeBitFlags.FromJSONNode(iType["flags"]);
+				lodon.flags = ZNodeBitFlags.FromJSONNode(iType["flags"]);
 
-				lod.zone_id = iType["zone_id"];
-				lod.area_partition = iType["area_partition"];
+				lodon.zone_id = iType["zone_id"];
+				lodon.area_partition = iType["area_partition"];
 
-				lod.parent = iType["parent"];
+				lodon.parent = iType["parent"];
 				if (iType["children"] != null)
 				{
-					lod.children = new object[iType["children"].Count];
+					lodon.children = new object[iType["children"].Count];
 					for (int j = 0; j < iType["children"].Count; j++)
 					{
-						lod.children[j] = iType["children"][j];
+						lodon.children[j] = iType["children"][j];
 					}
 				}
-				lod.data_ptr = iType["data_ptr"];
-				lod.parent_array_ptr = iType["parent_array_ptr"];
-				lod.children_array_ptr = iType["children_array_ptr"];
+				lodon.data_ptr = iType["data_ptr"];
+				lodon.parent_array_ptr = iType["parent_array_ptr"];
+				lodon.children_array_ptr = iType["children_array_ptr"];
 
 				string unk116Key = "unk116";
 				if (iType[unk116Key] != null)
 				{
-					lod.unk116 = new float[iType[unk116Key].Count];
+					lodon.unk116 = new float[iType[unk116Key].Count];
 					for (int j = 0; j < iType[unk116Key].Count; j++)
 					{
-						lod.unk116[j] = iType[unk116Key][j];
+						lodon.unk116[j] = iType[unk116Key][j];
 					}
 				}
 
-				lod.name = iType["name"];
+				lodon.name = iType["name"];
 
 				ret.abstractNodeType = ZNode.NodeType.Lod;
-				ret.obj = lod;
+				ret.obj = lodon;
 			}
 			else if (node["World"] != null)
 			{
