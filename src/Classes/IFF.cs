@@ -45,11 +45,11 @@ public class IFF {
 		}
 	}
 
-	public void SetBelligerance(IFF other, Belligerance ff, bool mutual=false) {
+	public void SetBelligerance(IFF other, Belligerance belligerance, bool mutual=false) {
 		if(other == null)
 			return;
 
-		switch(ff) {
+		switch(belligerance) {
 			case Belligerance.Allied:
 			if(!friends.Contains(other))
 				friends.AddLast(other);
@@ -67,7 +67,7 @@ public class IFF {
 		}
 
 		if(mutual) {
-			other.SetBelligerance(this, ff, false);
+			other.SetBelligerance(this, belligerance, false);
 		}
 
 	}

@@ -149,15 +149,15 @@ public class SatMap {
 				MainUI.SetRectSizeToSprite(i);
 				i.rectTransform.localPosition = new Vector3(-s.offset.x, s.offset.z, 0f);
 				i.rectTransform.localScale = Vector3.one * s.mpp;
-				RectTransform rA = null;
-				satmapParents.TryGetValue(s.areaIndex, out rA);
-				if(rA == null) {
-					rA = MainUI.CreateEmptyRect(ui.transform);
-					rA.localPosition = Vector3.zero;
-					satmapParents.Add(s.areaIndex, rA);
-					rA.gameObject.name = "Area " + s.areaIndex;
+				RectTransform areaParent = null;
+				satmapParents.TryGetValue(s.areaIndex, out areaParent);
+				if(areaParent == null) {
+					areaParent = MainUI.CreateEmptyRect(ui.transform);
+					areaParent.localPosition = Vector3.zero;
+					satmapParents.Add(s.areaIndex, areaParent);
+					areaParent.gameObject.name = "Area " + s.areaIndex;
 				}
-				i.rectTransform.SetParent(rA);
+				i.rectTransform.SetParent(areaParent);
 
 				if(s.sizeType == SatMapType.Small) {
 					i.rectTransform.gameObject.SetActive(false);

@@ -21,10 +21,10 @@ public class Horizon : MonoBehaviour
 		{
 			foreach(Transform tr in horscroll.parent)
 			{
-				MeshRenderer cub = tr.gameObject.GetComponent<MeshRenderer>();
-				if (cub)
+				MeshRenderer meshRenderer = tr.gameObject.GetComponent<MeshRenderer>();
+				if (meshRenderer)
 				{
-				Material[] mats = cub.materials;
+				Material[] mats = meshRenderer.materials;
 				if (mats != null)
 				{
 					int ind = 0;
@@ -52,7 +52,7 @@ public class Horizon : MonoBehaviour
 						ind++;
 					}
 				}
-				cub.materials = mats;
+				meshRenderer.materials = mats;
 				}
 			}
 		}

@@ -193,7 +193,7 @@ public class InOut
 						node.hasCoordinates = true;
 						temp.AddLast(node);
 					}
-					Ugh(temp, finalNetEdgeChopList, result);
+					ConnectNodes(temp, finalNetEdgeChopList, result);
 				}
 				
 				if (result != null)
@@ -206,7 +206,7 @@ public class InOut
 		return result;
 	}
 	
-	public static void Ugh(LinkedList<AStar.Node> veclist, LinkedList<InOut.Edge> edges, AStar.Net theNet)
+	public static void ConnectNodes(LinkedList<AStar.Node> veclist, LinkedList<InOut.Edge> edges, AStar.Net theNet)
 	{
 		if (theNet != null)
 		{
@@ -238,7 +238,7 @@ public class InOut
 								bool sanityFailure = false;
 								foreach(InOut.Edge ce in edges)
 								{
-									if (ALI(edge, ce))
+									if (EdgesIntersect(edge, ce))
 									{
 										sanityFailure = true;
 										break;
@@ -253,7 +253,7 @@ public class InOut
 									foreach(InOut.Edge ace in addedEdgeChopList)
 									{
 										//when two lines intersect, remove the longer one.
-										if (ALI(edge, ace))
+										if (EdgesIntersect(edge, ace))
 										{
 											if (edge.length <= ace.length)
 											{
@@ -366,7 +366,7 @@ public class InOut
 	/// <param name="a">Edge a</param>
 	/// <param name="b">Edge b</param>
 	/// <returns></returns>
-	public static bool ALI(InOut.Edge a, InOut.Edge b)
+	public static bool EdgesIntersect(InOut.Edge a, InOut.Edge b)
 	{
 		if (a.aVec2 == b.aVec2 && a.bVec2 == b.bVec2)
 			return true;
