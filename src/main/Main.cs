@@ -212,7 +212,7 @@ public class Main : MonoBehaviour
 
 	public static LayerMask layer_WeaponCollidees
 	{
-		get { return (LayerMask)((int)layer_damageCollider | (int)1); }
+		get { return (LayerMask)((int)layer_damageCollider | 1); }
 	}
 
 	private static EnginesReader _engines;
@@ -454,8 +454,8 @@ public class Main : MonoBehaviour
 		Sounds.ReadWaveCb callback = (filename, channels, frequency, samples) =>
 			{
 				string name = Path.GetFileNameWithoutExtension(filename);
-				int lenght = samples.Length / channels;
-				var clip = AudioClip.Create(name, lenght, channels, frequency, false);
+				int length = samples.Length / channels;
+				var clip = AudioClip.Create(name, length, channels, frequency, false);
 				clip.SetData(samples, 0);
 				sounds[name] = new ZSound
 				{
@@ -475,11 +475,11 @@ public class Main : MonoBehaviour
 		}
 
 		string[] allFiles = Directory.GetFiles(zbdPath);
-		foreach (string b in allFiles)
+		foreach (string file in allFiles)
 		{
-			if (b.EndsWith(".wav"))
+			if (file.EndsWith(".wav"))
 			{
-				Sounds.ReadSoundAsWav(b, callback);
+				Sounds.ReadSoundAsWav(file, callback);
 			}
 		}
 
@@ -585,9 +585,9 @@ public class Main : MonoBehaviour
 			quickSettings.chassis = Mech.Chassis.Shadowcat;
 		}
 
-		string st11 = UnityEngine.JsonUtility.ToJson(quickSettings);
+		string json = UnityEngine.JsonUtility.ToJson(quickSettings);
 
-		File.WriteAllText(Application.dataPath + "/../unMech3Settings.json", st11);
+		File.WriteAllText(Application.dataPath + "/../unMech3Settings.json", json);
 	}
 	#endregion
 
@@ -629,14 +629,14 @@ public class Main : MonoBehaviour
 					defaultMaterialAlpha = Instantiate(Resources.Load("Materials/DefaultZ_Trans") as Material);
 					dummyMaterial = Instantiate(Resources.Load("Materials/Dummy") as Material);
 
-					foreach (Wrapper.RawDataBlock rawmain in rawMainReaderData)
+					foreach (Wrapper.RawDataBlock block in rawMainReaderData)
 					{
-						if (rawmain.fileName == "weapons.zrd")
+						if (block.fileName == "weapons.zrd")
 						{
-							ZBallistic[] blistix = ZBallistic.ReadFromZRD(rawmain.dataAsText);
+							ZBallistic[] weapons = ZBallistic.ReadFromZRD(block.dataAsText);
 
-							int idc = 1;
-							foreach (ZBallistic b in blistix)
+							int nextId = 1;
+							foreach (ZBallistic b in weapons)
 							{
 								CriticalBlueprint.SpecificType cType = CriticalBlueprint.SpecificType.None;
 
@@ -684,12 +684,12 @@ public class Main : MonoBehaviour
 										c.specificType = cType;
 										c.weaponDfn = b;
 										c.tech = CriticalBlueprint.Tech.Clan;
-										c.id = idc;
+										c.id = nextId;
 										c.NameFromWeaponDefCodename();
 
 										classicVault.stockpile.Add(c.id, c);
 
-										idc++;
+										nextId++;
 									}
 									if (b.mass.sphere != null)
 									{
@@ -697,12 +697,12 @@ public class Main : MonoBehaviour
 										c.specificType = cType;
 										c.weaponDfn = b;
 										c.tech = CriticalBlueprint.Tech.Sphere;
-										c.id = idc;
+										c.id = nextId;
 										c.NameFromWeaponDefCodename();
 
 										classicVault.stockpile.Add(c.id, c);
 
-										idc++;
+										nextId++;
 									}
 								}
 							}
@@ -713,7 +713,7 @@ public class Main : MonoBehaviour
 					IFF blue = new IFF("Eridani Light Horse", "Mercenary", IFF.TeamType.Mercenary);
 					IFF jag = new IFF("Smoke Jaguar", "Jaguar", IFF.TeamType.Clan);
 					IFF falc = new IFF("Jade Falcon", "Falcon", IFF.TeamType.Clan);
-					IFF ow = new IFF("Wolf", "Wolf", IFF.TeamType.Clan);
+					IFF wolf = new IFF("Wolf", "Wolf", IFF.TeamType.Clan);
 					IFF gb = new IFF("Ghost Bear", "Ghost Bear", IFF.TeamType.Clan);
 					IFF fed = new IFF("Federated Suns", "Federal", IFF.TeamType.InnerSphere);
 					IFF lyra = new IFF("Lyran Commonwealth", "Lyran", IFF.TeamType.InnerSphere);
@@ -753,7 +753,7 @@ public class Main : MonoBehaviour
 							}
 						}
 					}
-					ow.SetBelligerance(falc, IFF.Belligerance.Enemy, true);
+					wolf.SetBelligerance(falc, IFF.Belligerance.Enemy, true);
 
 					rawBlueprints.AddToVault(vault);
 				}
@@ -797,9 +797,9 @@ public class Main : MonoBehaviour
 			{
 				if (cCustomArea.spawnPoints != null && cCustomArea.spawnPoints.Length > 0)
 				{
-					Vector3 one = cCustomArea.spawnPoints[0];
+					Vector3 spawnPoint = cCustomArea.spawnPoints[0];
 
-					t.transform.position = one;
+					t.transform.position = spawnPoint;
 				}
 
 				return;
@@ -807,16 +807,16 @@ public class Main : MonoBehaviour
 
 			else if (world.waynet != null)
 			{
-				AStar.Node ier = null;
-				world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out ier);
-				if (ier == null)
+				AStar.Node startNode = null;
+				world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out startNode);
+				if (startNode == null)
 				{
-					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out startNode);
 				}
 
-				if (ier != null)
+				if (startNode != null)
 				{
-					t.transform.position = ier.position;
+					t.transform.position = startNode.position;
 				}
 				else
 				{
@@ -835,9 +835,9 @@ public class Main : MonoBehaviour
 			{
 				if (cCustomArea.spawnPoints != null && cCustomArea.spawnPoints.Length > 0)
 				{
-					Vector3 one = cCustomArea.spawnPoints[UnityEngine.Random.Range(0, cCustomArea.spawnPoints.Length)];
+					Vector3 spawnPoint = cCustomArea.spawnPoints[UnityEngine.Random.Range(0, cCustomArea.spawnPoints.Length)];
 
-					t.transform.position = one;
+					t.transform.position = spawnPoint;
 				}
 
 				return;
@@ -845,20 +845,20 @@ public class Main : MonoBehaviour
 
 			else if (world.waynet != null)
 			{
-				AStar.Node ier = null;
+				AStar.Node node = null;
 				if (world.waynet.sortedNodes.Values.Count > 0)
 				{
-					ier = world.waynet.sortedNodes.ElementAt(UnityEngine.Random.Range(0, world.waynet.sortedNodes.Count)).Value;
+					node = world.waynet.sortedNodes.ElementAt(UnityEngine.Random.Range(0, world.waynet.sortedNodes.Count)).Value;
 				}
 
-				if (ier == null)
+				if (node == null)
 				{
-					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+					world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out node);
 				}
 
-				if (ier != null)
+				if (node != null)
 				{
-					t.transform.position = ier.position;
+					t.transform.position = node.position;
 				}
 				else
 				{
@@ -946,28 +946,28 @@ public class Main : MonoBehaviour
 			string wayNetNumber = null;
 			if (cMap.Length > 6)
 			{
-				string islice = cMap.Substring(6);
+				string suffix = cMap.Substring(6);
 
-				if (islice.Length >= 2)
+				if (suffix.Length >= 2)
 				{
-					string submissiontype = islice.Substring(0, 2);
-					switch (submissiontype)
+					string missionType = suffix.Substring(0, 2);
+					switch (missionType)
 					{
 						case "ia":
 						case "mp":
 							int miaNum = -1;
-							if (!Int32.TryParse(islice.Substring(2), out miaNum)) miaNum = -1;
+							if (!Int32.TryParse(suffix.Substring(2), out miaNum)) miaNum = -1;
 							if (miaNum != -1)
 							{
-								wayNetNumber = submissiontype + miaNum.ToString();
+								wayNetNumber = missionType + miaNum.ToString();
 							}
 							break;
 
 						default:
-							if (islice.Substring(0, 1) == "m")
+							if (suffix.Substring(0, 1) == "m")
 							{
 								int mNum = -1;
-								if (!Int32.TryParse(islice.Substring(1), out mNum)) mNum = -1;
+								if (!Int32.TryParse(suffix.Substring(1), out mNum)) mNum = -1;
 								if (mNum != -1)
 								{
 									wayNetNumber = mNum.ToString();
@@ -986,10 +986,10 @@ public class Main : MonoBehaviour
 					world.waynet.netType = AStar.Net.NetType.WayNet;
 					foreach (AStar.Node node in world.waynet.nodes)
 					{
-						GameObject n_node = new GameObject("OP Point "+node.name);
-						n_node.transform.localScale = Vector3.one * 5;
-						n_node.transform.position = node.position;
-						if (world.nodes.ContainsKey(0)) n_node.transform.SetParent(world.nodes[0].unityOb.transform, true);
+						GameObject pointOb = new GameObject("OP Point "+node.name);
+						pointOb.transform.localScale = Vector3.one * 5;
+						pointOb.transform.position = node.position;
+						if (world.nodes.ContainsKey(0)) pointOb.transform.SetParent(world.nodes[0].unityOb.transform, true);
 					}
 				}
 				else
@@ -1013,11 +1013,11 @@ public class Main : MonoBehaviour
 			if (JSONworld != null)
 			{
 				string basicMissionAnimCallName = "start_single_player";
-				string truncatedMisionName = string.Empty;
+				string truncatedMissionName = string.Empty;
 				switch (cWorld)
 				{
 					case "c4b":
-						truncatedMisionName = "m4";
+						truncatedMissionName = "m4";
 						break;
 
 					case "t1":
@@ -1025,7 +1025,7 @@ public class Main : MonoBehaviour
 						break;
 
 					default:
-						truncatedMisionName = "m1";
+						truncatedMissionName = "m1";
 						break;
 
 				}
@@ -1034,7 +1034,7 @@ public class Main : MonoBehaviour
 				AnimDef specific = null;
 
 				world.worldAnimation.TryGetValue(basicMissionAnimCallName, out generic);
-				world.worldAnimation.TryGetValue(basicMissionAnimCallName + "_" + truncatedMisionName, out specific);
+				world.worldAnimation.TryGetValue(basicMissionAnimCallName + "_" + truncatedMissionName, out specific);
 
 				if (generic != null)
 				{
@@ -1046,9 +1046,9 @@ public class Main : MonoBehaviour
 					specific.ReInit(AnimDef.AnimActivation.OnCall, false);
 				}
 
-				JSONNode fogCol = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/color");
-				JSONNode fogRange = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/range");
-				JSONNode fogHeight = ZMechDFN.ZRDnode(JSONworld[0], truncatedMisionName + "/fog/altitude");
+				JSONNode fogCol = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/color");
+				JSONNode fogRange = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/range");
+				JSONNode fogHeight = ZMechDFN.ZRDnode(JSONworld[0], truncatedMissionName + "/fog/altitude");
 
 				Shader.SetGlobalColor("_FogColorOriginal", new Color(fogCol[0], fogCol[1], fogCol[2], 1));
 				Shader.SetGlobalColor("_FogColor", new Color(fogCol[0], fogCol[1], fogCol[2], 1));
@@ -1097,21 +1097,21 @@ public class Main : MonoBehaviour
 			}
 		}
 
-		foreach (ZNode ptr in world.nodes.Values)
+		foreach (ZNode node in world.nodes.Values)
 		{
-			if (ptr.unityOb != null && ptr.name == "horizon")
+			if (node.unityOb != null && node.name == "horizon")
 			{
-				ptr.unityOb.AddComponent<Horizon>();
+				node.unityOb.AddComponent<Horizon>();
 				break;
 			}
 		}
 
 		//Hide inout gameObject
-		foreach (ZNode x in world.nodes.Values)
+		foreach (ZNode node in world.nodes.Values)
 		{
-			if (x.unityOb != null && x.name == cWorld)
+			if (node.unityOb != null && node.name == cWorld)
 			{
-				Transform walls = FindByName(x.unityOb.transform, "inout");
+				Transform walls = FindByName(node.unityOb.transform, "inout");
 				if (walls != null)
 				{
 					Transform wall = null;
@@ -1120,11 +1120,11 @@ public class Main : MonoBehaviour
 						switch (cWorld)
 						{
 							case "t1":
-								wall = FindByName(x.unityOb.transform, "inoutt");
+								wall = FindByName(node.unityOb.transform, "inoutt");
 								break;
 
 							default:
-								wall = FindByName(x.unityOb.transform, "inout" + cMap.Substring(Mathf.Min(6, cMap.Length)));
+								wall = FindByName(node.unityOb.transform, "inout" + cMap.Substring(Mathf.Min(6, cMap.Length)));
 								break;
 						}
 					}
@@ -1155,23 +1155,23 @@ public class Main : MonoBehaviour
 		yield return null;
 		{
 			//spawn player
-			GameObject playerCall = new GameObject("Mech");
-			MoveToFirstAvailNavNode(playerCall);
-			Mech script = playerCall.AddComponent<Mech>();
+			GameObject playerOb = new GameObject("Mech");
+			MoveToFirstAvailNavNode(playerOb);
+			Mech player = playerOb.AddComponent<Mech>();
 			quickSettings.chassis = lastMechlabVariant.chassis;
-			script.variant = lastMechlabVariant;
-			script.chassis = lastMechlabVariant.chassis;
+			player.variant = lastMechlabVariant;
+			player.chassis = lastMechlabVariant.chassis;
 
 			if (!networked)
 			{
-				script.iff = IFF.teams[0];
+				player.iff = IFF.teams[0];
 			}
 			else
 			{
-				script.iff = IFF.teams[quickSettings.team];
+				player.iff = IFF.teams[quickSettings.team];
 			}
 
-			script.SetUp();
+			player.SetUp();
 		}
 
 		ui.ProgressLoadingBar(1f);
@@ -1185,20 +1185,20 @@ public class Main : MonoBehaviour
 				Mech host = null;
 				if (!Input.GetKey(KeyCode.U))
 				{
-					GameObject playerCall1 = new GameObject("Mech");
+					GameObject allyOb = new GameObject("Mech");
 
 					if (world.waynet != null)
 					{
-						AStar.Node ier = null;
-						world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out ier);
-						if (ier == null)
+						AStar.Node startNode = null;
+						world.waynet.sortedNodes.TryGetValue("MSG_WAYNET_START", out startNode);
+						if (startNode == null)
 						{
-							world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out ier);
+							world.waynet.sortedNodes.TryGetValue("MSG_MISSION_START", out startNode);
 						}
 
-						if (ier != null)
+						if (startNode != null)
 						{
-							playerCall1.transform.position = ier.position;
+							allyOb.transform.position = startNode.position;
 						}
 						else
 						{
@@ -1206,29 +1206,29 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					playerCall1.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
-					Mech script1 = playerCall1.AddComponent<Mech>();
-					Dictionary<string, Variant> listVaris = MainUI.MechLab.allVariants[Mech.randomValidChassis];
-					VariantMini varyboi = (VariantMini)listVaris.ElementAt(UnityEngine.Random.Range(0, listVaris.Values.Count)).Value;
-					script1.variant = varyboi;
-					script1.controlMode = Mech.ControlMode.AI;
-					script1.iff = playerMech.iff;
-					script1.task.taskType = Mech.Task.TaskType.Escort;
+					allyOb.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
+					Mech ally = allyOb.AddComponent<Mech>();
+					Dictionary<string, Variant> variants = MainUI.MechLab.allVariants[Mech.randomValidChassis];
+					VariantMini variant = (VariantMini)variants.ElementAt(UnityEngine.Random.Range(0, variants.Values.Count)).Value;
+					ally.variant = variant;
+					ally.controlMode = Mech.ControlMode.AI;
+					ally.iff = playerMech.iff;
+					ally.task.taskType = Mech.Task.TaskType.Escort;
 
-					script1.SetUp();
+					ally.SetUp();
 
-					host = script1;
+					host = ally;
 				}
 
 				for (int i = 0; i < 1; i++)
 				{
-					GameObject bvcdasd = new GameObject("Mech");
+					GameObject enemyOb = new GameObject("Mech");
 
 					if (world.waynet != null)
 					{
 						try
 						{
-							bvcdasd.transform.position = world.waynet.nodes.Last.Value.position;
+							enemyOb.transform.position = world.waynet.nodes.Last.Value.position;
 						}
 						catch
 						{
@@ -1236,22 +1236,22 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					bvcdasd.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
-					Mech script1 = bvcdasd.AddComponent<Mech>();
-					Dictionary<string, Variant> listVaris = MainUI.MechLab.allVariants[Mech.randomValidChassis];
-					VariantMini varyboi = (VariantMini)listVaris.ElementAt(UnityEngine.Random.Range(0, listVaris.Values.Count)).Value;
-					script1.variant = varyboi;
-					script1.controlMode = Mech.ControlMode.AI;
-					script1.iff = IFF.teams[1];
-					script1.task.taskType = Mech.Task.TaskType.EngageAtWill;
+					enemyOb.transform.Translate(new Vector3(UnityEngine.Random.Range(-20f, 20f), 10, UnityEngine.Random.Range(-20f, 20f)), Space.Self);
+					Mech enemy = enemyOb.AddComponent<Mech>();
+					Dictionary<string, Variant> variants = MainUI.MechLab.allVariants[Mech.randomValidChassis];
+					VariantMini variant = (VariantMini)variants.ElementAt(UnityEngine.Random.Range(0, variants.Values.Count)).Value;
+					enemy.variant = variant;
+					enemy.controlMode = Mech.ControlMode.AI;
+					enemy.iff = IFF.teams[1];
+					enemy.task.taskType = Mech.Task.TaskType.EngageAtWill;
 
-					script1.target = host;
+					enemy.target = host;
 
-					script1.SetUp();
+					enemy.SetUp();
 
 					if (host != null)
 					{
-						host.target = script1;
+						host.target = enemy;
 						host.task.taskType = Mech.Task.TaskType.EngageAtWill;
 					}
 				}
@@ -1484,7 +1484,7 @@ public class Main : MonoBehaviour
 		{
 			float inTangent = 0;
 			float outTangent = 0;
-			bool intangentSet = false;
+			bool inTangentSet = false;
 			bool outTangentSet = false;
 			Vector2 point1;
 			Vector2 point2;
@@ -1493,7 +1493,7 @@ public class Main : MonoBehaviour
 
 			if (i == 0)
 			{
-				intangentSet = true;
+				inTangentSet = true;
 			}
 
 			if (i == curve.keys.Length - 1)
@@ -1501,7 +1501,7 @@ public class Main : MonoBehaviour
 				outTangentSet = true;
 			}
 
-			if (!intangentSet)
+			if (!inTangentSet)
 			{
 				point1.x = curve.keys[i - 1].time;
 				point1.y = curve.keys[i - 1].value;
@@ -1531,16 +1531,16 @@ public class Main : MonoBehaviour
 		}
 	}
 
-	public static Transform FindByName(Transform parnt, string name)
+	public static Transform FindByName(Transform parent, string name)
 	{
 		Transform ret = null;
-		if (parnt.gameObject.name.ToLowerInvariant() == name.ToLowerInvariant())
+		if (parent.gameObject.name.ToLowerInvariant() == name.ToLowerInvariant())
 		{
-			ret = parnt;
+			ret = parent;
 		}
 		else
 		{
-			foreach (Transform trans in parnt)
+			foreach (Transform trans in parent)
 			{
 				Transform childRet = FindByName(trans, name);
 				if (childRet != null)
@@ -1554,16 +1554,16 @@ public class Main : MonoBehaviour
 		return ret;
 	}
 
-	public static Transform FindContainingName(Transform parnt, string name)
+	public static Transform FindContainingName(Transform parent, string name)
 	{
 		Transform ret = null;
-		if (parnt.gameObject.name.ToLowerInvariant().Contains(name.ToLowerInvariant()))
+		if (parent.gameObject.name.ToLowerInvariant().Contains(name.ToLowerInvariant()))
 		{
-			ret = parnt;
+			ret = parent;
 		}
 		else
 		{
-			foreach (Transform trans in parnt)
+			foreach (Transform trans in parent)
 			{
 				Transform childRet = FindContainingName(trans, name);
 				if (childRet != null)
@@ -1579,14 +1579,14 @@ public class Main : MonoBehaviour
 
 	public static Vector3 ProjectOnLine(Vector3 origin, Vector3 end, Vector3 point)
 	{
-		Vector3 pointVar = end - origin;
-		float distance = pointVar.magnitude;
-		pointVar.Normalize();
+		Vector3 direction = end - origin;
+		float distance = direction.magnitude;
+		direction.Normalize();
 
-		Vector3 vector2 = point - origin;
-		float dot = Vector3.Dot(vector2, pointVar);
+		Vector3 toPoint = point - origin;
+		float dot = Vector3.Dot(toPoint, direction);
 		dot = Mathf.Clamp(dot, 0f, distance);
-		return origin + pointVar * dot;
+		return origin + direction * dot;
 	}
 
 	public static float SignedVectorAngle(Vector3 a, Vector3 b, Vector3 n)
@@ -1673,14 +1673,14 @@ public class Main : MonoBehaviour
 			{
 				if (n.object3D.mesh_index != -1 && n.unityOb != null)
 				{
-					var meshR = n.unityOb.GetComponent<MeshFilter>();
+					var meshFilter = n.unityOb.GetComponent<MeshFilter>();
 
-					if (meshR == null)
+					if (meshFilter == null)
 					{
-						meshR = n.unityOb.AddComponent<MeshFilter>();
+						meshFilter = n.unityOb.AddComponent<MeshFilter>();
 					}
 
-					meshR.sharedMesh = meshArray[n.object3D.mesh_index].finalMesh;
+					meshFilter.sharedMesh = meshArray[n.object3D.mesh_index].finalMesh;
 
 					var mRend = n.unityOb.GetComponent<MeshRenderer>();
 					if (mRend == null)
@@ -1744,22 +1744,22 @@ public class Main : MonoBehaviour
 				ZMaterial newMat = new ZMaterial();
 				if (jMat["Textured"] != null)
 				{
-					JSONNode bob = jMat["Textured"];
+					JSONNode jTextured = jMat["Textured"];
 					ZTextured tex = new ZTextured();
-					tex.texture = Path.GetFileNameWithoutExtension(bob["texture"]).ToLowerInvariant();
-					tex.unk32 = bob["unk32"];
-					tex.flag = bob["flag"];
-					tex.pointer = bob["pointer"];
+					tex.texture = Path.GetFileNameWithoutExtension(jTextured["texture"]).ToLowerInvariant();
+					tex.unk32 = jTextured["unk32"];
+					tex.flag = jTextured["flag"];
+					tex.pointer = jTextured["pointer"];
 
 					//prevent duplicate textures
 					//load lazily
 					bool found = false;
 					if (textures != null)
 					{
-						ZTexture checkletmee = null;
-						if (textures.TryGetValue(tex.texture, out checkletmee))
+						ZTexture cached = null;
+						if (textures.TryGetValue(tex.texture, out cached))
 						{
-							tex.ztManifest = checkletmee;
+							tex.ztManifest = cached;
 							found = true;
 						}
 					}
@@ -1774,10 +1774,10 @@ public class Main : MonoBehaviour
 							{
 								if (reader.world.manifestTextures != null)
 								{
-									ZTexture checkletmee = null;
-									if (reader.world.manifestTextures.TryGetValue(tex.texture, out checkletmee))
+									ZTexture cached = null;
+									if (reader.world.manifestTextures.TryGetValue(tex.texture, out cached))
 									{
-										tex.ztManifest = checkletmee;
+										tex.ztManifest = cached;
 										found = true;
 									}
 								}
@@ -1791,16 +1791,16 @@ public class Main : MonoBehaviour
 
 				if (jMat["Colored"] != null)
 				{
-					JSONNode bob = jMat["Colored"];
+					JSONNode jColored = jMat["Colored"];
 					ZColored col = new ZColored();
 					col.color = new Color32
 					{
-						r = (byte)bob["color"][0].AsInt,
-						g = (byte)bob["color"][1].AsInt,
-						b = (byte)bob["color"][2].AsInt,
+						r = (byte)jColored["color"][0].AsInt,
+						g = (byte)jColored["color"][1].AsInt,
+						b = (byte)jColored["color"][2].AsInt,
 						a = 0 //glass on this thing, doesnt appear to have any immediate use
 					};
-					col.unk00 = bob["unk00"];
+					col.unk00 = jColored["unk00"];
 					newMat.colored = col;
 				}
 
@@ -1845,58 +1845,58 @@ public class Main : MonoBehaviour
 
 			foreach (KeyValuePair<int, ZNode> q in nodeRefs)
 			{
-				ZNode guy = q.Value;
-				bool exited = false;
-				if (guy.parent == 0)
+				ZNode node = q.Value;
+				bool inPartition = false;
+				if (node.parent == 0)
 				{
-					ZPartition.Indices indice = null;
-					switch (guy.nodeType)
+					ZPartition.Indices indices = null;
+					switch (node.nodeType)
 					{
 						case ZNode.NodeType.Empty:
-							indice = guy.empty.area_partition;
+							indices = node.empty.area_partition;
 							break;
 
 						case ZNode.NodeType.Object3d:
-							indice = guy.object3D.area_partition;
+							indices = node.object3D.area_partition;
 							break;
 					}
-					if (indice != null)
+					if (indices != null)
 					{
 						//find partition
-						Dictionary<int, ZPartition> localDick = null;
-						referenceWorld.partitions.TryGetValue(indice.y, out localDick);
-						if (localDick != null)
+						Dictionary<int, ZPartition> row = null;
+						referenceWorld.partitions.TryGetValue(indices.y, out row);
+						if (row != null)
 						{
-							ZPartition par = null;
-							localDick.TryGetValue(indice.x, out par);
-							if (par != null)
+							ZPartition partition = null;
+							row.TryGetValue(indices.x, out partition);
+							if (partition != null)
 							{
-								guy.unityOb.transform.SetParent(par.partitionCenter.transform);
-								exited = true;
+								node.unityOb.transform.SetParent(partition.partitionCenter.transform);
+								inPartition = true;
 							}
 						}
 					}
 				} //misc objects
-				if (guy.parent > -1 && guy.parent != guy.realIndex)
+				if (node.parent > -1 && node.parent != node.realIndex)
 				{
 					Transform previousParent = null;
-					if (exited)
+					if (inPartition)
 					{
-						previousParent = guy.unityOb.transform.parent;
+						previousParent = node.unityOb.transform.parent;
 					}
-					ZNode him = null;
-					nodeRefs.TryGetValue(guy.parent, out him);
-					if (him != null)
+					ZNode parentNode = null;
+					nodeRefs.TryGetValue(node.parent, out parentNode);
+					if (parentNode != null)
 					{
-						if (him != guy)
+						if (parentNode != node)
 						{
-							GeneratedNodeGameObject_Setparent(guy, him);
+							GeneratedNodeGameObject_Setparent(node, parentNode);
 						}
 					}
 
-					if (exited)
+					if (inPartition)
 					{
-						guy.unityOb.transform.SetParent(previousParent);
+						node.unityOb.transform.SetParent(previousParent);
 					}
 				}
 			}
@@ -1951,12 +1951,12 @@ public class Main : MonoBehaviour
 
 				//ref child is ignored
 
-				JSONNode arrway = iType["area_partition"];
-				if (arrway != null)
+				JSONNode jPartition = iType["area_partition"];
+				if (jPartition != null)
 				{
-					if (arrway.Count == 2)
+					if (jPartition.Count == 2)
 					{
-						emp.area_partition = new ZPartition.Indices(arrway[0], arrway[1]);
+						emp.area_partition = new ZPartition.Indices(jPartition[0], jPartition[1]);
 					}
 				}
 
@@ -2051,12 +2051,12 @@ public class Main : MonoBehaviour
 				}
 				//ref child = ignored
 
-				JSONNode arrway = iType["area_partition"];
-				if (arrway != null)
+				JSONNode jPartition = iType["area_partition"];
+				if (jPartition != null)
 				{
-					if (arrway.Count == 2)
+					if (jPartition.Count == 2)
 					{
-						o3d.area_partition = new ZPartition.Indices(arrway[0], arrway[1]);
+						o3d.area_partition = new ZPartition.Indices(jPartition[0], jPartition[1]);
 					}
 				}
 
@@ -2097,13 +2097,13 @@ public class Main : MonoBehaviour
 				ZLod lodon = new ZLod();
 				lodon.level = iType["level"];
 
-				string rangebuffer = "range";
-				if (iType[rangebuffer] != null)
+				string rangeKey = "range";
+				if (iType[rangeKey] != null)
 				{
-					lodon.range = new float[iType[rangebuffer].Count];
-					for (int j = 0; j < iType[rangebuffer].Count; j++)
+					lodon.range = new float[iType[rangeKey].Count];
+					for (int j = 0; j < iType[rangeKey].Count; j++)
 					{
-						lodon.range[j] = iType[rangebuffer][j];
+						lodon.range[j] = iType[rangeKey][j];
 					}
 				}
 				lodon.unk60 = iType["unk60"];
@@ -2127,13 +2127,13 @@ public class Main : MonoBehaviour
 				lodon.parent_array_ptr = iType["parent_array_ptr"];
 				lodon.children_array_ptr = iType["children_array_ptr"];
 
-				string raggedbuff1 = "unk116";
-				if (iType[raggedbuff1] != null)
+				string unk116Key = "unk116";
+				if (iType[unk116Key] != null)
 				{
-					lodon.unk116 = new float[iType[raggedbuff1].Count];
-					for (int j = 0; j < iType[raggedbuff1].Count; j++)
+					lodon.unk116 = new float[iType[unk116Key].Count];
+					for (int j = 0; j < iType[unk116Key].Count; j++)
 					{
-						lodon.unk116[j] = iType[raggedbuff1][j];
+						lodon.unk116[j] = iType[unk116Key][j];
 					}
 				}
 
@@ -2152,12 +2152,12 @@ public class Main : MonoBehaviour
 				if (partition != null)
 				{
 					int index = 0;
-					foreach (JSONNode outterLayer in partition)
+					foreach (JSONNode row in partition)
 					{
-						Dictionary<int, ZPartition> partbox = new Dictionary<int, ZPartition>();
-						world.partitions.Add(index, partbox);
+						Dictionary<int, ZPartition> rowPartitions = new Dictionary<int, ZPartition>();
+						world.partitions.Add(index, rowPartitions);
 						int ind = 0;
-						foreach (JSONNode p in outterLayer)
+						foreach (JSONNode p in row)
 						{
 							ZPartition zp = new ZPartition();
 
@@ -2166,16 +2166,16 @@ public class Main : MonoBehaviour
 							zp.ptr = p["ptr"];
 
 							zp.unk = new Vector3(p["unk"][0], p["unk"][1], p["unk"][2]);
-							Vector3 mcoords = new Vector3((float)zp.x, 0f, (float)zp.y);
+							Vector3 center = new Vector3((float)zp.x, 0f, (float)zp.y);
 							if (mirrorData)
 							{
-								mcoords = Vector3.Reflect(mcoords, Vector3.right);
+								center = Vector3.Reflect(center, Vector3.right);
 							}
 
 							zp.partitionCenter = new GameObject("Partition");
-							zp.partitionCenter.transform.position = mcoords;
+							zp.partitionCenter.transform.position = center;
 
-							partbox.Add(ind, zp);
+							rowPartitions.Add(ind, zp);
 							ind++;
 						}
 
@@ -2240,11 +2240,11 @@ public class Main : MonoBehaviour
 				switch (zn.nodeType)
 				{
 					case ZNode.NodeType.World:
-						foreach (Dictionary<int, ZPartition> second in zn.zWorld.partitions.Values)
+						foreach (Dictionary<int, ZPartition> row in zn.zWorld.partitions.Values)
 						{
-							foreach (ZPartition third in second.Values)
+							foreach (ZPartition partition in row.Values)
 							{
-								third.partitionCenter.transform.SetParent(zn.unityOb.transform);
+								partition.partitionCenter.transform.SetParent(zn.unityOb.transform);
 							}
 						}
 						break;
@@ -2276,8 +2276,8 @@ public class Main : MonoBehaviour
 							RenderSettings.ambientLight = new Color(zn.light.color.x, zn.light.color.y, zn.light.color.z, 1f) * (1 - zn.light.ambient);
 
 							//conv
-							Quaternion heh = Quaternion.Euler(-zn.light.direction * 57.29578f);
-							Vector3 conv = heh.eulerAngles;
+							Quaternion rotation = Quaternion.Euler(-zn.light.direction * Mathf.Rad2Deg);
+							Vector3 conv = rotation.eulerAngles;
 							conv.y += 180;
 							zn.unityOb.transform.rotation = Quaternion.Euler(conv);
 						}
@@ -2286,10 +2286,10 @@ public class Main : MonoBehaviour
 					case ZNode.NodeType.Display:
 						if (zn.display != null)
 						{
-							Camera macam = Camera.main;
-							if (macam != null)
+							Camera cam = Camera.main;
+							if (cam != null)
 							{
-								macam.backgroundColor = new Color(zn.display.clear_color.x, zn.display.clear_color.y, zn.display.clear_color.z, 1f);
+								cam.backgroundColor = new Color(zn.display.clear_color.x, zn.display.clear_color.y, zn.display.clear_color.z, 1f);
 							}
 						}
 						break;
@@ -2319,7 +2319,7 @@ public class Main : MonoBehaviour
 							}
 							else
 							{
-								node.unityOb.transform.localEulerAngles = node.object3D.transformation.rotation * 57.29578f;
+								node.unityOb.transform.localEulerAngles = node.object3D.transformation.rotation * Mathf.Rad2Deg;
 								node.unityOb.transform.localPosition = node.object3D.transformation.translation;
 							}
 						}
@@ -2345,8 +2345,8 @@ public class Main : MonoBehaviour
 				{
 					//SimpleJSON based approach
 					JSONNode jMeshes = JSON.Parse(world.meshesJS);
-					Dictionary<int, ZMesh> forPass = RawJsonZMeshes(jMeshes);
-					world.meshes = forPass.Values.ToArray();
+					Dictionary<int, ZMesh> meshesByIndex = RawJsonZMeshes(jMeshes);
+					world.meshes = meshesByIndex.Values.ToArray();
 					CleanupRawMeshes(world.meshes);
 				}
 			}
@@ -2551,7 +2551,7 @@ public class Main : MonoBehaviour
 
 	public static Dictionary<int, ZMesh> RawJsonZMeshes(JSONNode data)
 	{
-		Dictionary<int, ZMesh> outin = new Dictionary<int, ZMesh>();
+		Dictionary<int, ZMesh> meshes = new Dictionary<int, ZMesh>();
 
 		//JSON Mapping over
 		int index = 0;
@@ -2578,27 +2578,27 @@ public class Main : MonoBehaviour
 					}
 				}
 
-				outin.Add(index, mMesh);
+				meshes.Add(index, mMesh);
 
 				//add normals if any
 				if (jMesh["normals"] != null)
 				{
 					LinkedList<ZNormal> jWorldNormals = new LinkedList<ZNormal>();
-					foreach (JSONNode mNorm in jMesh["normals"])
+					foreach (JSONNode jNormal in jMesh["normals"])
 					{
-						ZNormal newTex = new ZNormal
+						ZNormal newNormal = new ZNormal
 						{
-							x = mNorm[0],
-							y = mNorm[1],
-							z = mNorm[3] //normals are incomplete, for the purpose of actual simple UnityEngine normals
+							x = jNormal[0],
+							y = jNormal[1],
+							z = jNormal[3] //normals are incomplete, for the purpose of actual simple UnityEngine normals
 										 //also never is the l ordinal used in the original structure
 						};
 						if (mirrorData)
 						{
-							newTex.normal = Vector3.Reflect(newTex.normal, Vector3.right);
-							newTex.normal = newTex.normal.normalized;
+							newNormal.normal = Vector3.Reflect(newNormal.normal, Vector3.right);
+							newNormal.normal = newNormal.normal.normalized;
 						}
-						jWorldNormals.AddLast(newTex);
+						jWorldNormals.AddLast(newNormal);
 					}
 
 					mMesh.normals = new ZNormal[jWorldNormals.Count];
@@ -2673,7 +2673,7 @@ public class Main : MonoBehaviour
 			index++;
 		}
 
-		return outin;
+		return meshes;
 	}
 
 	public static void CleanupRawMeshes(ZMesh[] meshes)
@@ -2691,82 +2691,82 @@ public class Main : MonoBehaviour
 					LinkedList<VertexShift> miniPoly = new LinkedList<VertexShift>();
 					for (int ip = 0; ip < p.vertex_indices.Length; ip++)
 					{
-						VertexShift haha = new VertexShift();
-						haha.vec = m.vertices[p.vertex_indices[ip]];
-						haha.oldIndx = p.vertex_indices[ip];
-						haha.isolatedUV = p.uv_coords[ip].uv;
-						haha.zPol = p;
-						miniPoly.AddLast(haha);
+						VertexShift shift = new VertexShift();
+						shift.vec = m.vertices[p.vertex_indices[ip]];
+						shift.oldIndx = p.vertex_indices[ip];
+						shift.isolatedUV = p.uv_coords[ip].uv;
+						shift.zPol = p;
+						miniPoly.AddLast(shift);
 					}
 					uncompiledPolygons.AddLast(miniPoly);
 				}
 
 				//we will be compiling them into the following lists
-				LinkedList<ZVertex> seriouslolwhat = new LinkedList<ZVertex>();
-				LinkedList<ZNormal> bobnormie = new LinkedList<ZNormal>();
-				LinkedList<ZPolygon> bobpoly = new LinkedList<ZPolygon>();
+				LinkedList<ZVertex> newVertices = new LinkedList<ZVertex>();
+				LinkedList<ZNormal> newNormals = new LinkedList<ZNormal>();
+				LinkedList<ZPolygon> newPolygons = new LinkedList<ZPolygon>();
 
 				int index = 0;
 
-				foreach (LinkedList<VertexShift> polys in uncompiledPolygons)
+				foreach (LinkedList<VertexShift> poly in uncompiledPolygons)
 				{
-					Dictionary<int, Vector2> oldvertexmatch = new Dictionary<int, Vector2>();
+					Dictionary<int, Vector2> uvByIndex = new Dictionary<int, Vector2>();
 					ZPolygon newpoly = new ZPolygon();
-					int internalNormie = 0;
-					foreach (VertexShift vert in polys)
+					int polyVertex = 0;
+					foreach (VertexShift vert in poly)
 					{
 						ZVertex newvert = new ZVertex();
 						newvert.myIndex = index;
 						newvert.vertex = vert.vec.vertex;
-						seriouslolwhat.AddLast(newvert);
+						newVertices.AddLast(newvert);
 						//the first set is the proper bloody order
 						if (vert.zPol.normal_indices != null)
 						{
-							if (((vert.zPol.normal_indices.Length - 1) >= internalNormie) && (vert.zPol.normal_indices[internalNormie] != null))
+							if (((vert.zPol.normal_indices.Length - 1) >= polyVertex) && (vert.zPol.normal_indices[polyVertex] != null))
 							{
-								bobnormie.AddLast(vert.zPol.normal_indices[internalNormie]);
+								newNormals.AddLast(vert.zPol.normal_indices[polyVertex]);
 							}
 						}
 
 						vert.newIndx = index;
-						oldvertexmatch.Add(vert.newIndx, vert.isolatedUV);
+						uvByIndex.Add(vert.newIndx, vert.isolatedUV);
 						newpoly.texture_info = vert.zPol.texture_info;
 						newpoly.texture_index = vert.zPol.texture_index;
 						index++;
-						internalNormie++;
+						polyVertex++;
 					}
 
-					newpoly.vertex_indices = oldvertexmatch.Keys.ToArray();
+					newpoly.vertex_indices = uvByIndex.Keys.ToArray();
 
-					newpoly.uv_coords = new Zuv[oldvertexmatch.Count];
-					int inind = 0;
-					foreach (Vector2 vfm in oldvertexmatch.Values)
+					newpoly.uv_coords = new Zuv[uvByIndex.Count];
+					int uvIndex = 0;
+					foreach (Vector2 uv in uvByIndex.Values)
 					{
-						newpoly.uv_coords[inind] = new Zuv();
-						newpoly.uv_coords[inind].vIndex = newpoly.vertex_indices[inind];
-						newpoly.uv_coords[inind].uv = vfm;
-						inind++;
+						newpoly.uv_coords[uvIndex] = new Zuv();
+						newpoly.uv_coords[uvIndex].vIndex = newpoly.vertex_indices[uvIndex];
+						newpoly.uv_coords[uvIndex].uv = uv;
+						uvIndex++;
 					}
 
-					bobpoly.AddLast(newpoly);
+					newPolygons.AddLast(newpoly);
 				}
 
 
 				//stuff everything back into the mesh
 
-				m.vertices = new ZVertex[seriouslolwhat.Count];
-				seriouslolwhat.CopyTo(m.vertices, 0);
-				m.polygons = new ZPolygon[bobpoly.Count];
-				bobpoly.CopyTo(m.polygons, 0);
-				m.normals = new ZNormal[bobnormie.Count];
-				bobnormie.CopyTo(m.normals, 0);
+				m.vertices = new ZVertex[newVertices.Count];
+				newVertices.CopyTo(m.vertices, 0);
+				m.polygons = new ZPolygon[newPolygons.Count];
+				newPolygons.CopyTo(m.polygons, 0);
+				m.normals = new ZNormal[newNormals.Count];
+				newNormals.CopyTo(m.normals, 0);
 			}
 		}
 	}
 
 	public static void BakeMeshes(ZMesh[] meshes, object reader = null)
 	{
-		int cnt = 0;
+		int bakedCount = 0;
 		foreach (ZMesh m in meshes)
 		{
 			if (m.finalMesh == null)
@@ -2777,9 +2777,9 @@ public class Main : MonoBehaviour
 				{
 					if (!compilation.ContainsKey(p.texture_index))
 					{
-						LinkedList<ZPolygon> bob = new LinkedList<ZPolygon>();
-						bob.AddLast(p);
-						compilation.Add(p.texture_index, bob);
+						LinkedList<ZPolygon> polygons = new LinkedList<ZPolygon>();
+						polygons.AddLast(p);
+						compilation.Add(p.texture_index, polygons);
 					}
 					else
 					{
@@ -2788,7 +2788,7 @@ public class Main : MonoBehaviour
 				}
 
 				//force little name or no name at all if the mesh became a child or 3d object
-				string forRet = "";
+				string namePrefix = "";
 
 				Mesh newMesh = new Mesh();
 				newMesh.name = m.realIndex.ToString();
@@ -2797,34 +2797,34 @@ public class Main : MonoBehaviour
 				//MAKE THE VERTICES HERE~
 				newMesh.vertices = new Vector3[m.vertices.Length];
 				//can and might not stack these things
-				Vector3[] pass1 = new Vector3[m.vertices.Length];
+				Vector3[] positions = new Vector3[m.vertices.Length];
 				Vector2[] realUV = new Vector2[m.vertices.Length];
 				for (int h = 0; h < m.vertices.Length; h++)
 				{
-					pass1[h] = m.vertices[h].vertex;
+					positions[h] = m.vertices[h].vertex;
 				}
-				newMesh.vertices = pass1;
+				newMesh.vertices = positions;
 
-				LinkedList<int> mtRef = new LinkedList<int>();
-				int ig = 0;
+				LinkedList<int> materialIndices = new LinkedList<int>();
+				int subMesh = 0;
 				foreach (KeyValuePair<int, LinkedList<ZPolygon>> n in compilation)
 				{
 					LinkedList<ZVertex> indexBuffer = new LinkedList<ZVertex>();
 					//store the texture index here, check for sanity
-					int smallTex = -1;
+					int textureIndex = -1;
 					foreach (ZPolygon p in n.Value)
 					{
-						smallTex = p.texture_index;
+						textureIndex = p.texture_index;
 						if (p.vertex_indices.Length <= 8)
 						{
-							int ithdx = 0;
+							int corner = 0;
 							for (int k = 0; k < p.vertex_indices.Length; k++)
 							{
 								indexBuffer.AddLast(m.vertices[p.vertex_indices[k]]);
-								ithdx++;
-								if (ithdx >= 3)
+								corner++;
+								if (corner >= 3)
 								{
-									if (ithdx < p.vertex_indices.Length)
+									if (corner < p.vertex_indices.Length)
 									{
 										indexBuffer.AddLast(m.vertices[p.vertex_indices[0]]);
 										indexBuffer.AddLast(m.vertices[p.vertex_indices[k]]);
@@ -2843,9 +2843,9 @@ public class Main : MonoBehaviour
 							//Triangulator
 							Triangulator tri = new Triangulator(zArr);
 							int[] triLut = tri.Triangulate().Reverse().ToArray();
-							foreach (int amt in triLut)
+							foreach (int triIndex in triLut)
 							{
-								indexBuffer.AddLast(zArr[amt]);
+								indexBuffer.AddLast(zArr[triIndex]);
 							}
 						}
 
@@ -2859,17 +2859,17 @@ public class Main : MonoBehaviour
 						}
 					}
 
-					if (smallTex != -1)
+					if (textureIndex != -1)
 					{
-						mtRef.AddLast(smallTex);
+						materialIndices.AddLast(textureIndex);
 					}
 
 					int[] triangles = new int[indexBuffer.Count];
-					int smallestIndex = 0;
+					int slot = 0;
 					foreach (ZVertex vert in indexBuffer)
 					{
-						triangles[smallestIndex] = vert.myIndex;
-						smallestIndex++;
+						triangles[slot] = vert.myIndex;
+						slot++;
 					}
 
 
@@ -2880,8 +2880,8 @@ public class Main : MonoBehaviour
 
 					if (triangles.Length > 0)
 					{
-						newMesh.SetTriangles(triangles, ig);
-						ig++;
+						newMesh.SetTriangles(triangles, subMesh);
+						subMesh++;
 					}
 					else
 					{
@@ -2889,7 +2889,7 @@ public class Main : MonoBehaviour
 					}
 				}
 
-				m.subMeshMaterialIndices = mtRef;
+				m.subMeshMaterialIndices = materialIndices;
 
 				newMesh.uv = realUV;
 				newMesh.RecalculateNormals();
@@ -2900,19 +2900,19 @@ public class Main : MonoBehaviour
 					{
 						if (m.normals.Length == m.vertices.Length)
 						{
-							Vector3[] tnorm = newMesh.normals;
-							for (int tit = 0; tit < tnorm.Length; tit++)
+							Vector3[] normals = newMesh.normals;
+							for (int i = 0; i < normals.Length; i++)
 							{
-								tnorm[tit] = m.normals[tit].normal;
+								normals[i] = m.normals[i].normal;
 							}
-							newMesh.normals = tnorm;
+							newMesh.normals = normals;
 						}
 					}
 				}
 				newMesh.RecalculateTangents();
 				newMesh.RecalculateBounds();
 
-				m.meshGameObject = new GameObject(forRet + cnt.ToString());
+				m.meshGameObject = new GameObject(namePrefix + bakedCount.ToString());
 				MeshFilter mf = m.meshGameObject.AddComponent<MeshFilter>();
 				mf.mesh = newMesh;
 
@@ -2924,7 +2924,7 @@ public class Main : MonoBehaviour
 
 				m.meshGameObject.hideFlags = HideFlags.HideInHierarchy;
 
-				cnt++;
+				bakedCount++;
 			}
 
 			if (reader != null)
@@ -2938,9 +2938,9 @@ public class Main : MonoBehaviour
 						mats[i] = (reader as Main).GetMaterial(m.subMeshMaterialIndices.ElementAt(i));
 					}
 
-					foreach (ZNode wb in (reader as Main).world.nodes.Values)
+					foreach (ZNode node in (reader as Main).world.nodes.Values)
 					{
-						Object3d_ApplyMesh(wb, m, m.meshGameObject.GetComponent<MeshRenderer>(), mats);
+						Object3d_ApplyMesh(node, m, m.meshGameObject.GetComponent<MeshRenderer>(), mats);
 					}
 				}
 			}
@@ -2953,27 +2953,25 @@ public class Main : MonoBehaviour
 		{
 			if (zn.object3D.mesh_index == zMesh.realIndex)
 			{
-				ZNodeBitFlags zf = zn.object3D.flags;
+				MeshFilter meshFilter = zn.unityOb.GetComponent<MeshFilter>();
 
-				MeshFilter mer = zn.unityOb.GetComponent<MeshFilter>();
-
-				if (mer == null)
+				if (meshFilter == null)
 				{
-					mer = zn.unityOb.AddComponent<MeshFilter>();
+					meshFilter = zn.unityOb.AddComponent<MeshFilter>();
 				}
 
-				mer.sharedMesh = zMesh.finalMesh;
+				meshFilter.sharedMesh = zMesh.finalMesh;
 
-				MeshRenderer meshR = zn.unityOb.GetComponent<MeshRenderer>();
+				MeshRenderer meshRenderer = zn.unityOb.GetComponent<MeshRenderer>();
 
-				if (meshR == null)
+				if (meshRenderer == null)
 				{
-					meshR = zn.unityOb.AddComponent<MeshRenderer>();
+					meshRenderer = zn.unityOb.AddComponent<MeshRenderer>();
 				}
 
-				meshR.materials = matArray;
+				meshRenderer.materials = matArray;
 
-				bool dontColide = false;
+				bool dontCollide = false;
 
 				if (matArray != null)
 				{
@@ -2986,7 +2984,7 @@ public class Main : MonoBehaviour
 							{
 								if (matArray[0].shader.name == defaultMaterialAlpha.shader.name)
 								{
-									dontColide = true;
+									dontCollide = true;
 								}
 							}
 						}
@@ -2994,7 +2992,7 @@ public class Main : MonoBehaviour
 				}
 
 
-				if (!dontColide)
+				if (!dontCollide)
 				{
 					if (zn.unityOb.GetComponent<MeshCollider>() == null)
 					{
@@ -3034,9 +3032,9 @@ public class Main : MonoBehaviour
 
 		if ((world.sceneMaterials.Length - 1) < ind)
 		{
-			Material[] passit = new Material[ind + 1];
-			world.sceneMaterials.CopyTo(passit, 0);
-			world.sceneMaterials = passit;
+			Material[] grown = new Material[ind + 1];
+			world.sceneMaterials.CopyTo(grown, 0);
+			world.sceneMaterials = grown;
 		}
 
 		try
@@ -3045,13 +3043,13 @@ public class Main : MonoBehaviour
 			{
 				if (world.sceneMaterials[ind] == null)
 				{
-					ZMaterial mtd = world.materials[ind];
+					ZMaterial mat = world.materials[ind];
 
-					if (mtd != null)
+					if (mat != null)
 					{
-						if (mtd.textured != null)
+						if (mat.textured != null)
 						{
-							switch (mtd.textured.ztManifest != null ? mtd.textured.ztManifest.alpha : ZTexture.AlphaMode.None)
+							switch (mat.textured.ztManifest != null ? mat.textured.ztManifest.alpha : ZTexture.AlphaMode.None)
 							{
 								case ZTexture.AlphaMode.None:
 									world.sceneMaterials[ind] = Instantiate(defaultMaterial);
@@ -3087,10 +3085,10 @@ public class Main : MonoBehaviour
 							world.sceneMaterials[ind].SetTexture("_MainTex", world.materials[ind].textured.ztManifest?.texture);
 							world.sceneMaterials[ind].SetTexture("_OcclusionMap", world.materials[ind].textured.ztManifest?.texture);
 						}
-						else if (mtd.colored != null)
+						else if (mat.colored != null)
 						{
 							world.sceneMaterials[ind] = Instantiate(defaultColored);
-							world.sceneMaterials[ind].color = mtd.colored.color;
+							world.sceneMaterials[ind].color = mat.colored.color;
 							world.sceneMaterials[ind].color = new Color(world.sceneMaterials[ind].color.r, world.sceneMaterials[ind].color.g, world.sceneMaterials[ind].color.b, world.sceneMaterials[ind].color.a);
 						}
 					}
@@ -3109,7 +3107,7 @@ public class Main : MonoBehaviour
 	{
 		if (mech != null)
 		{
-			LinkedList<ZNode> world = new LinkedList<ZNode>();
+			LinkedList<ZNode> roots = new LinkedList<ZNode>();
 
 			//load object into world
 			//find the destinated "world script"
@@ -3119,13 +3117,13 @@ public class Main : MonoBehaviour
 				if (node != null)
 				{
 					GenerateObject3DNodeIndices(node, 0);
-					world.AddLast(node);
+					roots.AddLast(node);
 				}
 			}
 
 			//Have to generate GAMEOBJECTS AND NODETREE BEFORE setting sharedmesh or they just come up as NULL
 
-			foreach (ZNode n in world)
+			foreach (ZNode n in roots)
 			{
 				GenerateNodeGameObject(n);
 			}
@@ -3133,17 +3131,17 @@ public class Main : MonoBehaviour
 			if (mech["meshes"] != null)
 			{
 				//SimpleJSON based approach
-				ZMesh[] forPass = JsonZmesh.Meshes(mech);
+				ZMesh[] meshes = JsonZmesh.Meshes(mech);
 
-				foreach (ZNode n in world)
+				foreach (ZNode n in roots)
 				{
-					ApplyObject3DMeshes(n, forPass, useTheseMaterials);
+					ApplyObject3DMeshes(n, meshes, useTheseMaterials);
 				}
 			}
 
-			if (world.First != null)
+			if (roots.First != null)
 			{
-				return world.First.Value.unityOb;
+				return roots.First.Value.unityOb;
 			}
 			return null;
 		}
@@ -3190,8 +3188,7 @@ public class Main : MonoBehaviour
 
 		axis = Vector3.Reflect(axis, plane);
 
-		Quaternion dq = Quaternion.AngleAxis(angle, axis);
-		return dq;
+		return Quaternion.AngleAxis(angle, axis);
 	}
 
 
