@@ -6,19 +6,19 @@ using UnityEngine.UI;
 public partial class MainUI : MonoBehaviour{
   public partial class CriticalLabItem {
     public CriticalLabItem(
-      object      c,
-      object      pnl,
+      object      critOrBlueprint,
+      object      parent,
       ItemTabSizes  tabSize,
       Storage     fromStorage,
       bool        allowFatCritical = true)
     {
       storage = fromStorage;
       fatCritical = allowFatCritical;
-      parentContainer = pnl;
+      parentContainer = parent;
       minMaxHeight = tabSize;
       main = CreateImageRect(parentContainerRect);
       SetRectSize(main.rectTransform, height, height);
-      component = c;
+      component = critOrBlueprint;
       main.type = Image.Type.Sliced;
       main.color = new Color(
         0.125f,
@@ -112,49 +112,49 @@ public partial class MainUI : MonoBehaviour{
                       critNameFont),
                     container.rectTransform);
                   {
-                    var engineRateL = CreateImageRect(null);
-                    engineRateL.color = Color.clear;
-                    engineRateL.raycastTarget = false;
-                    engineRateL.rectTransform.SetParent(container.rectTransform);
-                    var layoutEL = engineRateL.gameObject
+                    var rateRow = CreateImageRect(null);
+                    rateRow.color = Color.clear;
+                    rateRow.raycastTarget = false;
+                    rateRow.rectTransform.SetParent(container.rectTransform);
+                    var layoutRateRow = rateRow.gameObject
                       .AddComponent<LayoutElement>();
-                    layoutEL.flexibleHeight = 1;
-                    var horiGrid = engineRateL.gameObject
+                    layoutRateRow.flexibleHeight = 1;
+                    var horiRateRow = rateRow.gameObject
                       .AddComponent<HorizontalLayoutGroup>();
-                    horiGrid.childForceExpandHeight = false;
-                    horiGrid.childForceExpandWidth = false;
-                    horiGrid.childControlHeight = false;
-                    horiGrid.childAlignment = TextAnchor.MiddleLeft;
+                    horiRateRow.childForceExpandHeight = false;
+                    horiRateRow.childForceExpandWidth = false;
+                    horiRateRow.childControlHeight = false;
+                    horiRateRow.childAlignment = TextAnchor.MiddleLeft;
 
-                    var rateTextNil = MainUI.CreateTextRect(
+                    var rateLabel = MainUI.CreateTextRect(
                       MainUI.ZFont.GetByName(
                         MainUI.mainUI.fonts,
                         critNameFont),
-                      engineRateL.rectTransform);
-                    rateTextNil.raycastTarget = true;
-                    rateTextNil.text = "Rate:";
-                    var layoutQRP = rateTextNil.gameObject
+                      rateRow.rectTransform);
+                    rateLabel.raycastTarget = true;
+                    rateLabel.text = "Rate:";
+                    var layoutRateLabel = rateLabel.gameObject
                       .AddComponent<LayoutElement>();
-                    layoutQRP.flexibleWidth = 1;
-                    layoutQRP.preferredWidth = 0;
+                    layoutRateLabel.flexibleWidth = 1;
+                    layoutRateLabel.preferredWidth = 0;
 
                     var rateText = MainUI.CreateTextRect(
                       MainUI.ZFont.GetByName(
                         MainUI.mainUI.fonts,
                         critNameFont),
-                      engineRateL.rectTransform);
+                      rateRow.rectTransform);
                     rateText.raycastTarget = true;
                     rateText.text = critical.engineRate.ToString();
                     rateText.alignment = TextAnchor.MiddleCenter;
-                    var layoutQR = rateText.gameObject
+                    var layoutRate = rateText.gameObject
                       .AddComponent<LayoutElement>();
-                    layoutQR.flexibleWidth = 0;
-                    layoutQR.preferredWidth = 48;
+                    layoutRate.flexibleWidth = 0;
+                    layoutRate.preferredWidth = 48;
 
                     var decreRate = CreateImageRect(null);
                     decreRate.sprite = mainUI.sprite_lab_togglel_green;
                     MainUI.SetRectSize(decreRate.rectTransform, 5, 9);
-                    decreRate.rectTransform.SetParent(engineRateL.rectTransform);
+                    decreRate.rectTransform.SetParent(rateRow.rectTransform);
                     var layoutDR = decreRate.gameObject
                       .AddComponent<LayoutElement>();
                     layoutDR.flexibleWidth = 0;
@@ -184,7 +184,7 @@ public partial class MainUI : MonoBehaviour{
                     var increRate = CreateImageRect(null);
                     increRate.sprite = mainUI.sprite_lab_toggler_green;
                     MainUI.SetRectSize(increRate.rectTransform, 5, 9);
-                    increRate.rectTransform.SetParent(engineRateL.rectTransform);
+                    increRate.rectTransform.SetParent(rateRow.rectTransform);
                     var layoutIR = increRate.gameObject
                       .AddComponent<LayoutElement>();
                     layoutIR.flexibleWidth = 0;
@@ -214,62 +214,62 @@ public partial class MainUI : MonoBehaviour{
                     rateText.rectTransform.SetAsLastSibling();
                     increRate.rectTransform.SetAsLastSibling();
 
-                    var outterFleck9 = CreateImageRect(null);
-                    outterFleck9.color = Color.clear;
-                    SetRectSize(outterFleck9.rectTransform, 10, 9);
-                    outterFleck9.rectTransform.SetParent(engineRateL.rectTransform);
-                    var outterFL9 = outterFleck9.gameObject
+                    var rateSpacer = CreateImageRect(null);
+                    rateSpacer.color = Color.clear;
+                    SetRectSize(rateSpacer.rectTransform, 10, 9);
+                    rateSpacer.rectTransform.SetParent(rateRow.rectTransform);
+                    var layoutRateSpacer = rateSpacer.gameObject
                       .AddComponent<LayoutElement>();
-                    outterFL9.flexibleWidth = 0;
-                    outterFL9.preferredWidth = 10;
+                    layoutRateSpacer.flexibleWidth = 0;
+                    layoutRateSpacer.preferredWidth = 10;
                   }
 
-                  var rightCol = CreateImageRect(null);
-                  rightCol.color = Color.clear;
-                  rightCol.raycastTarget = false;
-                  rightCol.rectTransform.SetParent(container.rectTransform);
-                  var layoutNCKPH = rightCol.gameObject
+                  var kphRow = CreateImageRect(null);
+                  kphRow.color = Color.clear;
+                  kphRow.raycastTarget = false;
+                  kphRow.rectTransform.SetParent(container.rectTransform);
+                  var layoutKphRow = kphRow.gameObject
                     .AddComponent<LayoutElement>();
-                  layoutNCKPH.flexibleHeight = 1;
-                  var horiNCKPH = rightCol.gameObject
+                  layoutKphRow.flexibleHeight = 1;
+                  var horiKphRow = kphRow.gameObject
                     .AddComponent<HorizontalLayoutGroup>();
-                  horiNCKPH.childForceExpandHeight = false;
-                  horiNCKPH.childForceExpandWidth = false;
-                  horiNCKPH.childControlHeight = false;
-                  horiNCKPH.childAlignment = TextAnchor.MiddleLeft;
+                  horiKphRow.childForceExpandHeight = false;
+                  horiKphRow.childForceExpandWidth = false;
+                  horiKphRow.childControlHeight = false;
+                  horiKphRow.childAlignment = TextAnchor.MiddleLeft;
 
-                  var kphT = MainUI.CreateTextRect(
+                  var kphLabel = MainUI.CreateTextRect(
                     MainUI.ZFont.GetByName(
                       MainUI.mainUI.fonts,
                       critNameFont),
-                    rightCol.rectTransform);
-                  kphT.raycastTarget = true;
-                  kphT.text = "Km/h:";
-                  var layoutNYEOKFGMX = kphT.gameObject
+                    kphRow.rectTransform);
+                  kphLabel.raycastTarget = true;
+                  kphLabel.text = "Km/h:";
+                  var layoutKphLabel = kphLabel.gameObject
                     .AddComponent<LayoutElement>();
-                  layoutNYEOKFGMX.flexibleWidth = 1;
-                  layoutNYEOKFGMX.preferredWidth = 0;
+                  layoutKphLabel.flexibleWidth = 1;
+                  layoutKphLabel.preferredWidth = 0;
 
-                  kph.rectTransform.SetParent(rightCol.rectTransform);
+                  kph.rectTransform.SetParent(kphRow.rectTransform);
                   kph.raycastTarget = true;
                   kph.text = Mech.RunSpeed(
                     subjectMech.engine.engineRate,
                     subjectMech.tonnage).ToString();
                   kph.alignment = TextAnchor.MiddleCenter;
-                  var layoutQS = kph.gameObject
+                  var layoutKph = kph.gameObject
                     .AddComponent<LayoutElement>();
-                  layoutQS.flexibleWidth = 0;
-                  layoutQS.preferredWidth = 58;
+                  layoutKph.flexibleWidth = 0;
+                  layoutKph.preferredWidth = 58;
                   kph.rectTransform.SetAsLastSibling();
 
-                  var outterFleck =  CreateImageRect(null);
-                  outterFleck.color = Color.clear;
-                  SetRectSize(outterFleck.rectTransform, 10, 9);
-                  outterFleck.rectTransform.SetParent(rightCol.rectTransform);
-                  var outterFL = outterFleck.gameObject
+                  var kphSpacer =  CreateImageRect(null);
+                  kphSpacer.color = Color.clear;
+                  SetRectSize(kphSpacer.rectTransform, 10, 9);
+                  kphSpacer.rectTransform.SetParent(kphRow.rectTransform);
+                  var layoutKphSpacer = kphSpacer.gameObject
                     .AddComponent<LayoutElement>();
-                  outterFL.flexibleWidth = 0;
-                  outterFL.preferredWidth = 10;
+                  layoutKphSpacer.flexibleWidth = 0;
+                  layoutKphSpacer.preferredWidth = 10;
 
                   microWarning = MainUI.CreateTextRect(
                     MainUI.ZFont.GetByName(
@@ -373,9 +373,9 @@ public partial class MainUI : MonoBehaviour{
       } else {
         tek.alignment = TextAnchor.MiddleRight;
       }
-      var layoutLCJNYL = tek.gameObject.AddComponent<LayoutElement>();
-      layoutLCJNYL.preferredWidth = colWidth;
-      layoutLCJNYL.flexibleWidth = 0;
+      var layoutTEK = tek.gameObject.AddComponent<LayoutElement>();
+      layoutTEK.preferredWidth = colWidth;
+      layoutTEK.flexibleWidth = 0;
 
       qty = MainUI.CreateTextRect(
         MainUI.ZFont.GetByName(
@@ -659,17 +659,17 @@ public partial class MainUI : MonoBehaviour{
                                 mechLab.diagram.subject.mechWeight <=
                                 blueprint.customInt2) {
                               int
-                                jumpDetector = 0;
+                                jumpJetCount = 0;
                               foreach(Critical jumpJet in
                                 mechLab.diagram.subject.criticals) {
                                 if(jumpJet.blueprint.specificType ==
                                   CriticalBlueprint.SpecificType.JumpJet) {
-                                  jumpDetector += 1;
+                                  jumpJetCount += 1;
                                 }
                               }
                               if( mechLab.diagram.subject
                                   .maxAllowedJumpJets >
-                                  jumpDetector) {
+                                  jumpJetCount) {
                                 addedCrit = Critical.Add(
                                   mechLab.diagram.subject,
                                   blueprint,

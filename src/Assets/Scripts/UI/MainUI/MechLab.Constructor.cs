@@ -78,7 +78,7 @@ public partial class MainUI : MonoBehaviour {
             verticalLayout.spacing = 2f;
             verticalLayout.childControlHeight = true;
 
-            for(int i = 0; i < 19; i++) {
+            for(int i = 0; i < (int)Mech.Chassis.Last; i++) {
                 var enumChas = (Mech.Chassis)i;
                 if (enumChas == Mech.Chassis.Elemental) continue;
                 
@@ -198,11 +198,11 @@ public partial class MainUI : MonoBehaviour {
                 varButsLayoutBarHorizLayout.spacing = 24;
                 varButsLayoutBarRect.gameObject.AddComponent<LayoutElement>();
 
-                Text abText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
-                abText.text = "New";
-                Button abBut = abText.gameObject.AddComponent<Button>();
+                Text newText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
+                newText.text = "New";
+                Button newButton = newText.gameObject.AddComponent<Button>();
 
-                abBut.onClick.AddListener(() => {
+                newButton.onClick.AddListener(() => {
                     InputField iField = MainUI.mainUI.inputField1;
                     iField.transform.SetParent(varContent.transform);
                     iField.text = workingChassis.ToString() + " variant";
@@ -243,11 +243,11 @@ public partial class MainUI : MonoBehaviour {
                     iField.transform.SetAsFirstSibling();
                 });
 
-                Text acText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
-                acText.text = "Clone";
-                Button acBut = acText.gameObject.AddComponent<Button>();
+                Text cloneText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
+                cloneText.text = "Clone";
+                Button cloneButton = cloneText.gameObject.AddComponent<Button>();
 
-                acBut.onClick.AddListener(() => {
+                cloneButton.onClick.AddListener(() => {
 
                     if (diagram != null && (diagram.subject != null)) {
                         InputField iField = MainUI.mainUI.inputField1;
@@ -291,11 +291,11 @@ public partial class MainUI : MonoBehaviour {
                     }
                 });
                 
-                Text adText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
-                adText.text = "Save";
-                Button adBut = adText.gameObject.AddComponent<Button>();
+                Text saveText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
+                saveText.text = "Save";
+                Button saveButton = saveText.gameObject.AddComponent<Button>();
                 
-                adBut.onClick.AddListener(() => {
+                saveButton.onClick.AddListener(() => {
                     if (diagram != null) {
                         if (diagram.subject.readOnly == false) {
                             Dictionary<string, Variant> perChasVariants = null;
@@ -318,11 +318,11 @@ public partial class MainUI : MonoBehaviour {
                     }
                 });
 
-                Text aaText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
-                aaText.text = "Delete";
-                Button aaBut = aaText.gameObject.AddComponent<Button>();
+                Text deleteText = CreateTextRect(fontLoadout, varButsLayoutBarRect);
+                deleteText.text = "Delete";
+                Button deleteButton = deleteText.gameObject.AddComponent<Button>();
 
-                aaBut.onClick.AddListener(() => {
+                deleteButton.onClick.AddListener(() => {
                     if(diagram != null && diagram.subject != null) {
                         if (!diagram.subject.readOnly) {
                             Dictionary<string, Variant> perChasVariants = null;
@@ -344,8 +344,8 @@ public partial class MainUI : MonoBehaviour {
 
                             if (keyToDelete != null) {
                                 perChasVariants.Remove(keyToDelete);
-                                foreach (var remainingNVariants in perChasVariants.Values) {
-                                    ResetVariantDiagram(remainingNVariants);
+                                foreach (var remainingVariant in perChasVariants.Values) {
+                                    ResetVariantDiagram(remainingVariant);
                                     break;
                                 }
                                 VarlistRefill(workingChassis);
@@ -466,48 +466,48 @@ public partial class MainUI : MonoBehaviour {
                 mainUI.mechLab = null;
             });
 
-            var equipButton = CreateImageRect(bottom.rectTransform);
-            equipButton.color = Color.white;
-            equipButton.sprite = mainUI.sprite_Mechlab_Groups;
-            SetRectSize(equipButton.rectTransform, equipButton.sprite.rect.width, equipButton.sprite.rect.height);
-            var equipButtonLayout = equipButton.gameObject.AddComponent<LayoutElement>();
-            equipButtonLayout.flexibleWidth = 0;
-            equipButtonLayout.preferredWidth = equipButton.sprite.rect.width;
+            var groupsButton = CreateImageRect(bottom.rectTransform);
+            groupsButton.color = Color.white;
+            groupsButton.sprite = mainUI.sprite_Mechlab_Groups;
+            SetRectSize(groupsButton.rectTransform, groupsButton.sprite.rect.width, groupsButton.sprite.rect.height);
+            var groupsButtonLayout = groupsButton.gameObject.AddComponent<LayoutElement>();
+            groupsButtonLayout.flexibleWidth = 0;
+            groupsButtonLayout.preferredWidth = groupsButton.sprite.rect.width;
 
-            var equipButt = equipButton.gameObject.AddComponent<Button>();
-            equipButt.onClick.AddListener(() => {
+            var groupsButt = groupsButton.gameObject.AddComponent<Button>();
+            groupsButt.onClick.AddListener(() => {
                 page = Page.Groups;
                 HideAllStockpileItems();
             });
-            equipButton.rectTransform.SetAsFirstSibling();
+            groupsButton.rectTransform.SetAsFirstSibling();
 
-            var equipButtonM = CreateImageRect(bottom.rectTransform);
-            equipButtonM.color = Color.white;
-            equipButtonM.sprite = mainUI.sprite_Mechlab_mainEdit;
-            SetRectSize(equipButtonM.rectTransform, equipButtonM.sprite.rect.width, equipButtonM.sprite.rect.height);
-            var equipButtonMLayout = equipButtonM.gameObject.AddComponent<LayoutElement>();
-            equipButtonMLayout.flexibleWidth = 0;
-            equipButtonMLayout.preferredWidth = equipButtonM.sprite.rect.width;
+            var editButton = CreateImageRect(bottom.rectTransform);
+            editButton.color = Color.white;
+            editButton.sprite = mainUI.sprite_Mechlab_mainEdit;
+            SetRectSize(editButton.rectTransform, editButton.sprite.rect.width, editButton.sprite.rect.height);
+            var editButtonLayout = editButton.gameObject.AddComponent<LayoutElement>();
+            editButtonLayout.flexibleWidth = 0;
+            editButtonLayout.preferredWidth = editButton.sprite.rect.width;
 
-            var equipButtM = equipButtonM.gameObject.AddComponent<Button>();
-            equipButtM.onClick.AddListener(() => {
+            var editButt = editButton.gameObject.AddComponent<Button>();
+            editButt.onClick.AddListener(() => {
                 page = Page.Weapons;
             });
-            equipButtonM.rectTransform.SetAsFirstSibling();
+            editButton.rectTransform.SetAsFirstSibling();
 
-            var equipButtonO = CreateImageRect(bottom.rectTransform);
-            equipButtonO.color = Color.white;
-            equipButtonO.sprite = mainUI.sprite_Mechlab_overview;
-            SetRectSize(equipButtonO.rectTransform, equipButtonO.sprite.rect.width, equipButtonO.sprite.rect.height);
-            var equipButtonOLayout = equipButtonO.gameObject.AddComponent<LayoutElement>();
-            equipButtonOLayout.flexibleWidth = 0;
-            equipButtonOLayout.preferredWidth = equipButtonO.sprite.rect.width;
+            var overviewButton = CreateImageRect(bottom.rectTransform);
+            overviewButton.color = Color.white;
+            overviewButton.sprite = mainUI.sprite_Mechlab_overview;
+            SetRectSize(overviewButton.rectTransform, overviewButton.sprite.rect.width, overviewButton.sprite.rect.height);
+            var overviewButtonLayout = overviewButton.gameObject.AddComponent<LayoutElement>();
+            overviewButtonLayout.flexibleWidth = 0;
+            overviewButtonLayout.preferredWidth = overviewButton.sprite.rect.width;
 
-            var equipButtO = equipButtonO.gameObject.AddComponent<Button>();
-            equipButtO.onClick.AddListener(() => {
+            var overviewButt = overviewButton.gameObject.AddComponent<Button>();
+            overviewButt.onClick.AddListener(() => {
                 page = Page.Overview;
             });
-            equipButtonO.rectTransform.SetAsFirstSibling();
+            overviewButton.rectTransform.SetAsFirstSibling();
 
             MainUI.mainUI.mechLab = this;
 

@@ -57,16 +57,16 @@ public partial class MainUI : MonoBehaviour
 				vault.color = Color.clear;
 				vault.raycastTarget = false;
 				vault.gameObject.AddComponent<LayoutElement>().flexibleHeight = 1f;
-				vanilla = mainUI.scrollRect;
-				vanilla.transform.SetParent(vault.rectTransform);
-				vanilla.gameObject.GetComponent<Image>().color = Color.clear;
-				vanContent = CreateImageRect(vanilla.content);
-				vanContent.color = Color.clear;
-				vanContent.raycastTarget = false;
-				VerticalLayoutGroup vanVert = vanContent.gameObject.AddComponent<VerticalLayoutGroup>();
-				vanVert.childForceExpandHeight = false;
-				vanVert.childControlHeight = true;
-				vanVert.spacing = itemSizes.itemSpacing;
+				scroll = mainUI.scrollRect;
+				scroll.transform.SetParent(vault.rectTransform);
+				scroll.gameObject.GetComponent<Image>().color = Color.clear;
+				scrollContent = CreateImageRect(scroll.content);
+				scrollContent.color = Color.clear;
+				scrollContent.raycastTarget = false;
+				VerticalLayoutGroup scrollVert = scrollContent.gameObject.AddComponent<VerticalLayoutGroup>();
+				scrollVert.childForceExpandHeight = false;
+				scrollVert.childControlHeight = true;
+				scrollVert.spacing = itemSizes.itemSpacing;
 
 				foreach (CriticalBlueprint bp in Main.vault.stockpile.Values)
 				{
@@ -74,7 +74,7 @@ public partial class MainUI : MonoBehaviour
 					{
 						continue;
 					}
-					var item = new CriticalLabItem(bp, vanContent.rectTransform, itemSizes, CriticalLabItem.Storage.Stockpile);
+					var item = new CriticalLabItem(bp, scrollContent.rectTransform, itemSizes, CriticalLabItem.Storage.Stockpile);
 					item.height = itemSizes.maxSize;
 					((LinkedList<CriticalLabItem>)items).AddLast(item);
 				}

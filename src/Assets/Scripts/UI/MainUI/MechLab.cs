@@ -171,9 +171,9 @@ public partial class MainUI : MonoBehaviour
 		}
 		public static void ReadAllVariants()
 		{
-			for (int i = 0; i < 19; i++)
+			for (int i = 0; i < (int)Mech.Chassis.Last; i++)
 			{
-				if (i == 7) { continue; }
+				if (i == (int)Mech.Chassis.Elemental) { continue; }
 				ReadChassisVariants((Mech.Chassis)i);
 			}
 		}
@@ -254,12 +254,12 @@ public partial class MainUI : MonoBehaviour
 			allVariants.TryGetValue(forChassis, out dic);
 			if (dic.Count <= 0)
 			{
-				Variant _new = new Variant(forChassis, true);
+				Variant emptyVariant = new Variant(forChassis, true);
 				string _forChassisDir = Application.persistentDataPath + "/variants/" + forChassis.ToString();
 				if (!Directory.Exists(_forChassisDir)) { Directory.CreateDirectory(_forChassisDir); }
-				string _sanitizedPath = _forChassisDir + "/Empty.json";
-				_new.name = "Empty";
-				dic.Add(_sanitizedPath, _new);
+				string emptyPath = _forChassisDir + "/Empty.json";
+				emptyVariant.name = "Empty";
+				dic.Add(emptyPath, emptyVariant);
 			}
 			if (dic.Count > 0)
 				foreach (var item in dic)
@@ -267,16 +267,16 @@ public partial class MainUI : MonoBehaviour
 					string name = Path.GetFileNameWithoutExtension(item.Key);
 					Image main = CreateImageRect(varContent.rectTransform);
 					main.sprite = mainUI.mLabContainer4;
-					MechLabLitItem health = main.gameObject.AddComponent<MechLabLitItem>();
-					health.litItemType = MechLabLitItem.LitItemType.Variant;
-					health.myRef = item.Value;
+					MechLabLitItem litItem = main.gameObject.AddComponent<MechLabLitItem>();
+					litItem.litItemType = MechLabLitItem.LitItemType.Variant;
+					litItem.myRef = item.Value;
 					RectTransform horiz = main.rectTransform;
-					var horiz2 = horiz.gameObject.AddComponent<HorizontalLayoutGroup>();
-					horiz2.childForceExpandHeight = false;
-					horiz2.childForceExpandWidth = false;
-					horiz2.childControlHeight = true;
-					horiz2.childControlWidth = true;
-					horiz2.childAlignment = TextAnchor.MiddleCenter;
+					var horizLayout = horiz.gameObject.AddComponent<HorizontalLayoutGroup>();
+					horizLayout.childForceExpandHeight = false;
+					horizLayout.childForceExpandWidth = false;
+					horizLayout.childControlHeight = true;
+					horizLayout.childControlWidth = true;
+					horizLayout.childAlignment = TextAnchor.MiddleCenter;
 
 					var layoutElement_HORIZ = horiz.gameObject.AddComponent<LayoutElement>();
 					layoutElement_HORIZ.preferredHeight = 32f;
@@ -290,9 +290,9 @@ public partial class MainUI : MonoBehaviour
 						ResetVariantDiagram(item.Value);
 
 					});
-					Image dumpsterDiver = CreateImageRect(horiz);
-					LayoutElement dumpsterLayout = dumpsterDiver.gameObject.AddComponent<LayoutElement>();
-					dumpsterLayout.flexibleWidth = 1f;
+					Image spacer = CreateImageRect(horiz);
+					LayoutElement spacerLayout = spacer.gameObject.AddComponent<LayoutElement>();
+					spacerLayout.flexibleWidth = 1f;
 					main.rectTransform.SetAsFirstSibling();
 				}
 		}
@@ -405,8 +405,8 @@ public partial class MainUI : MonoBehaviour
 				errorStats.text += "\nGyro not installed";
 			}
 
-			string txt_b = string.Empty;
-			string txt_c = null;
+			string loadoutText = string.Empty;
+			string equipmentText = null;
 			Critical lastHeatsink = null;
 			Critical lastBonusInternal = null;
 			Critical lastExtraArmor = null;
@@ -443,7 +443,7 @@ public partial class MainUI : MonoBehaviour
 						case CriticalBlueprint.SpecificType.AMS:
 						case CriticalBlueprint.SpecificType.TAG:
 
-							txt_c += ("\n" + c.blueprint.name);
+							equipmentText += ("\n" + c.blueprint.name);
 							break;
 						case CriticalBlueprint.SpecificType.ModularInternal:
 							if (lastBonusInternal == null) { lastBonusInternal = c; }
@@ -462,38 +462,38 @@ public partial class MainUI : MonoBehaviour
 						if (!weaponsHaveAdded)
 						{
 							weaponsHaveAdded = true;
-							txt_b += "\nWeapons:";
+							loadoutText += "\nWeapons:";
 						}
-						txt_b += "\n";
+						loadoutText += "\n";
 						switch (c.mechPart)
 						{
 							case Critical.MechPart.Head:
-								txt_b += "H ";
+								loadoutText += "H ";
 								break;
 							case Critical.MechPart.TorsoC:
-								txt_b += "CT";
+								loadoutText += "CT";
 								break;
 							case Critical.MechPart.TorsoL:
-								txt_b += "LT ";
+								loadoutText += "LT ";
 								break;
 							case Critical.MechPart.TorsoR:
-								txt_b += "RT";
+								loadoutText += "RT";
 								break;
 							case Critical.MechPart.ArmL:
-								txt_b += "LA";
+								loadoutText += "LA";
 								break;
 							case Critical.MechPart.ArmR:
-								txt_b += "RA";
+								loadoutText += "RA";
 								break;
 							case Critical.MechPart.LegL:
-								txt_b += "LL";
+								loadoutText += "LL";
 								break;
 							case Critical.MechPart.LegR:
-								txt_b += "RL";
+								loadoutText += "RL";
 								break;
 						}
-						txt_b += "\t";
-						txt_b += c.blueprint.name;
+						loadoutText += "\t";
+						loadoutText += c.blueprint.name;
 						if (c.usingAmmo != null && c.ammoBins != null)
 						{
 							tempAmmoDisplayDict.Clear();
@@ -507,57 +507,57 @@ public partial class MainUI : MonoBehaviour
 							{
 								foreach (var item in tempAmmoDisplayDict)
 								{
-									txt_b += ("\n\t\t" + item.Key.name + ", " + (item.Value * item.Key.customInt4) + " rounds");
+									loadoutText += ("\n\t\t" + item.Key.name + ", " + (item.Value * item.Key.customInt4) + " rounds");
 								}
 							}
 						}
 					}
 				}
 			}
-			if (!weaponsHaveAdded) { txt_b += "\nNo weapons installed"; }
+			if (!weaponsHaveAdded) { loadoutText += "\nNo weapons installed"; }
 			if (lastBonusInternal != null)
 			{
-				txt_b += "\n\n";
-				txt_b += lastBonusInternal.blueprint.name + " structure.";
+				loadoutText += "\n\n";
+				loadoutText += lastBonusInternal.blueprint.name + " structure.";
 			}
 			else
 			{
-				txt_b += "\n\n";
-				txt_b += "NO INTERNALS, THIS IS IMPOSSIBLE ETC.";
+				loadoutText += "\n\n";
+				loadoutText += "NO INTERNALS, THIS IS IMPOSSIBLE ETC.";
 			}
 			if (lastExtraArmor != null)
 			{
-				if (lastBonusInternal != null) { txt_b += "\n"; } else { txt_b += "\n\n"; }
-				txt_b += "Armor: " + lastExtraArmor.blueprint.name + " (" + diagram.subject.armorTons + " Ton)";
+				if (lastBonusInternal != null) { loadoutText += "\n"; } else { loadoutText += "\n\n"; }
+				loadoutText += "Armor: " + lastExtraArmor.blueprint.name + " (" + diagram.subject.armorTons + " Ton)";
 			}
-			txt_b += "\n";
+			loadoutText += "\n";
 			if (lastHeatsink != null)
 			{
-				txt_b += "\n" + heatsinkDissipation + " points of heat dissipation.";
-				txt_b += "\n\t" + heatsinkCount + " " + lastHeatsink.blueprint.name;
-				if (heatsinkCount > 1) { txt_b += "s"; }
+				loadoutText += "\n" + heatsinkDissipation + " points of heat dissipation.";
+				loadoutText += "\n\t" + heatsinkCount + " " + lastHeatsink.blueprint.name;
+				if (heatsinkCount > 1) { loadoutText += "s"; }
 			}
-			else { txt_b += "\nNo heat management."; }
+			else { loadoutText += "\nNo heat management."; }
 
 			if (coolantCount > 0)
 			{
-				txt_b += "\n" + coolantCount + " coolant pods.";
+				loadoutText += "\n" + coolantCount + " coolant pods.";
 			}
-			txt_b += "\n";
+			loadoutText += "\n";
 			if (jumpjetCount > 0)
 			{
-				txt_b += "\n" + jumpjetCount + " jumpjets.";
+				loadoutText += "\n" + jumpjetCount + " jumpjets.";
 			}
-			if (txt_c != null)
+			if (equipmentText != null)
 			{
-				txt_b += "\n" + txt_c;
+				loadoutText += "\n" + equipmentText;
 			}
 			if (lastCASE != null)
 			{
-				txt_b += "\n";
-				txt_b += lastCASE.blueprint.name + " installed.";
+				loadoutText += "\n";
+				loadoutText += lastCASE.blueprint.name + " installed.";
 			}
-			loadoutStats.text = txt_b;
+			loadoutStats.text = loadoutText;
 			#endregion
 		}
 		Dictionary<CriticalBlueprint, int> tempAmmoDisplayDict
@@ -633,8 +633,8 @@ public partial class MainUI : MonoBehaviour
 			public Image listColumnLabels;
 			public Image tabs;
 			public Image vault;
-			public ScrollRect vanilla;
-			public Image vanContent;
+			public ScrollRect scroll;
+			public Image scrollContent;
 			public MechLab mechLab;
 			LinkedList<CriticalLabItem> _items;
 			CriticalBlueprint.Tech lastTekSort;
