@@ -37,8 +37,7 @@ public class HTALPanel : MonoBehaviour {
 
 	public static HTALPanel Create () {
 		var go = GameObject.Instantiate(Resources.Load("UIPrefabs/HTALPanelPrefab") as GameObject);
-		HTALPanel p = go.GetComponent<HTALPanel>();
-		return p;
+		return go.GetComponent<HTALPanel>();
 	}
 
 	public RectTransform rectTransform {
@@ -116,47 +115,47 @@ public class HTALPanel : MonoBehaviour {
 	void Start () {
 		if (subject == null && reader != null && reader.playerMech != null) { subject = reader.playerMech.variant; }
 		if (head != null) {
-			headM = Object.Instantiate<Material>(head.material) as Material;
+			headM = Object.Instantiate<Material>(head.material);
 			head.material = headM;
 		}
 		if (torsoC != null) {
-			torsoCM = Object.Instantiate<Material>(torsoC.material) as Material;
+			torsoCM = Object.Instantiate<Material>(torsoC.material);
 			torsoC.material = torsoCM;
 		}
 		if (torsoL != null) {
-			torsoLM = Object.Instantiate<Material>(torsoL.material) as Material;
+			torsoLM = Object.Instantiate<Material>(torsoL.material);
 			torsoL.material = torsoLM;
 		}
 		if (torsoR != null) {
-			torsoRM = Object.Instantiate<Material>(torsoR.material) as Material;
+			torsoRM = Object.Instantiate<Material>(torsoR.material);
 			torsoR.material = torsoRM;
 		}
 		if (torsoC_R != null) {
-			torsoC_RM = Object.Instantiate<Material>(torsoC_R.material) as Material;
+			torsoC_RM = Object.Instantiate<Material>(torsoC_R.material);
 			torsoC_R.material = torsoC_RM;
 		}
 		if (torsoL_R != null) {
-			torsoL_RM = Object.Instantiate<Material>(torsoL_R.material) as Material;
+			torsoL_RM = Object.Instantiate<Material>(torsoL_R.material);
 			torsoL_R.material = torsoL_RM;
 		}
 		if (torsoR_R != null) {
-			torsoR_RM = Object.Instantiate<Material>(torsoR_R.material) as Material;
+			torsoR_RM = Object.Instantiate<Material>(torsoR_R.material);
 			torsoR_R.material = torsoR_RM;
 		}
 		if (legL != null) {
-			legLM = Object.Instantiate<Material>(legL.material) as Material;
+			legLM = Object.Instantiate<Material>(legL.material);
 			legL.material = legLM;
 		}
 		if (legR != null) {
-			legRM = Object.Instantiate<Material>(legR.material) as Material;
+			legRM = Object.Instantiate<Material>(legR.material);
 			legR.material = legRM;
 		}
 		if (armL != null) {
-			armLM = Object.Instantiate<Material>(armL.material) as Material;
+			armLM = Object.Instantiate<Material>(armL.material);
 			armL.material = armLM;
 		}
 		if (armR != null) {
-			armRM = Object.Instantiate<Material>(armR.material) as Material;
+			armRM = Object.Instantiate<Material>(armR.material);
 			armR.material = armRM;
 		}
 	}
@@ -217,23 +216,23 @@ public class HTALPanel : MonoBehaviour {
 	}
 
 	static void MaterialUpdate (Critical.ArmorPointLocation part, Material mat, Variant subject) {
-		int misc_damageFloat = shaderParam_float_armor;
-		int misc_capacityFloat = shaderParam_float_damage;
+		int armorParam = shaderParam_float_armor;
+		int damageParam = shaderParam_float_damage;
 
 		switch (part) {
 		case Critical.ArmorPointLocation.TorsoC_B:
 		case Critical.ArmorPointLocation.TorsoL_B:
 		case Critical.ArmorPointLocation.TorsoR_B:
-			misc_damageFloat = shaderParam_float_armorR;
-			misc_capacityFloat = shaderParam_float_damageR;
+			armorParam = shaderParam_float_armorR;
+			damageParam = shaderParam_float_damageR;
 			break;
 		}
 
 		if (mat != null) {
 			float weightInternalsDamage = 1 - (((float) subject.GetInternals_Damage(Variant.ArmorPointToMechpart(part))) * 1) / (((float) subject.GetInternals_Total(Variant.ArmorPointToMechpart(part))) * 1);
 
-			mat.SetFloat(misc_damageFloat, (((float) subject.GetArmor_Total(part)) * 1) / (((float) subject.MaxAllowedArmorPoints(part)) * 1) * weightInternalsDamage);
-			mat.SetFloat(misc_capacityFloat, (((float) subject.GetDamage_Total(part)) * 1) / (((float) subject.MaxAllowedArmorPoints(part)) * 1));
+			mat.SetFloat(armorParam, ((subject.GetArmor_Total(part)) * 1) / (((float) subject.MaxAllowedArmorPoints(part)) * 1) * weightInternalsDamage);
+			mat.SetFloat(damageParam, ((subject.GetDamage_Total(part)) * 1) / (((float) subject.MaxAllowedArmorPoints(part)) * 1));
 		}
 	}
 

@@ -40,13 +40,13 @@ public partial class MainUI : MonoBehaviour {
                     ret = mechOwner.targetMainBody;
                 }
                 if (ret != _targetTransform) {
-                    Vector3 vOff = Vector3.zero;
+                    Vector3 centerOffset = Vector3.zero;
                     _targetTransform = ret;
                     if (ret != null) {
                         sizeMult = 10f;
-                        vOff = ret.InverseTransformPoint(mechOwner.targetMainBodyCenter);
+                        centerOffset = ret.InverseTransformPoint(mechOwner.targetMainBodyCenter);
                     }
-                    offset = vOff;
+                    offset = centerOffset;
                 }
                 return _targetTransform;
             }
@@ -71,10 +71,10 @@ public partial class MainUI : MonoBehaviour {
         public bool onScreen {
             get {
                 if (targetTransform != null && enable) {
-                    int width2 = Screen.width / 2;
-                    int height2 = Screen.height / 2;
+                    int halfWidth = Screen.width / 2;
+                    int halfHeight = Screen.height / 2;
                     Vector3 localPos = triangle.rectTransform.localPosition;
-                    return localPos.x > -width2 && localPos.x < width2 && localPos.y > -height2 && localPos.y < height2;
+                    return localPos.x > -halfWidth && localPos.x < halfWidth && localPos.y > -halfHeight && localPos.y < halfHeight;
                 } else {
                     return false;
                 }
@@ -105,8 +105,8 @@ public partial class MainUI : MonoBehaviour {
                     guiPosition.z = 0;
 
 
-                    int width2 = Screen.width / 2;
-                    int height2 = Screen.height / 2;
+                    int halfWidth = Screen.width / 2;
+                    int halfHeight = Screen.height / 2;
                     if (targetRelativePos.z > 0) {
                         sizeMultTarget = 1f;
 
@@ -124,14 +124,14 @@ public partial class MainUI : MonoBehaviour {
                             Vector3 screenCenter = new Vector3(Screen.width, Screen.height) / 2f;
                             Vector3 deltaPos = screenPosition;
                             deltaPos.z = 0;
-                            Vector3 pos2 = deltaPos - screenCenter;
+                            Vector3 fromCenter = deltaPos - screenCenter;
                             if (screenPosition.z < 0) {
-                                pos2 = (pos2 * -1);
+                                fromCenter = (fromCenter * -1);
                             }
 
 
                             if (screenPosition.z < 0 || screenPosition.x > Screen.width || screenPosition.x < 0 || screenPosition.y > Screen.height || screenPosition.y < 0) {
-                                Vector3 normalized = pos2.normalized;
+                                Vector3 normalized = fromCenter.normalized;
                                 if (normalized.x == 0) {
                                     normalized.x = 0.01f;
                                 }
@@ -140,12 +140,12 @@ public partial class MainUI : MonoBehaviour {
                                 }
 
 
-                                Vector3 pos3 = normalized * (screenCenter.x / Mathf.Abs(normalized.x));
-                                Vector3 pos4 = normalized * (screenCenter.y / Mathf.Abs(normalized.y));
-                                if (pos3.sqrMagnitude < pos4.sqrMagnitude) {
-                                    screenPosition = screenCenter + pos3;
+                                Vector3 toSideEdge = normalized * (screenCenter.x / Mathf.Abs(normalized.x));
+                                Vector3 toTopBottomEdge = normalized * (screenCenter.y / Mathf.Abs(normalized.y));
+                                if (toSideEdge.sqrMagnitude < toTopBottomEdge.sqrMagnitude) {
+                                    screenPosition = screenCenter + toSideEdge;
                                 } else {
-                                    screenPosition = screenCenter + pos4;
+                                    screenPosition = screenCenter + toTopBottomEdge;
                                 }
 
                             }
@@ -172,16 +172,16 @@ public partial class MainUI : MonoBehaviour {
                                         right = MainUI.mainUI.sprite_HUD_allyArrowRight;
                                         left = MainUI.mainUI.sprite_HUD_allyArrowLeft;
                                     }
-                                    Sprite s = null;
+                                    Sprite arrow = null;
 
-                                    if (screenPosition.x >= width2) {
-                                        s = right;
+                                    if (screenPosition.x >= halfWidth) {
+                                        arrow = right;
                                     } else {
-                                        s = left;
+                                        arrow = left;
                                     }
 
-                                    if (outOfViewArrow.sprite != s) {
-                                        outOfViewArrow.sprite = s;
+                                    if (outOfViewArrow.sprite != arrow) {
+                                        outOfViewArrow.sprite = arrow;
                                         SetRectSizeToSprite(outOfViewArrow);
                                     }
                                 }
@@ -251,12 +251,12 @@ public partial class MainUI : MonoBehaviour {
 
             mainBar.texture = ZTexture.GetTexture(MainUI.mainUI.manifestTextures, "hud_heat_bar");
 
-            SetRectSize(mainBar.rectTransform, (int)mainBar.texture.width, (int)mainBar.texture.height);
+            SetRectSize(mainBar.rectTransform, mainBar.texture.width, mainBar.texture.height);
 
             mainBar.material = juiceMat;
 
             frameBar.texture = ZTexture.GetTexture(MainUI.mainUI.manifestTextures, "hud_heat_meter");
-            SetRectSize(frameBar.rectTransform, (int)frameBar.texture.width, (int)frameBar.texture.height);
+            SetRectSize(frameBar.rectTransform, frameBar.texture.width, frameBar.texture.height);
 
             frameBar.material = frameMat;
 
