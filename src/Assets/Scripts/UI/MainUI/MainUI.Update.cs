@@ -149,9 +149,9 @@ public partial class MainUI : MonoBehaviour
 			}
 			break;
 		case Stage.InGame:
-			Color ing = swipeMat.GetColor(mat_swipeColor);
-			ing = Vector4.MoveTowards(ing, new Vector4(0, 0, 0, 0), Time.deltaTime * 2f);
-			swipeMat.SetColor(mat_swipeColor, ing);
+			Color inGameColor = swipeMat.GetColor(mat_swipeColor);
+			inGameColor = Vector4.MoveTowards(inGameColor, new Vector4(0, 0, 0, 0), Time.deltaTime * 2f);
+			swipeMat.SetColor(mat_swipeColor, inGameColor);
 			if (Input.GetKeyDown(KeyCode.Escape) && mechLab == null)
 			{
 				stage = Stage.BackToMain;
@@ -159,9 +159,9 @@ public partial class MainUI : MonoBehaviour
 			break;
 		case Stage.BackToMain:
 			timer = Mathf.MoveTowards(timer, 1f, Time.deltaTime * 2f);
-			Color btm = swipeMat.GetColor(mat_swipeColor);
-			btm = Color.Lerp(Color.clear, Color.black, Mathf.Clamp01(Main.Remap(timer, 0f, 0.75f, 0f, 1f)));
-			swipeMat.SetColor(mat_swipeColor, btm);
+			Color backToMainColor = swipeMat.GetColor(mat_swipeColor);
+			backToMainColor = Color.Lerp(Color.clear, Color.black, Mathf.Clamp01(Main.Remap(timer, 0f, 0.75f, 0f, 1f)));
+			swipeMat.SetColor(mat_swipeColor, backToMainColor);
 			if (timer >= 1f)
 			{
 				timer = 0f;
@@ -283,39 +283,39 @@ public partial class MainUI : MonoBehaviour
 
 	void ConsoleExecute(string command)
 	{
-		string s = command;
-		string c = string.Empty;
+		string commandName = command;
+		string argument = string.Empty;
 		{
 				if(command != null && command != string.Empty)
 				{
 					string[] components = command.Split(new char[]{' '},2);
 					if(components.Length <= 2 && components.Length > 0)
 					{
-						s = components[0];
+						commandName = components[0];
 						if (components.Length > 1)
 						{
-							c = components[1];
+							argument = components[1];
 						}
 					}
 				}
 		}
 
 		if (networked && !reader.netBenchWrapper.admin)
-		switch (s)
+		switch (commandName)
 		{
 		case "adminlogin":
 			{
 				NetBenchPacket p;
 				p = new NetBenchPacket();
 				p.msgType = NetBenchPacket.MessageType.RQusConvArray;
-				p.data1 = reader.network.SerializeData(c).ToArray();
+				p.data1 = reader.network.SerializeData(argument).ToArray();
 				reader.network.SendReliable(p,1);
 			}
 			break;
 		}
 
 		if (networked && reader.netBenchWrapper.admin)
-		switch (s)
+		switch (commandName)
 		{
 		case "killsrv":
 			NetBenchPacket p;
@@ -325,30 +325,30 @@ public partial class MainUI : MonoBehaviour
 			reader.network.SendReliable(p,1);
 			break;
 		case "readbatch":
-			if (c != null && c != string.Empty)
+			if (argument != null && argument != string.Empty)
 			{
-				string fullpath = Application.persistentDataPath + "/" + c;
+				string fullpath = Application.persistentDataPath + "/" + argument;
 
 				if (File.Exists(fullpath))
 				{
-					var text = File.ReadAllLines(fullpath);
-					foreach (string s2 in text)
+					var lines = File.ReadAllLines(fullpath);
+					foreach (string line in lines)
 					{
-						ConsoleExecute(s2);
+						ConsoleExecute(line);
 					}
 				}
 			}
 			break;
 		case "newareadata":
 			NetWrapper.newAreaData = new CustomAreaData();
-			NetWrapper.newAreaData.name = c;
+			NetWrapper.newAreaData.name = argument;
 			break;
 		case "areaton":
 			{
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.tonnage);
+					float.TryParse(argument, out f.tonnage);
 				}
 			}
 			break;
@@ -357,7 +357,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.fogStart);
+					float.TryParse(argument, out f.fogStart);
 				}
 			}
 			break;
@@ -366,7 +366,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.fogEnd);
+					float.TryParse(argument, out f.fogEnd);
 				}
 			}
 			break;
@@ -375,7 +375,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.fogHeightStart);
+					float.TryParse(argument, out f.fogHeightStart);
 				}
 			}
 			break;
@@ -384,7 +384,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.fogHeightEnd);
+					float.TryParse(argument, out f.fogHeightEnd);
 				}
 			}
 			break;
@@ -394,7 +394,7 @@ public partial class MainUI : MonoBehaviour
 				if (f != null)
 				{
 					char[] delim = new char[] {','};
-					string[] strcomponents = c.Split(delim);
+					string[] strcomponents = argument.Split(delim);
 					if (strcomponents.Length == 3)
 					{
 						var pt = new SerVector3();
@@ -420,9 +420,9 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					int myID = 1;
-					int.TryParse(c, out myID);
-					switch(myID)
+					int worldID = 1;
+					int.TryParse(argument, out worldID);
+					switch(worldID)
 					{
 					case 1:
 					case 2:
@@ -430,7 +430,7 @@ public partial class MainUI : MonoBehaviour
 					case 4:
 					case 5:
 					case 6:
-						f.basedOnWorldID = myID;
+						f.basedOnWorldID = worldID;
 						break;
 					}
 				}
@@ -438,10 +438,10 @@ public partial class MainUI : MonoBehaviour
 			break;
 		case "areadel":
 			{
-				int myID = -1;
-				int.TryParse(c, out myID);
+				int areaID = -1;
+				int.TryParse(argument, out areaID);
 				CustomAreaData d = null;
-				reader.netBenchWrapper.customAreas.TryGetValue(myID, out d);
+				reader.netBenchWrapper.customAreas.TryGetValue(areaID, out d);
 				if (d != null)
 				{
 					NetBenchPacket deletePacket = new NetBenchPacket
@@ -460,7 +460,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					float.TryParse(c, out f.temperature);
+					float.TryParse(argument, out f.temperature);
 				}
 			}
 			break;
@@ -469,7 +469,7 @@ public partial class MainUI : MonoBehaviour
 				var f = NetWrapper.newAreaData;
 				if (f != null)
 				{
-					int.TryParse(c, out f.ID);
+					int.TryParse(argument, out f.ID);
 				}
 			}
 			break;
@@ -479,7 +479,7 @@ public partial class MainUI : MonoBehaviour
 				if(f != null)
 				{
 					char[] delim = new char[] {','};
-					string[] strcomponents = c.Split(delim);
+					string[] strcomponents = argument.Split(delim);
 					if(strcomponents.Length == 3)
 					{
 						var col = new SerVector3();
@@ -501,7 +501,7 @@ public partial class MainUI : MonoBehaviour
 				if(f != null)
 				{
 					char[] delim = new char[] {','};
-					string[] strcomponents = c.Split(delim);
+					string[] strcomponents = argument.Split(delim);
 					if(strcomponents.Length == 3)
 					{
 						var col = new SerVector3();
@@ -523,7 +523,7 @@ public partial class MainUI : MonoBehaviour
 				if(f != null)
 				{
 					char[] delim = new char[] {','};
-					string[] strcomponents = c.Split(delim);
+					string[] strcomponents = argument.Split(delim);
 					if(strcomponents.Length == 3)
 					{
 						var col = new SerVector3();
@@ -637,25 +637,25 @@ public partial class MainUI : MonoBehaviour
 						}
 					}
 				GUILayout.EndHorizontal();
-				foreach (var c in reader.network.clients.Values)
+				foreach (var client in reader.network.clients.Values)
 				{
-					if (c.shardChannel == i)
+					if (client.shardChannel == i)
 					{
 						GUILayout.BeginHorizontal();
 						GUILayout.Space(48);
-						if (c.id == reader.network.myClientID) GUILayout.Label(reader.quickSettings.playerName);
-						else GUILayout.Label(c.clientName);
+						if (client.id == reader.network.myClientID) GUILayout.Label(reader.quickSettings.playerName);
+						else GUILayout.Label(client.clientName);
 						GUILayout.EndHorizontal();
 					}
 				}
 				GUILayout.EndVertical();
 			}
-			foreach (var c in reader.netBenchWrapper.customAreas.Values)
+			foreach (var area in reader.netBenchWrapper.customAreas.Values)
 			{
 					GUILayout.Space(8);
 					GUILayout.BeginVertical(GUI.skin.customStyles[0]);
 					GUILayout.BeginHorizontal();
-					GUILayout.Label(c.name, GUI.skin.customStyles[1]);
+					GUILayout.Label(area.name, GUI.skin.customStyles[1]);
 					GUILayout.FlexibleSpace();
 					if (GUILayout.Button("Launch"))
 					{
@@ -669,10 +669,10 @@ public partial class MainUI : MonoBehaviour
 							bool passedTonnage = Main.lastMechlabVariant.availWeight >= 0f && !free || free;
 							if (passedTonnage && passedIrregular)
 							{
-				                reader.cWorld = AreaIDtoCodename(c.basedOnWorldID);
+				                reader.cWorld = AreaIDtoCodename(area.basedOnWorldID);
 								reader.cMap = null; // reset cMap, in favor of cCustomArea-based resolution.
 								reader.quickSettings.map = reader.cWorld;
-								reader.cCustomArea = c;
+								reader.cCustomArea = area;
 					            reader.SaveSettings();
 				                stage = Stage.PrepareLaunch;
 				            }
@@ -696,14 +696,14 @@ public partial class MainUI : MonoBehaviour
 						}
 					}
 					GUILayout.EndHorizontal();
-					foreach (var c2 in reader.network.clients.Values)
+					foreach (var client in reader.network.clients.Values)
 					{
-						if (c2.shardChannel == c.ID)
+						if (client.shardChannel == area.ID)
 						{
 							GUILayout.BeginHorizontal();
 							GUILayout.Space(48);
-							if (c2.id == reader.network.myClientID) GUILayout.Label(reader.quickSettings.playerName);
-							else GUILayout.Label(c2.clientName);
+							if (client.id == reader.network.myClientID) GUILayout.Label(reader.quickSettings.playerName);
+							else GUILayout.Label(client.clientName);
 							GUILayout.EndHorizontal();
 						}
 					}
