@@ -39,22 +39,22 @@ public class MechLabLitItem : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (myImage != null) {
-			bool state = false;
+			bool lit = false;
 			if (mechLab != null) {
 				switch (litItemType) {
 				case LitItemType.Chassis:
 					if (mechLab != null) {
-						state = mechLab.workingChassis == (Mech.Chassis) myRef;
+						lit = mechLab.workingChassis == (Mech.Chassis) myRef;
 					}
 					break;
 				case LitItemType.Variant:
 					if (mechLab.diagram != null) {
-						state = mechLab.diagram.subject == refVariant;
+						lit = mechLab.diagram.subject == refVariant;
 					}
 					break;
 				}
 			}
-			if (state) {
+			if (lit) {
 				myImage.color = new Color(1, 1, 1, 0.5f);
 			} else {
 				myImage.color = Color.clear;

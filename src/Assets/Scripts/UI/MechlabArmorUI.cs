@@ -180,9 +180,9 @@ public class MechlabArmorUI : MonoBehaviour
             GameObject rightTorso = GameObject.Instantiate(this.partTorso.gameObject, this.partTorso.parent);
             this.torsoRight = Main.FindByName(rightTorso.transform, "Front").gameObject.GetComponent<NumericSlider>();
             this.torsoRightB = Main.FindByName(rightTorso.transform, "Rear").gameObject.GetComponent<NumericSlider>();
-            Text rightChassisConfig = Main.FindByName(rightTorso.transform, "Location").gameObject.GetComponent<Text>();
+            Text rightTorsoConfig = Main.FindByName(rightTorso.transform, "Location").gameObject.GetComponent<Text>();
                 this.torsoRightMax = Main.FindByName(rightTorso.transform, "Max").gameObject.GetComponent<Text>();
-            rightChassisConfig.text = "Right Torso";
+            rightTorsoConfig.text = "Right Torso";
 
             GameObject leftArm = GameObject.Instantiate(this.partSimple.gameObject, this.partTorso.parent);
             this.armLeft = Main.FindByName(leftArm.transform, "Slider").gameObject.GetComponent<NumericSlider>();
@@ -281,11 +281,11 @@ public class MechlabArmorUI : MonoBehaviour
         }
     }
     
-    static void ChangeSprites(NumericSlider sld)
+    static void ChangeSprites(NumericSlider slider)
     {
-        (sld.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 20.0f);
-        sld.valueLabel.textComponent.verticalOverflow = VerticalWrapMode.Overflow;
-        sld.valueLabel.image.sprite = MainUI.mainUI.sprite_dropDownGraphic1;
+        (slider.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 20.0f);
+        slider.valueLabel.textComponent.verticalOverflow = VerticalWrapMode.Overflow;
+        slider.valueLabel.image.sprite = MainUI.mainUI.sprite_dropDownGraphic1;
     }
 
     public float armorTons

@@ -31,16 +31,16 @@ public class MessageBox : MonoBehaviour
         msgTxt.raycastTarget = false;
         msgTxt.alignment = TextAnchor.MiddleCenter;
 
-        var groupImp = this.main.gameObject.AddComponent<VerticalLayoutGroup>();
-        groupImp.childControlHeight = true;
-        groupImp.childControlWidth = true;
+        var layout = this.main.gameObject.AddComponent<VerticalLayoutGroup>();
+        layout.childControlHeight = true;
+        layout.childControlWidth = true;
 
-        groupImp.childForceExpandHeight = true;
-        groupImp.childForceExpandWidth = true;
-        groupImp.padding.left =
-        groupImp.padding.right =
-        groupImp.padding.top =
-        groupImp.padding.bottom = 32;
+        layout.childForceExpandHeight = true;
+        layout.childForceExpandWidth = true;
+        layout.padding.left =
+        layout.padding.right =
+        layout.padding.top =
+        layout.padding.bottom = 32;
 
         var btn = this.main.gameObject.AddComponent<Button>();
         btn.onClick.AddListener(delegate()
@@ -75,8 +75,8 @@ public class MessageBox : MonoBehaviour
 
     public static MessageBox QuickMessageBox(string msg = "Some message")
     {
-        var main = MainUI.CreateImageRect(MainUI.mainUI.transform).gameObject.AddComponent<MessageBox>();
-        main.messageText = msg;
-        return main;
+        var box = MainUI.CreateImageRect(MainUI.mainUI.transform).gameObject.AddComponent<MessageBox>();
+        box.messageText = msg;
+        return box;
     }
 }

@@ -27,19 +27,19 @@ public partial class MainUI : MonoBehaviour
       {
         main.color = Color.clear;
       }
-      VerticalLayoutGroup tmpLG = main.gameObject.AddComponent<VerticalLayoutGroup>();
-      tmpLG.childForceExpandHeight = false; tmpLG.childControlHeight = false;
-      tmpLG.padding.left = 24; tmpLG.padding.right = 24;
-      tmpLG.spacing = 2;
-      LayoutElement tmpPLE = main.gameObject.AddComponent<LayoutElement>();
-      tmpPLE.minHeight = height;
+      VerticalLayoutGroup vertLayout = main.gameObject.AddComponent<VerticalLayoutGroup>();
+      vertLayout.childForceExpandHeight = false; vertLayout.childControlHeight = false;
+      vertLayout.padding.left = 24; vertLayout.padding.right = 24;
+      vertLayout.spacing = 2;
+      LayoutElement layoutElement = main.gameObject.AddComponent<LayoutElement>();
+      layoutElement.minHeight = height;
 
       underTitle = MainUI.CreateImageRect( main.rectTransform );
       underTitle.sprite = mainUI.mLabContainer1;
       underTitle.type = Image.Type.Simple;
       underTitle.color = new Color( 1.0f, 1.0f, 1.0f, 0.25f );
-      HorizontalLayoutGroup tmpHLG = underTitle.gameObject.AddComponent<HorizontalLayoutGroup>();
-      tmpHLG.childAlignment = TextAnchor.MiddleLeft;
+      HorizontalLayoutGroup titleLayout = underTitle.gameObject.AddComponent<HorizontalLayoutGroup>();
+      titleLayout.childAlignment = TextAnchor.MiddleLeft;
       MainUI.SetRectSize( underTitle.rectTransform, 24.0f, 32.0f );
 
       pTitle = MainUI.CreateTextRect( ZFont.GetByName( mainUI.fonts, "lab_large_green" ) );
@@ -61,8 +61,8 @@ public partial class MainUI : MonoBehaviour
     {
       if( mainUI.mechLab != null )
       {
-        MechLab.Page tmpPag = mainUI.mechLab.page;
-        if( tmpPag == MechLab.Page.Groups )
+        MechLab.Page page = mainUI.mechLab.page;
+        if( page == MechLab.Page.Groups )
         {
           pCrits.text = null;
         }

@@ -239,7 +239,7 @@ public partial class MainUI : MonoBehaviour
 
 		private void RelocateCritical(Critical.MechPart movedTo)
 		{
-			if (movedTo != 0)
+			if (movedTo != Critical.MechPart.None)
 			{
 				critical.mechPart = movedTo;
 				mainUI.mechLab.diagram.items.Remove(this);

@@ -251,11 +251,11 @@ public partial class MainUI : MonoBehaviour
          dropDownMission.ClearOptions();
          List<Dropdown.OptionData> lData = new List<Dropdown.OptionData>();
 
-         string[] lS = Directory.GetFiles(reader.mech3GameLocation + "/zbd/" + reader.cWorld);
-         for(int i = 0; i < lS.Length; i++)
+         string[] lFiles = Directory.GetFiles(reader.mech3GameLocation + "/zbd/" + reader.cWorld);
+         for(int i = 0; i < lFiles.Length; i++)
          {
-            string s = lS[i];
-            s = Path.GetFileNameWithoutExtension(lS[i]);
+            string s = lFiles[i];
+            s = Path.GetFileNameWithoutExtension(lFiles[i]);
             if(s.Length > 6 && s.Substring(0, 6).ToLowerInvariant() == "reader")
             {
                bool lShow = true;

@@ -227,8 +227,8 @@ public partial class MainUI : MonoBehaviour
             rack.color = new Color(0, 0.25f, 0, 0.5f);
             rack.rectTransform.pivot = new Vector2(0, 1);
             SetRectSize(rack.rectTransform, rackWidth, 110);
-            VerticalLayoutGroup l = rack.gameObject.AddComponent<VerticalLayoutGroup>();
-            l.spacing = 2;
+            VerticalLayoutGroup layout = rack.gameObject.AddComponent<VerticalLayoutGroup>();
+            layout.spacing = 2;
             rack.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
             foreach (Weapon wep in owner.weapons.Values)
@@ -725,10 +725,10 @@ public partial class MainUI : MonoBehaviour
                     rangeLabel.gameObject.SetActive(false);
                 }
             }
-            float right = Mathf.Ceil(diameter / 2);
-            float left = Mathf.Ceil((diameter - 4) / 2);
+            float outerRadius = Mathf.Ceil(diameter / 2);
+            float innerRadius = Mathf.Ceil((diameter - 4) / 2);
 
-            mainUI.radarMat.SetFloat(lineThickness, 1 - left / right);
+            mainUI.radarMat.SetFloat(lineThickness, 1 - innerRadius / outerRadius);
             mainUI.radarMat.SetFloat(twist, owner.torsoTwistRotation.eulerAngles.y);
 
             SetRectSize(mainCircle.rectTransform, diameter, diameter);
@@ -766,7 +766,7 @@ public partial class MainUI : MonoBehaviour
             main.localRotation = Quaternion.identity;
             main.localScale = Vector3.one;
 
-            string texMask = "hud_mech_other_sm";
+            string iconTexture = "hud_mech_other_sm";
 
             if (mainUI.radarUI.owner != null)
             {
@@ -775,17 +775,17 @@ public partial class MainUI : MonoBehaviour
 
                     if (ownerMech.iff.IsEnemy(mainUI.radarUI.owner.iff))
                     {
-                        texMask = "hud_mech_enemy_sm";
+                        iconTexture = "hud_mech_enemy_sm";
                     }
                     else
                     {
-                        texMask = "hud_mech_ally_sm";
+                        iconTexture = "hud_mech_ally_sm";
                     }
                 }
             }
 
             mainIcon = CreateRawImageRect(main);
-            mainIcon.texture = ZTexture.GetTexture(mainUI.manifestTextures,texMask);
+            mainIcon.texture = ZTexture.GetTexture(mainUI.manifestTextures,iconTexture);
             SetRectSize(mainIcon.rectTransform, mainIcon.texture.width, mainIcon.texture.height);
         }
 

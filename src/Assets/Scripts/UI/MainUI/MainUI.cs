@@ -234,15 +234,15 @@ public partial class MainUI : MonoBehaviour {
             return _sprite_progressFilled;
         }
     }
-    private Sprite _sprite_progress;
+    private Sprite _sprite_progressUnfilled;
     public Sprite sprite_progressUnfilled {
         get {
-            if( _sprite_progress == null ) {
+            if( _sprite_progressUnfilled == null ) {
                 var tex = ZTexture.GetTexture( mainUI.manifestTextures, "sliderunfilled" );
                 tex.wrapMode = TextureWrapMode.Clamp;
-                _sprite_progress = Sprite.Create( tex, new Rect( 0, 0, tex.width, tex.height ), new Vector2(0.5f,0.5f), 100, 0, SpriteMeshType.FullRect );
+                _sprite_progressUnfilled = Sprite.Create( tex, new Rect( 0, 0, tex.width, tex.height ), new Vector2(0.5f,0.5f), 100, 0, SpriteMeshType.FullRect );
             }
-            return _sprite_progress;
+            return _sprite_progressUnfilled;
         }
     }
 
