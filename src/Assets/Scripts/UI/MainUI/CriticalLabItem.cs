@@ -461,17 +461,17 @@ public partial class MainUI : MonoBehaviour
 			}
 		}
 
-		public Sprite GetByName(string n)
+		public Sprite GetByName(string textureName)
 		{
-			return GetByName(n, new Vector4(0f, 0f, 0f, 0f));
+			return GetByName(textureName, new Vector4(0f, 0f, 0f, 0f));
 		}
 
-		public Sprite GetByName(string n, Vector4 borders)
+		public Sprite GetByName(string textureName, Vector4 borders)
 		{
 			Sprite sprite = null;
 			foreach (CachedSprite cached in sprites)
 			{
-				if (cached.name == n && cached.sprite.border == borders)
+				if (cached.name == textureName && cached.sprite.border == borders)
 				{
 					sprite = cached.sprite;
 					break;
@@ -479,12 +479,12 @@ public partial class MainUI : MonoBehaviour
 			}
 			if (sprite == null)
 			{
-				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, n);
-				if (n != null)
+				Texture2D texture = ZTexture.GetTexture(mainUI.manifestTextures, textureName);
+				if (textureName != null)
 				{
 					CachedSprite cachedSprite = new CachedSprite();
 					cachedSprite.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, borders);
-					cachedSprite.name = n;
+					cachedSprite.name = textureName;
 					sprites.AddLast(cachedSprite);
 					sprite = cachedSprite.sprite;
 				}

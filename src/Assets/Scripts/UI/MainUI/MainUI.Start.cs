@@ -265,9 +265,9 @@ public partial class MainUI : MonoBehaviour
             launch.onClick.AddListener(delegate () { Application.Quit(); });
 
             {//quit icon label
-                Text launchLabel = CreateTextRect(ZFont.GetByName(fonts, "wepstring_yellow"), quitIcon.rectTransform);
-                launchLabel.text = "QUIT";
-                launchLabel.rectTransform.localPosition = new Vector3(15, -16, 0);
+                Text quitLabel = CreateTextRect(ZFont.GetByName(fonts, "wepstring_yellow"), quitIcon.rectTransform);
+                quitLabel.text = "QUIT";
+                quitLabel.rectTransform.localPosition = new Vector3(15, -16, 0);
             }
         }
 
@@ -326,9 +326,9 @@ public partial class MainUI : MonoBehaviour
                 }
             });
             {//mechlab label
-                Text launchLabel = CreateTextRect(ZFont.GetByName(fonts, "wepstring_yellow"), mechLabIcon.rectTransform);
-                launchLabel.text = "MECHLAB";
-                launchLabel.rectTransform.localPosition = new Vector3(-15, -16, 0);
+                Text mechLabLabel = CreateTextRect(ZFont.GetByName(fonts, "wepstring_yellow"), mechLabIcon.rectTransform);
+                mechLabLabel.text = "MECHLAB";
+                mechLabLabel.rectTransform.localPosition = new Vector3(-15, -16, 0);
             }
         }
 
