@@ -32,11 +32,11 @@ public class ParticleMachine
 			if(_mat_bullet==null)
 			{
 				_mat_bullet = new Material(Shader.Find(m3shader_AddBillboard));
-				ZTexture a = null;
-				Main.reader.world.manifestTextures.TryGetValue("spark_part",out a);
-				if(a!=null)
+				ZTexture sparkTexture = null;
+				Main.reader.world.manifestTextures.TryGetValue("spark_part",out sparkTexture);
+				if(sparkTexture!=null)
 				{
-					_mat_bullet.SetTexture("_MainTex", a.texture);
+					_mat_bullet.SetTexture("_MainTex", sparkTexture.texture);
 					_mat_bullet.SetColor("_TintColor",Color.white);
 				}
 			}
@@ -54,31 +54,31 @@ public class ParticleMachine
 				_bullet = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 				GameObject.DestroyImmediate(_bullet.GetComponent<SphereCollider>());
 				_bullet.GetComponent<MeshRenderer>().material = mat_bullet; //this is our impact spark particle.
-				Material mat_bullettrail_str = new Material(Shader.Find(m3shader_Add));
-				ZTexture a = null;
-				Main.reader.world.manifestTextures.TryGetValue("red_starburst",out a);
-				if(a!=null)
+				Material trailMaterial = new Material(Shader.Find(m3shader_Add));
+				ZTexture trailTexture = null;
+				Main.reader.world.manifestTextures.TryGetValue("red_starburst",out trailTexture);
+				if(trailTexture!=null)
 				{
-					a.texture.wrapMode = TextureWrapMode.Repeat;
-					mat_bullettrail_str.SetTexture("_MainTex", a.texture);
-					mat_bullettrail_str.SetColor("_TintColor",Color.white);
+					trailTexture.texture.wrapMode = TextureWrapMode.Repeat;
+					trailMaterial.SetTexture("_MainTex", trailTexture.texture);
+					trailMaterial.SetColor("_TintColor",Color.white);
 				}
-				GameObject e = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-				GameObject.DestroyImmediate(e.GetComponent<SphereCollider>());
-				e.GetComponent<MeshRenderer>().material = mat_bullettrail_str;
-				e.transform.SetParent(_bullet.transform);
-				e.transform.localScale = new Vector3(6,0.75f,0.75f);
-				e.transform.Translate(0,0,3);
-				e.transform.Rotate(0,-90,0);
+				GameObject trail = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+				GameObject.DestroyImmediate(trail.GetComponent<SphereCollider>());
+				trail.GetComponent<MeshRenderer>().material = trailMaterial;
+				trail.transform.SetParent(_bullet.transform);
+				trail.transform.localScale = new Vector3(6,0.75f,0.75f);
+				trail.transform.Translate(0,0,3);
+				trail.transform.Rotate(0,-90,0);
 				
-				GameObject e2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-				GameObject.DestroyImmediate(e2.GetComponent<SphereCollider>());
-				e2.GetComponent<MeshRenderer>().material = mat_bullettrail_str;
-				e2.transform.SetParent(_bullet.transform);
-				e2.transform.localScale = new Vector3(6,0.75f,0.75f);
-				e2.transform.Translate(0,0,3);
-				e2.transform.Rotate(0,-90,0);
-				e2.transform.Rotate(90,0,0,Space.Self);
+				GameObject crossTrail = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+				GameObject.DestroyImmediate(crossTrail.GetComponent<SphereCollider>());
+				crossTrail.GetComponent<MeshRenderer>().material = trailMaterial;
+				crossTrail.transform.SetParent(_bullet.transform);
+				crossTrail.transform.localScale = new Vector3(6,0.75f,0.75f);
+				crossTrail.transform.Translate(0,0,3);
+				crossTrail.transform.Rotate(0,-90,0);
+				crossTrail.transform.Rotate(90,0,0,Space.Self);
 				_bullet.SetActive(false);
 			}
 			return _bullet;
@@ -95,7 +95,7 @@ public class ParticleMachine
 				bulletPool.RemoveAt(0);
 			}
 			if(g==null) {
-				g = GameObject.Instantiate(bullet) as GameObject;
+				g = GameObject.Instantiate(bullet);
 			}
 			g.SetActive(true);
 			return g;
@@ -582,7 +582,7 @@ public class ParticleMachine
 		return g;
 	}
 	
-	public static GameObject QuickFLamer(Color fcolor, float life = float.PositiveInfinity) //for infinite.
+	public static GameObject QuickFLamer(Color color, float life = float.PositiveInfinity) //for infinite.
 	{
 		GameObject g = flamerTemplate;
 
@@ -591,7 +591,7 @@ public class ParticleMachine
 			{
 				ps.Stop();
 			ParticleSystem.MainModule pm = ps.main;
-			pm.startColor = fcolor;
+			pm.startColor = color;
 			}
 		ParticleSystem.MainModule pm2 = ps.main;
 		pm2.duration = life;
@@ -605,21 +605,17 @@ public class ParticleMachine
 	
 	public static GameObject QuickPPCTrailSparks()
 	{
-		GameObject g = ppcSparkTrailTemplate;
-		
-		return g;
+		return ppcSparkTrailTemplate;
 	}
 	
 	public static GameObject QuickMissileBurst()
 	{
-		GameObject g = missileBurst;
-		return g;
+		return missileBurst;
 	}
 	
 	public static GameObject QuickSizzle()
 	{
-		GameObject g = sizzle1;
-		return g;
+		return sizzle1;
 	}
 
 	public static GameObject QuickExplosion(bool autoDel=true)

@@ -73,10 +73,10 @@ public partial class Weapon{
 		{
 			Quaternion barrelInitialQuaternion = firePoint.gun.rotation;
 			firePoint.gun.forward = -firePoint.gun.forward;
-			Quaternion stage2 = firePoint.gun.rotation;
+			Quaternion reversedRotation = firePoint.gun.rotation;
 			firePoint.gun.LookAt(inputCoordinate , firePoint.gun.up);
-			Quaternion stage3 = firePoint.gun.rotation;
-			firePoint.gun.rotation = Quaternion.RotateTowards(stage2 , stage3 , threshold);
+			Quaternion aimRotation = firePoint.gun.rotation;
+			firePoint.gun.rotation = Quaternion.RotateTowards(reversedRotation , aimRotation , threshold);
 
 			Vector3 localSpace = firePoint.gun.InverseTransformPoint(inputCoordinate);
 			float dist = localSpace.magnitude;
@@ -616,20 +616,20 @@ public partial class Weapon{
 			burstFireTasksDel.Clear();
 		}
 
-		float armsRemap = -1f;
+		float lightFadeRate = -1f;
 		switch(crit.blueprint.specificType)
 		{
 			case CriticalBlueprint.SpecificType.Laser:
 			case CriticalBlueprint.SpecificType.BulletCannon:
-				armsRemap = 8f;
+				lightFadeRate = 8f;
 				break;
 			case CriticalBlueprint.SpecificType.MissileLauncher:
-				armsRemap = 1f;
+				lightFadeRate = 1f;
 				break;
 		}
-		if(armsRemap > 0 && muzzleLight!=null)
+		if(lightFadeRate > 0 && muzzleLight!=null)
 		{
-			muzzleLight.intensity = Mathf.MoveTowards(muzzleLight.intensity , 0f , Time.deltaTime * armsRemap);
+			muzzleLight.intensity = Mathf.MoveTowards(muzzleLight.intensity , 0f , Time.deltaTime * lightFadeRate);
 		}
 	}
 

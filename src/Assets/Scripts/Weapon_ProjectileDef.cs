@@ -133,29 +133,29 @@ public partial class Weapon{
 
 				if(trackedTarget!=null)
 				{
-					float tRemap = Mathf.Clamp01(Main.Remap(traveled , 15 , 45 , 0 , 1));
+					float turnRamp = Mathf.Clamp01(Main.Remap(traveled , 15 , 45 , 0 , 1));
 					if(owner.ammoDef!=null)
 					{
 						if(owner.ammoDef.turn_rate > 0)
 						{
-							Quaternion iTarget = bullet.rotation;
-							Vector3 projFw = bullet.InverseTransformPoint(trackedTarget.position);
-							projFw.y = 0;
-							projFw = bullet.TransformPoint(projFw.normalized);
-							bullet.LookAt(projFw , bullet.up);
+							Quaternion startRotation = bullet.rotation;
+							Vector3 lookPoint = bullet.InverseTransformPoint(trackedTarget.position);
+							lookPoint.y = 0;
+							lookPoint = bullet.TransformPoint(lookPoint.normalized);
+							bullet.LookAt(lookPoint , bullet.up);
 							bullet.Rotate(0, 180 , 0 , Space.Self);
-							bullet.rotation = Quaternion.RotateTowards(iTarget , bullet.rotation , owner.ammoDef.turn_rate * 60 * Time.deltaTime * tRemap);
+							bullet.rotation = Quaternion.RotateTowards(startRotation , bullet.rotation , owner.ammoDef.turn_rate * 60 * Time.deltaTime * turnRamp);
 						}
 
 						if(owner.ammoDef.turn_rate > 0)
 						{
-							Quaternion iTarget = bullet.rotation;
-							Vector3 projFw = bullet.InverseTransformPoint(trackedTarget.position);
-							projFw.x = 0;
-							projFw = bullet.TransformPoint(projFw.normalized);
-							bullet.LookAt(projFw , bullet.up);
+							Quaternion startRotation = bullet.rotation;
+							Vector3 lookPoint = bullet.InverseTransformPoint(trackedTarget.position);
+							lookPoint.x = 0;
+							lookPoint = bullet.TransformPoint(lookPoint.normalized);
+							bullet.LookAt(lookPoint , bullet.up);
 							bullet.Rotate(0 , - 180 , 0 , Space.Self);
-							bullet.rotation = Quaternion.RotateTowards(iTarget , bullet.rotation , owner.ammoDef.turn_rate * 60 * Time.deltaTime * tRemap);
+							bullet.rotation = Quaternion.RotateTowards(startRotation , bullet.rotation , owner.ammoDef.turn_rate * 60 * Time.deltaTime * turnRamp);
 						}
 					}
 				}
@@ -183,7 +183,7 @@ public partial class Weapon{
 					Debug.DrawRay(bullet.position , -bullet.forward * moveDist.magnitude , Color.red);
 					if(rayHit)
 					{
-						bool abissalZone = false;
+						bool hitsOwnMech = false;
 						
 						GameObject checkObj = hit.collider.gameObject;
 						if(checkObj.layer == 10)
@@ -193,36 +193,36 @@ public partial class Weapon{
 							{
 								if(ucp.mechOwner == mechOwner)
 								{
-									abissalZone = true;
+									hitsOwnMech = true;
 								}
 							}
 						}
 						
-						if(!abissalZone)
+						if(!hitsOwnMech)
 						{
 							collided = true;
 							otherObj = hit.collider.gameObject;
 							hitPos = hit.point;
 							bullet.transform.position = hit.point;
 							float dmg = owner.def.damage;
-							float h = owner.crit.blueprint.customFloat3;
+							float heat = owner.crit.blueprint.customFloat3;
 							if(owner.ammoDef!=null)
 							{
 								switch(owner.crit.blueprint.specificType)
 								{
 									case CriticalBlueprint.SpecificType.BulletCannon:
 										dmg = owner.ammoDef.blueprint.ammoDamage / owner.shellCount;
-										h = owner.ammoDef.blueprint.customFloat3/owner.shellCount;
+										heat = owner.ammoDef.blueprint.customFloat3/owner.shellCount;
 										break;
 									default:
 										dmg = owner.ammoDef.blueprint.ammoDamage;
-										h = owner.ammoDef.blueprint.customFloat3;
+										heat = owner.ammoDef.blueprint.customFloat3;
 										break;
 								}
 							}
 							Collide ( hit.collider.gameObject , 
 							         dmg,
-							         h,
+							         heat,
 							         owner.impactForce,
 							         hit.point,
 							         mechOwner,
@@ -240,26 +240,26 @@ public partial class Weapon{
 				{
 					if(collided)
 					{
-						GameObject qParticle = null;
+						GameObject hitEffect = null;
 						switch(owner.crit.blueprint.specificType)
 						{
 							case CriticalBlueprint.SpecificType.MissileLauncher:
-								qParticle = ParticleMachine.QuickExplosion(true);
+								hitEffect = ParticleMachine.QuickExplosion(true);
 								AudioSource.PlayClipAtPoint(ParticleMachine.snd_lrmHit.clip , bullet.position);
 								break;
 							case CriticalBlueprint.SpecificType.ParticleCannon:
-								qParticle = ParticleMachine.QuickPPCHit();
+								hitEffect = ParticleMachine.QuickPPCHit();
 								AudioSource.PlayClipAtPoint(ParticleMachine.snd_ppcHit.clip , bullet.position);
 								if(otherObj!=null)
 								{
 									if(ParticleMachine.fullGraphics)
 									{
-										bool tooFarAway = false;
+										bool tooClose = false;
 										if(Vector3.Distance(Camera.main.transform.position , hitPos)<5)
 										{
-											tooFarAway = true;
+											tooClose = true;
 										}
-										if(!tooFarAway)
+										if(!tooClose)
 										{
 											GameObject plasma = ParticleMachine.QuickSizzle();
 											plasma.transform.position = hitPos;
@@ -270,9 +270,9 @@ public partial class Weapon{
 								}
 								break;
 						}
-						if(qParticle!=null)
+						if(hitEffect!=null)
 						{
-							qParticle.transform.position = bullet.position;
+							hitEffect.transform.position = bullet.position;
 						}
 					}
 
@@ -490,7 +490,7 @@ public partial class Weapon{
 		}
 		
 		public static GameObject RecAnimUp(Transform tr){
-			GameObject adf = null;
+			GameObject animObject = null;
 			if(tr!=null)
 			{
 				ZAnimDefRefNode[] zAnimDefRef = tr.gameObject.GetComponents<ZAnimDefRefNode>();
@@ -498,31 +498,31 @@ public partial class Weapon{
 				{
 					if(zAnimDefRef.Length>0)
 					{
-						 adf = tr.gameObject;
+						 animObject = tr.gameObject;
 					}
 				}
-				if(adf==null)
+				if(animObject==null)
 				{
-					adf = RecAnimUp(tr.parent);
+					animObject = RecAnimUp(tr.parent);
 				}
 			}
-			return adf;
+			return animObject;
 		}
 
-		public static ProjectileDef Shoot(Weapon own){
+		public static ProjectileDef Shoot(Weapon weapon){
 			ProjectileDef pDef = null;
-			if(own!=null)
+			if(weapon!=null)
 			{
-				Mech local_mechOwner = own.mechOwner;
-				if(own.firePoint == null)
+				Mech ownerMech = weapon.mechOwner;
+				if(weapon.firePoint == null)
 				{
 					return null;
 				}
 				pDef = new ProjectileDef();
-				pDef.owner = own;
+				pDef.owner = weapon;
 
-				GameObject extra = null;
-				GameObject extraTrail = null;
+				GameObject flyoutModel = null;
+				GameObject flyoutTrail = null;
 				
 				if(pDef.owner.def.flyout!=null)
 				{					
@@ -534,8 +534,8 @@ public partial class Weapon{
 
 							break;
 						default:
-							extra = pDef.owner.def.flyout.mainModel;
-							extraTrail = pDef.owner.def.flyout.trail;
+							flyoutModel = pDef.owner.def.flyout.mainModel;
+							flyoutTrail = pDef.owner.def.flyout.trail;
 							break;
 					}					
 				}
@@ -545,14 +545,14 @@ public partial class Weapon{
 					pDef.trackedTarget = pDef.mechOwner.targetMainBody;
 				}
 
-				if(own.def.beam!=null)
+				if(weapon.def.beam!=null)
 				{
-					if(extra == null)
+					if(flyoutModel == null)
 					{
 						pDef.bullet = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
 						Object.Destroy(pDef.bullet.gameObject.GetComponent<BoxCollider>());
 					}else{
-						pDef.bullet = ((GameObject)Object.Instantiate(extra)).transform;
+						pDef.bullet = Object.Instantiate(flyoutModel).transform;
 						pDef.laserBeamMesh = pDef.bullet.GetChild(0).GetComponent<MeshRenderer>();
 
 						pDef.myLaserMaterials = DefaultLaserMaterials_InstantCopy();
@@ -562,17 +562,17 @@ public partial class Weapon{
 					pDef.bullet.position = pDef.owner.firePoint.gun.position;
 					pDef.bullet.rotation = pDef.owner.firePoint.gun.rotation;
 					Main.SetLayerRecursively(pDef.bullet.gameObject , 2);
-					if(local_mechOwner!=null)
+					if(ownerMech!=null)
 					{
-						pDef.bullet.LookAt(own.ClampFinalPoint(local_mechOwner.aimPoint.position , 90f));
+						pDef.bullet.LookAt(weapon.ClampFinalPoint(ownerMech.aimPoint.position , 90f));
 					}
-					if(own.muzzleLight!=null)
+					if(weapon.muzzleLight!=null)
 					{
-						own.muzzleLight.color = own.crit.blueprint.weaponColor;
-						own.muzzleLight.intensity = 1f;
+						weapon.muzzleLight.color = weapon.crit.blueprint.weaponColor;
+						weapon.muzzleLight.intensity = 1f;
 					}
 				}else{
-					if(extra == null)
+					if(flyoutModel == null)
 					{
 						switch(pDef.owner.crit.blueprint.specificType)
 						{
@@ -583,12 +583,12 @@ public partial class Weapon{
 								break;
 							default:
 								pDef.bullet = ParticleMachine.newBullet.transform;
-								pDef.bullet.localScale = Vector3.one * own.bulletSize;
+								pDef.bullet.localScale = Vector3.one * weapon.bulletSize;
 								break;
 						}
 						
 					}else{
-						pDef.bullet = ((GameObject)Object.Instantiate(extra)).transform;
+						pDef.bullet = Object.Instantiate(flyoutModel).transform;
 					}
 					pDef.bullet.position = pDef.owner.firePoint.gun.position;
 					pDef.bullet.rotation = pDef.owner.firePoint.gun.rotation;
@@ -596,15 +596,15 @@ public partial class Weapon{
 					switch(pDef.owner.crit.blueprint.specificType)
 					{
 						case CriticalBlueprint.SpecificType.PlasmaCannon:
-							Color plasmaColor = own.crit.blueprint.weaponColor;
-							if(own.ammoDef!=null)
+							Color plasmaColor = weapon.crit.blueprint.weaponColor;
+							if(weapon.ammoDef!=null)
 							{
-								plasmaColor = own.ammoDef.blueprint.weaponColor;
+								plasmaColor = weapon.ammoDef.blueprint.weaponColor;
 							}
-							GameObject qF = ParticleMachine.QuickFLamer(plasmaColor , Mathf.Infinity);
-							qF.transform.SetParent(pDef.bullet);
-							qF.transform.localRotation = Quaternion.identity;
-							qF.transform.localPosition = Vector3.zero;
+							GameObject flamer = ParticleMachine.QuickFLamer(plasmaColor , Mathf.Infinity);
+							flamer.transform.SetParent(pDef.bullet);
+							flamer.transform.localRotation = Quaternion.identity;
+							flamer.transform.localPosition = Vector3.zero;
 							break;
 						case CriticalBlueprint.SpecificType.GaussCannon:
 							GameObject gaussTrailFab = new GameObject();
@@ -669,14 +669,14 @@ public partial class Weapon{
 							trail.material = material_ppcTrail;
 							trail.colorGradient = gradient_ppcTrail;
 
-							GameObject trailFabSOS = GameObject.Instantiate(trailFab);
-							trailFabSOS.transform.SetParent(pDef.bullet);
-							trailFabSOS.transform.localRotation = Quaternion.identity;
-							trailFabSOS.transform.localPosition = Vector3.zero;
-							trailFabSOS.transform.localScale = Vector3.one;
-							trailFabSOS.transform.Rotate(0,90,0 , Space.Self);
-							trailFabSOS.transform.Rotate(90,0,0 , Space.Self);
-							trailFabSOS.GetComponent<TrailRenderer>().Clear();
+							GameObject crossTrailFab = GameObject.Instantiate(trailFab);
+							crossTrailFab.transform.SetParent(pDef.bullet);
+							crossTrailFab.transform.localRotation = Quaternion.identity;
+							crossTrailFab.transform.localPosition = Vector3.zero;
+							crossTrailFab.transform.localScale = Vector3.one;
+							crossTrailFab.transform.Rotate(0,90,0 , Space.Self);
+							crossTrailFab.transform.Rotate(90,0,0 , Space.Self);
+							crossTrailFab.GetComponent<TrailRenderer>().Clear();
 							
 							Light pLight = trailFab.AddComponent<Light>();
 							pLight.color = Color.blue;
@@ -687,16 +687,16 @@ public partial class Weapon{
 					}
 
 					Main.SetLayerRecursively(pDef.bullet.gameObject , 2);
-					if(local_mechOwner!=null)
+					if(ownerMech!=null)
 					{
-						pDef.bullet.LookAt(own.ClampFinalPoint(local_mechOwner.aimPoint.position , 90f));
+						pDef.bullet.LookAt(weapon.ClampFinalPoint(ownerMech.aimPoint.position , 90f));
 
 						pDef.bullet.transform.Rotate(0,180,0 , Space.Self);
 						if(pDef.trackedTarget!=null)
 						{
 							Vector3 barrelDirection = -pDef.owner.firePoint.gun.forward;
-							Vector3 tPos = Vector3.Cross(barrelDirection , pDef.trackedTarget.position - pDef.bullet.position);
-							pDef.bullet.rotation = Quaternion.LookRotation(pDef.bullet.forward , tPos);
+							Vector3 upDirection = Vector3.Cross(barrelDirection , pDef.trackedTarget.position - pDef.bullet.position);
+							pDef.bullet.rotation = Quaternion.LookRotation(pDef.bullet.forward , upDirection);
 						}
 
 						if(pDef.owner.crit.blueprint.specificType == CriticalBlueprint.SpecificType.MissileLauncher)
@@ -707,36 +707,36 @@ public partial class Weapon{
 							}
 						}
 
-						local_mechOwner.TorsoTwistRecoil(pDef.owner.firePoint.gun.position , pDef.owner.recoil , true , false);
-						local_mechOwner.heat += pDef.owner.def.vHeat(pDef.owner.shellCount);
+						ownerMech.TorsoTwistRecoil(pDef.owner.firePoint.gun.position , pDef.owner.recoil , true , false);
+						ownerMech.heat += pDef.owner.def.vHeat(pDef.owner.shellCount);
 					}
-					switch(own.crit.blueprint.specificType)
+					switch(weapon.crit.blueprint.specificType)
 					{
 						case CriticalBlueprint.SpecificType.MissileLauncher:
 							Projectile proj = pDef.bullet.gameObject.AddComponent<Projectile>();
 							proj.pdef = pDef;
-							if(own.crit.usingAmmo!=null)
+							if(weapon.crit.usingAmmo!=null)
 							{
-								pDef.life = own.crit.usingAmmo.blueprint.customFloat11;
+								pDef.life = weapon.crit.usingAmmo.blueprint.customFloat11;
 							}
 
 							GameObject lrmTrail = ParticleMachine.QuickMissileTrail();
 							lrmTrail.transform.SetParent(pDef.bullet.transform);
 							lrmTrail.transform.localPosition = Vector3.zero;
 
-							if(own.muzzleLight!=null)
+							if(weapon.muzzleLight!=null)
 							{
-								own.muzzleLight.intensity = 1f;
+								weapon.muzzleLight.intensity = 1f;
 							}
 							break;
 						case CriticalBlueprint.SpecificType.BulletCannon:
-							if(own.audStreamSingle!=null)
+							if(weapon.audStreamSingle!=null)
 							{
-								AudioSource.PlayClipAtPoint(own.audStreamSingle.clip , pDef.bullet.position);
+								AudioSource.PlayClipAtPoint(weapon.audStreamSingle.clip , pDef.bullet.position);
 							}
-							if(own.muzzleLight!=null)
+							if(weapon.muzzleLight!=null)
 							{
-								own.muzzleLight.intensity = 1f;
+								weapon.muzzleLight.intensity = 1f;
 							}
 							break;
 					}
