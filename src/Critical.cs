@@ -129,7 +129,7 @@ public class Critical
             if (value != _hits)
             {
                 // Initial criticality
-                bool criticalityWas = functional;
+                bool wasFunctional = functional;
 
                 // Set...
                 _hits = value;
@@ -145,7 +145,7 @@ public class Critical
                     }
                 }
 
-                if (criticalityWas && !functional)
+                if (wasFunctional && !functional)
                 {
 
                     switch (blueprint.specificType)
@@ -180,11 +180,11 @@ public class Critical
                                             Vector3.zero, false, false);
 
                                         // Make explosion.
-                                        GameObject go1 = ParticleMachine.QuickShockwave1(true);
-                                        go1.transform.position = ownerMech.torsoPolygons.position;
+                                        GameObject shockwave = ParticleMachine.QuickShockwave1(true);
+                                        shockwave.transform.position = ownerMech.torsoPolygons.position;
 
-                                        GameObject go2 = ParticleMachine.QuickExplosion(true);
-                                        go2.transform.position = ownerMech.torsoPolygons.position;
+                                        GameObject explosion = ParticleMachine.QuickExplosion(true);
+                                        explosion.transform.position = ownerMech.torsoPolygons.position;
                                         
                                         break;
                                     }
@@ -197,7 +197,7 @@ public class Critical
                 }
 
 
-                if (criticalityWas && !functional && ownerMech != null)
+                if (wasFunctional && !functional && ownerMech != null)
                 {
                     // ...and also this, because it's related.
                     switch (blueprint.specificType)
@@ -205,10 +205,10 @@ public class Critical
                         case CriticalBlueprint.SpecificType.Engine:
                         case CriticalBlueprint.SpecificType.Gyro:
 
-                            GameObject go1 = ParticleMachine.QuickShockwave1(true);
-                            go1.transform.position = ownerMech.torsoPolygons.position;
+                            GameObject coreShockwave = ParticleMachine.QuickShockwave1(true);
+                            coreShockwave.transform.position = ownerMech.torsoPolygons.position;
 
-                            AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, go1.transform.position);
+                            AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, coreShockwave.transform.position);
 
 
 
@@ -218,7 +218,7 @@ public class Critical
                         case CriticalBlueprint.SpecificType.ParticleCannon:
                         case CriticalBlueprint.SpecificType.BallisticAmmo:
 
-                            GameObject go2 = ParticleMachine.QuickShockwave2(true);
+                            GameObject partShockwave = ParticleMachine.QuickShockwave2(true);
                             Vector3 attachPoint;
 
                             switch (mechPart)
@@ -240,7 +240,7 @@ public class Critical
                                     break;
                             }
 
-                            go2.transform.position = attachPoint;
+                            partShockwave.transform.position = attachPoint;
 
                             break;
 
@@ -249,27 +249,27 @@ public class Critical
                             if (ownerMech != null)
                             {
 
-                                GameObject go = ParticleMachine.QuickShockwave1(true);
-                                go.transform.position = ownerMech.torsoPolygons.position;
+                                GameObject limbShockwave = ParticleMachine.QuickShockwave1(true);
+                                limbShockwave.transform.position = ownerMech.torsoPolygons.position;
 
                                 switch (mechPart & ~MechPart.AutoFixed)
                                 {
                                     case MechPart.LegL:
-                                        go.transform.position = ownerMech.lCalf.position;
+                                        limbShockwave.transform.position = ownerMech.lCalf.position;
                                         break;
                                     case MechPart.LegR:
-                                        go.transform.position = ownerMech.rCalf.position;
+                                        limbShockwave.transform.position = ownerMech.rCalf.position;
                                         break;
                                     case MechPart.ArmL:
-                                        go.transform.position = ownerMech.larm.position;
+                                        limbShockwave.transform.position = ownerMech.larm.position;
                                         break;
                                     case MechPart.ArmR:
-                                        go.transform.position = ownerMech.rarm.position;
+                                        limbShockwave.transform.position = ownerMech.rarm.position;
                                         break;
                                 }
 
 
-                                AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, go.transform.position);
+                                AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, limbShockwave.transform.position);
                             }
 
                             break;
@@ -285,7 +285,7 @@ public class Critical
                 if (ownerMech != null && ownerMech.controlMode == Mech.ControlMode.Player && ownerMech.betty != null)
                 {
                     // This part will play sound ONLY IF a part is totally destroyed.
-                    if (criticalityWas && !functional)
+                    if (wasFunctional && !functional)
                     {
                         bool playLimb = true;
 
@@ -520,22 +520,22 @@ public class Critical
                                 ownerVariant.engine = this;
 
                                 // When an engine is removed, find any heatsinks that should be removed for it and remove them.
-                                LinkedList<Critical> remove_hs2 = null;
+                                LinkedList<Critical> removeSinks = null;
 
                                 foreach (Critical c in ownerVariant.criticals)
                                 {
                                     if (c.engineHeatsink || c.extraEngineHeatsink)
                                     {
-                                        if (remove_hs2 == null)
-                                            remove_hs2 = new LinkedList<Critical>();
+                                        if (removeSinks == null)
+                                            removeSinks = new LinkedList<Critical>();
 
-                                        remove_hs2.AddLast(c);
+                                        removeSinks.AddLast(c);
                                     }
                                 }
 
-                                if (remove_hs2 != null)
+                                if (removeSinks != null)
                                 {
-                                    foreach (Critical c in remove_hs2)
+                                    foreach (Critical c in removeSinks)
                                     {
                                         c.owner = null;
                                     }
@@ -756,19 +756,19 @@ public class Critical
     public int CriticalsUsedOnPart(MechPart part)
     {
 
-        int testCr = 0;
+        int used = 0;
 
         if (!engineStoredHeatsink && !extraEngineHeatsink)
         {
 
             // Split modular criticals use at most one slot each.
             if (!blueprint.isSplitModularCustomizable)
-                testCr = blueprint.CriticalsNeeded(part, ownerVariant);
+                used = blueprint.CriticalsNeeded(part, ownerVariant);
             else
-                testCr = Mathf.Min(1, blueprint.CriticalsNeeded(part, ownerVariant));
+                used = Mathf.Min(1, blueprint.CriticalsNeeded(part, ownerVariant));
         }
 
-        return testCr;
+        return used;
         
     }
 
@@ -801,12 +801,12 @@ public class Critical
                             if (item.blueprint == _blueprint)
                             {
                                 // Build engine text
-                                string engi = string.Empty;
+                                string prefix = string.Empty;
 
                                 if (item.critical.engineHeatsink)
-                                    engi = "Engine ";
+                                    prefix = "Engine ";
 
-                                item.label.text = engi + item.blueprint.name;
+                                item.label.text = prefix + item.blueprint.name;
                                 item.crt.text = item.crits.ToString();
                                 item.ton.text = item.weight.ToString();
                             }
@@ -1654,22 +1654,22 @@ public class Critical
         }
     }
 
-    public static void EngineHeatsinks_Setup(Variant m)
+    public static void EngineHeatsinks_Setup(Variant v)
     {
-        if (m != null)
-            EngineHeatsinks_SetupInternal(m);
+        if (v != null)
+            EngineHeatsinks_SetupInternal(v);
     }
 
     /// <summary>
     /// The blueprint of the first heat sink on the variant, or null if it has none.
     /// </summary>
-    public static CriticalBlueprint CurrentHeatsinkType(Variant m)
+    public static CriticalBlueprint CurrentHeatsinkType(Variant v)
     {
         CriticalBlueprint type = null;
 
-        if (m != null)
+        if (v != null)
         {
-            foreach (Critical c in m.criticals)
+            foreach (Critical c in v.criticals)
             {
                 if (c.blueprint.specificType == CriticalBlueprint.SpecificType.HeatSink)
                 {
@@ -1685,17 +1685,17 @@ public class Critical
     /// <summary>
     /// Tells if a blueprint may be added to a variant (heat sink type, single gyro, one actuator of a kind per part).
     /// </summary>
-    public static bool CriticalAllowed(Variant m, CriticalBlueprint bp, MechPart part = MechPart.None)
+    public static bool CriticalAllowed(Variant v, CriticalBlueprint bp, MechPart part = MechPart.None)
     {
         bool allowed = true;
 
-        if (m != null)
+        if (v != null)
         {
             switch (bp.specificType)
             {
                 case CriticalBlueprint.SpecificType.HeatSink:
 
-                    CriticalBlueprint current = CurrentHeatsinkType(m);
+                    CriticalBlueprint current = CurrentHeatsinkType(v);
 
                     if (current != null)
                     {
@@ -1703,7 +1703,7 @@ public class Critical
                         bool onlyEngineHeatsinks = true;
                         LinkedList<Critical> engineSinks = null;
 
-                        foreach (Critical c in m.criticals)
+                        foreach (Critical c in v.criticals)
                         {
                             if (c.blueprint.specificType == CriticalBlueprint.SpecificType.HeatSink)
                             {
@@ -1740,7 +1740,7 @@ public class Critical
 
                 case CriticalBlueprint.SpecificType.Gyro:
 
-                    if (m.gyro != null)
+                    if (v.gyro != null)
                         allowed = false;
 
                     break;
@@ -1749,7 +1749,7 @@ public class Critical
 
                     bool exists = false;
 
-                    foreach (Critical c in m.criticals)
+                    foreach (Critical c in v.criticals)
                     {
                         if (c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator && c.mechPart == part && c.blueprint == bp)
                         {
@@ -1794,11 +1794,11 @@ public class Critical
             CriticalBlueprint curBp = criticalBundle.First.Value;
 
             // Make it, save it, and remove the blueprint from the stack (bundle).
-            Critical testCr = Add(v, curBp, startPart);
+            Critical added = Add(v, curBp, startPart);
 
-            if (testCr != null)
+            if (added != null)
             {
-                c = testCr;
+                c = added;
 
                 criticalBundle.RemoveFirst();
             }
@@ -1848,7 +1848,7 @@ public class Critical
             // Make a mini DFN... a DFN purely of WEAPONS!!!
             Dictionary<int, KeyValuePair<int, CriticalBlueprint>> miniDfn = new Dictionary<int, KeyValuePair<int, CriticalBlueprint>>();
 
-            int cNum = 0;
+            int count = 0;
 
             foreach (KeyValuePair<int, CriticalBlueprint> pair in Main.vault.stockpile)
             {
@@ -1861,9 +1861,9 @@ public class Critical
                     case CriticalBlueprint.SpecificType.BulletCannon:
                     case CriticalBlueprint.SpecificType.MissileLauncher:
 
-                        miniDfn.Add(cNum, pair);
+                        miniDfn.Add(count, pair);
 
-                        cNum += 1;
+                        count += 1;
 
                         break;
                 }
@@ -1872,18 +1872,18 @@ public class Critical
             // Choose a weapon to randomize...
 
             // One with ammo belts afterwards...
-            int i2 = UnityEngine.Random.Range(0, miniDfn.Count);
+            int pick = UnityEngine.Random.Range(0, miniDfn.Count);
 
-            KeyValuePair<int, CriticalBlueprint> kvp2 = miniDfn[i2];
+            KeyValuePair<int, CriticalBlueprint> chosen = miniDfn[pick];
 
-            Add(v, Main.vault.stockpile[kvp2.Key], part, false);
+            Add(v, Main.vault.stockpile[chosen.Key], part, false);
 
 
-            if (kvp2.Value.canSometimesUseAmmo && kvp2.Value.ammoTypesUsed != null && kvp2.Value.ammoTypesUsed.Count > 0)
+            if (chosen.Value.canSometimesUseAmmo && chosen.Value.ammoTypesUsed != null && chosen.Value.ammoTypesUsed.Count > 0)
             {
-                Add(v, kvp2.Value.ammoTypesUsed.First.Value, part, false);
-                Add(v, kvp2.Value.ammoTypesUsed.First.Value, part, false);
-                Add(v, kvp2.Value.ammoTypesUsed.First.Value, part, false);
+                Add(v, chosen.Value.ammoTypesUsed.First.Value, part, false);
+                Add(v, chosen.Value.ammoTypesUsed.First.Value, part, false);
+                Add(v, chosen.Value.ammoTypesUsed.First.Value, part, false);
             }
         }
 
@@ -1934,9 +1934,9 @@ public class Critical
                 case CriticalBlueprint.SpecificType.C3Slave:
                 case CriticalBlueprint.SpecificType.MASC:
 
-                    foreach (Critical testCr in v.criticals)
+                    foreach (Critical other in v.criticals)
                     {
-                        if (testCr.blueprint.specificType == bp.specificType)
+                        if (other.blueprint.specificType == bp.specificType)
                         {
                             // If any of them are the same type... for singles only, heatsinks not encompassed...
                             return null;
@@ -1950,9 +1950,9 @@ public class Critical
                 case CriticalBlueprint.SpecificType.ArtemisFCS: // innately illegalized
                 case CriticalBlueprint.SpecificType.CASE: // innately illegalized
 
-                    foreach (Critical testCr in v.criticals)
+                    foreach (Critical other in v.criticals)
                     {
-                        if (testCr.mechPart == part && testCr.blueprint.specificType == bp.specificType)
+                        if (other.mechPart == part && other.blueprint.specificType == bp.specificType)
                         {
                             return null;
                         }
@@ -1974,13 +1974,13 @@ public class Critical
 
                     int sameCrCount = 0;
 
-                    foreach (Critical test in v.criticals)
+                    foreach (Critical other in v.criticals)
                     {
-                        if (test.blueprint.specificType == bp.specificType)
+                        if (other.blueprint.specificType == bp.specificType)
                         {
 
                             // If they're the same exact one, only let the owner of this blueprint keep one at least ONCE... so if criticalAny is set to 1, it'll stop going here, and return null rather than making another.
-                            if (test.blueprint == bp)
+                            if (other.blueprint == bp)
                             {
                                 // Only count for those that can be placed as many times as x as opposed to only once
                                 if (bp.isSplitModularCustomizable)
@@ -1991,7 +1991,7 @@ public class Critical
                                 if (flush == null)
                                     flush = new LinkedList<Critical>();
 
-                                flush.AddLast(test);
+                                flush.AddLast(other);
                             }
                         }
                     }
@@ -2048,15 +2048,15 @@ public class Critical
                     if (part != MechPart.AutoFixed)
                     {
 
-                        int testCrits = bp.CriticalsNeeded(part, v);
+                        int needed = bp.CriticalsNeeded(part, v);
 
                         // Split modular crits need only 1 per instance.
                         if (bp.isSplitModularCustomizable)
-                            testCrits = Mathf.Min(1, bp.critsAny);
+                            needed = Mathf.Min(1, bp.critsAny);
 
 
                         // Foul space check...
-                        if ((spaceCheck && testCrits <= AvailableCriticalSpaceOnPart(v, part)) || !spaceCheck)
+                        if ((spaceCheck && needed <= AvailableCriticalSpaceOnPart(v, part)) || !spaceCheck)
                         {
 
                             // Variant based checks (broken by whether or not this is a weapon)...
@@ -2212,30 +2212,30 @@ public class Critical
     /// <summary>
     /// Can store critical informs whether or not a given... we'll say criticals, of a given blueprint, can fit on a given part of a variant.
     /// </summary>
-    public static bool CanStoreCriticals(Variant m, CriticalBlueprint bp, MechPart part)
+    public static bool CanStoreCriticals(Variant v, CriticalBlueprint bp, MechPart part)
     {
         bool can = false;
 
-        int space = AvailableCriticalSpaceOnPart(m, part);
+        int space = AvailableCriticalSpaceOnPart(v, part);
 
-        if (m != null && bp != null)
+        if (v != null && bp != null)
         {
-            can = bp.CriticalsNeeded(part, m) <= space;
+            can = bp.CriticalsNeeded(part, v) <= space;
         }
 
         return can;
     }
 
-    static public int AvailableCriticalSpaceOnPart(Variant m, MechPart part)
+    static public int AvailableCriticalSpaceOnPart(Variant v, MechPart part)
     {
         int space = 0;
 
-        if (m != null && part != MechPart.AutoFixed)
+        if (v != null && part != MechPart.AutoFixed)
         {
 
             space = DefaultCriticalSpace(part);
 
-            foreach (Critical c in m.criticals)
+            foreach (Critical c in v.criticals)
             {
                 // AND on PartMask... only subtract if there's a match...
                 if ((c.mechPart & part) != 0)
