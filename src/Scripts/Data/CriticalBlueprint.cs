@@ -328,7 +328,7 @@ public class CriticalBlueprint{
            switch(specificType){
 				case(SpecificType.LifeSupport): if((m.cockpit != null) && (m.cockpit.blueprint.id != customInt1))allow = false; break; // Life support is only installable if it matches the cockpit contained by the mech
 				case (SpecificType.Cockpit): if ((m.lifeSupport != null) && (m.lifeSupport.blueprint.customInt1 != id))allow = false; break;// Same as above, but for cockpit
-				case(SpecificType.Actuator): var c = m.GetActuatorListFromBP(this); if(c != null) allow = false; break;// Not installable if the same kind already exists
+				case(SpecificType.Actuator): var actuators = m.GetActuatorListFromBP(this); if(actuators != null) allow = false; break;// Not installable if the same kind already exists
 				case(SpecificType.MASC): allow = (m.masc == null);break; // Just one MASC per mech
 				case(SpecificType.BAP): allow = (m.activeProbe == null);break;// Just one active probe per mech		
 				case(SpecificType.Gyro): allow = (m.gyro == null);break;// Just one gyro per mech
@@ -341,8 +341,8 @@ public class CriticalBlueprint{
 					allow = CriticalsNeeded(p, null) > 0; // 0 crits in a space means the part is forbidden
 			 		if(allow&& m!=null){ // If the mech is defined also check for duplicate required crits
 			 			switch(specificType){
-			 				case(SpecificType.Actuator): foreach(Critical cCheck in m.criticals){if(cCheck.blueprint == this && cCheck.mechPart == p){allow = false;break;}} break;// Can only be installed once per location
-			 				case(SpecificType.Cockpit): case(SpecificType.LifeSupport): case(SpecificType.Sensor): foreach(Critical cCheck in m.criticals){if(cCheck.blueprint.specificType == specificType){allow = false;break;}} break;// Can only be installed once per mech
+			 				case(SpecificType.Actuator): foreach(Critical other in m.criticals){if(other.blueprint == this && other.mechPart == p){allow = false;break;}} break;// Can only be installed once per location
+			 				case(SpecificType.Cockpit): case(SpecificType.LifeSupport): case(SpecificType.Sensor): foreach(Critical other in m.criticals){if(other.blueprint.specificType == specificType){allow = false;break;}} break;// Can only be installed once per mech
 			 			}
 			 		}break;
 				default:  allow = true; break;// Not fixed crits are allowed anywhere
@@ -444,9 +444,9 @@ public class CriticalBlueprint{
 	public PlacementType placementType{
 		get{// Determines according to critsAny and the sum of the location crits
 			PlacementType p = PlacementType.Free;
-			var c = critsHd+critsCT+critsLT+critsRT+critsLA+critsRA+critsLL+critsRL;
-			if(critsAny <= 0 && c > 0)p = PlacementType.Fixed; 
-			else if(critsAny > 0 && c>0)p = PlacementType.SemiFixed;
+			var locationCrits = critsHd+critsCT+critsLT+critsRT+critsLA+critsRA+critsLL+critsRL;
+			if(critsAny <= 0 && locationCrits > 0)p = PlacementType.Fixed; 
+			else if(critsAny > 0 && locationCrits>0)p = PlacementType.SemiFixed;
 			return p;
 		}
 	}
@@ -523,20 +523,20 @@ public class CriticalBlueprint{
 				if(_ammoTypesUsed == null && _unlimitedAmmo == false){
 					if(complexInt1 != null && complexInt1 != string.Empty){ // Skip the parsing for an empty list
 						SortedList<int,CriticalBlueprint> ammoList = null;
-						var array = complexInt1.Split(';');
-						if(array.Length >0){// For each id in the array..
-							foreach(var j in array){
-								int i = 0;int.TryParse(j, out i);
-								if(i != 0){ // If the id could be parsed
-									var c = Main.vault.GetFromID(i);
-									if(c != null){
-										switch(c.specificType){
+						var ids = complexInt1.Split(';');
+						if(ids.Length >0){// For each id in the array..
+							foreach(var idText in ids){
+								int ammoId = 0;int.TryParse(idText, out ammoId);
+								if(ammoId != 0){ // If the id could be parsed
+									var ammo = Main.vault.GetFromID(ammoId);
+									if(ammo != null){
+										switch(ammo.specificType){
 											case(SpecificType.BallisticAmmo):
 											case(SpecificType.MissileAmmo):
 											case(SpecificType.PlasmaAmmo):
 											case SpecificType.AMSAmmo:
 												if(ammoList==null)ammoList = new SortedList<int,CriticalBlueprint>();// If it is an actual ammo type, we create the list and add it
-												try{ammoList.Add(c.id, c);}catch{} // Duplicates are ignored
+												try{ammoList.Add(ammo.id, ammo);}catch{} // Duplicates are ignored
 											break;
 										}
 									}
@@ -546,7 +546,7 @@ public class CriticalBlueprint{
 						// Turn the (non duplicated) list into a linked list
 						if(ammoList != null){
 							_ammoTypesUsed = new LinkedList<CriticalBlueprint>();
-							foreach(var cPair in ammoList)_ammoTypesUsed.AddLast(cPair.Value);
+							foreach(var pair in ammoList)_ammoTypesUsed.AddLast(pair.Value);
 						}
 					}
 					if(_ammoTypesUsed == null)_unlimitedAmmo = true;// If no ammo type was found, we set _unlimitedAmmo to true, to avoid parsing the string again

@@ -109,9 +109,7 @@ public class Variant
         {
             float used = usedWeight;
             float total = tonnage;
-            float avail = total - used;
-
-            return avail;
+            return total - used;
         }
     }
 
@@ -182,10 +180,10 @@ public class Variant
                 case Critical.MechPart.ArmL:
                     if (armLblownOff == false)
                     {
-                        var gb = ParticleMachine.QuickShockwave1(true);
-                        gb.transform.position = mechUser.larm.position;
+                        var shockwave = ParticleMachine.QuickShockwave1(true);
+                        shockwave.transform.position = mechUser.larm.position;
 
-                        AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, gb.transform.position);
+                        AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, shockwave.transform.position);
 
                         mechUser.unitColliderManager.RemovePart(p);
 
@@ -197,10 +195,10 @@ public class Variant
                 case Critical.MechPart.ArmR:
                     if (armRblownOff == false)
                     {
-                        var gb = ParticleMachine.QuickShockwave1(true);
-                        gb.transform.position = mechUser.rarm.position;
+                        var shockwave = ParticleMachine.QuickShockwave1(true);
+                        shockwave.transform.position = mechUser.rarm.position;
 
-                        AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, gb.transform.position);
+                        AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip, shockwave.transform.position);
 
                         mechUser.unitColliderManager.RemovePart(p);
 
@@ -299,9 +297,9 @@ public class Variant
         {
             int total = 0;
 
-            foreach (Critical i in criticals)
+            foreach (Critical crit in criticals)
             {
-                if (i.blueprint.specificType == CriticalBlueprint.SpecificType.JumpJet && i.functional)
+                if (crit.blueprint.specificType == CriticalBlueprint.SpecificType.JumpJet && crit.functional)
                 {
                     total++;
                 }
@@ -379,23 +377,23 @@ public class Variant
     {
         if (_fetchBasics)
         {
-            foreach (Critical point in criticals)
+            foreach (Critical crit in criticals)
             {
-                if (point.ownerVariant == this)
+                if (crit.ownerVariant == this)
                 {
-                    switch (point.blueprint.specificType)
+                    switch (crit.blueprint.specificType)
                     {
                         case CriticalBlueprint.SpecificType.LifeSupport:
-                            _lifeSupport = point;
+                            _lifeSupport = crit;
                             break;
                         case CriticalBlueprint.SpecificType.Sensor:
-                            _sensors = point;
+                            _sensors = crit;
                             break;
                         case CriticalBlueprint.SpecificType.BAP:
-                            _activeProbe = point;
+                            _activeProbe = crit;
                             break;
                         case CriticalBlueprint.SpecificType.Cockpit:
-                            _cockpit = point;
+                            _cockpit = crit;
                             break;
                     }
                 }
@@ -454,11 +452,11 @@ public class Variant
         _actuatorsRA = null;
         _actuatorsLL = null;
         _actuatorsRL = null;
-        foreach (var i in criticals)
+        foreach (var crit in criticals)
         {
-            if (i.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator)
+            if (crit.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator)
             {
-                AddActuatorToLists(i);
+                AddActuatorToLists(crit);
             }
         }
     }
@@ -620,24 +618,24 @@ public class Variant
     /// <returns></returns>
     public int WorkingLegActuators(Critical.MechPart part)
     {
-        Dictionary<int, Critical> origin = null;
+        Dictionary<int, Critical> actuators = null;
         switch (part)
         {
             case Critical.MechPart.LegL:
-                origin = actuatorsLL;
+                actuators = actuatorsLL;
                 break;
             case Critical.MechPart.LegR:
-                origin = actuatorsRL;
+                actuators = actuatorsRL;
                 break;
         }
 
-        if (origin != null)
+        if (actuators != null)
         {
             int total = 0;
 
-            foreach (var i in origin.Values)
+            foreach (var actuator in actuators.Values)
             {
-                if (i.functional)
+                if (actuator.functional)
                 {
                     total++;
                 }
@@ -693,83 +691,83 @@ public class Variant
     {
         get
         {
-            int head = (int)Critical.DefaultCriticalSpace(Critical.MechPart.Head);
-            int torsoC = (int)Critical.DefaultCriticalSpace(Critical.MechPart.TorsoC);
-            int torsoL = (int)Critical.DefaultCriticalSpace(Critical.MechPart.TorsoL);
-            int torsoR = (int)Critical.DefaultCriticalSpace(Critical.MechPart.TorsoR);
-            int armR = (int)Critical.DefaultCriticalSpace(Critical.MechPart.ArmR);
-            int armL = (int)Critical.DefaultCriticalSpace(Critical.MechPart.ArmL);
-            int legL = (int)Critical.DefaultCriticalSpace(Critical.MechPart.LegL);
-            int legR = (int)Critical.DefaultCriticalSpace(Critical.MechPart.LegR);
+            int head = Critical.DefaultCriticalSpace(Critical.MechPart.Head);
+            int torsoC = Critical.DefaultCriticalSpace(Critical.MechPart.TorsoC);
+            int torsoL = Critical.DefaultCriticalSpace(Critical.MechPart.TorsoL);
+            int torsoR = Critical.DefaultCriticalSpace(Critical.MechPart.TorsoR);
+            int armR = Critical.DefaultCriticalSpace(Critical.MechPart.ArmR);
+            int armL = Critical.DefaultCriticalSpace(Critical.MechPart.ArmL);
+            int legL = Critical.DefaultCriticalSpace(Critical.MechPart.LegL);
+            int legR = Critical.DefaultCriticalSpace(Critical.MechPart.LegR);
 
-            foreach (Critical part in criticals)
+            foreach (Critical crit in criticals)
             {
-                if ((part.mechPart & Critical.MechPart.Head) > 0)
+                if ((crit.mechPart & Critical.MechPart.Head) > 0)
                 {
-                    head -= part.CriticalsUsedOnPart(Critical.MechPart.Head);
+                    head -= crit.CriticalsUsedOnPart(Critical.MechPart.Head);
                     if (head < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.TorsoC) > 0)
+                if ((crit.mechPart & Critical.MechPart.TorsoC) > 0)
                 {
-                    torsoC -= part.CriticalsUsedOnPart(Critical.MechPart.TorsoC);
+                    torsoC -= crit.CriticalsUsedOnPart(Critical.MechPart.TorsoC);
                     if (torsoC < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.TorsoL) > 0)
+                if ((crit.mechPart & Critical.MechPart.TorsoL) > 0)
                 {
-                    torsoL -= part.CriticalsUsedOnPart(Critical.MechPart.TorsoL);
+                    torsoL -= crit.CriticalsUsedOnPart(Critical.MechPart.TorsoL);
                     if (torsoL < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.TorsoR) > 0)
+                if ((crit.mechPart & Critical.MechPart.TorsoR) > 0)
                 {
-                    torsoR -= part.CriticalsUsedOnPart(Critical.MechPart.TorsoR);
+                    torsoR -= crit.CriticalsUsedOnPart(Critical.MechPart.TorsoR);
                     if (torsoR < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.ArmR) > 0)
+                if ((crit.mechPart & Critical.MechPart.ArmR) > 0)
                 {
-                    armR -= part.CriticalsUsedOnPart(Critical.MechPart.ArmR);
+                    armR -= crit.CriticalsUsedOnPart(Critical.MechPart.ArmR);
                     if (armR < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.ArmL) > 0)
+                if ((crit.mechPart & Critical.MechPart.ArmL) > 0)
                 {
-                    armL -= part.CriticalsUsedOnPart(Critical.MechPart.ArmL);
+                    armL -= crit.CriticalsUsedOnPart(Critical.MechPart.ArmL);
                     if (armL < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.LegL) > 0)
+                if ((crit.mechPart & Critical.MechPart.LegL) > 0)
                 {
-                    legL -= part.CriticalsUsedOnPart(Critical.MechPart.LegL);
+                    legL -= crit.CriticalsUsedOnPart(Critical.MechPart.LegL);
                     if (legL < 0)
                     {
                         return true;
                     }
                 }
 
-                if ((part.mechPart & Critical.MechPart.LegR) > 0)
+                if ((crit.mechPart & Critical.MechPart.LegR) > 0)
                 {
-                    legR -= part.CriticalsUsedOnPart(Critical.MechPart.LegR);
+                    legR -= crit.CriticalsUsedOnPart(Critical.MechPart.LegR);
                     if (legR < 0)
                     {
                         return true;
@@ -794,18 +792,18 @@ public class Variant
     {
         get
         {
-            int returnInt = 0;
+            int space = 0;
 
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.Head);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoC);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoR);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoL);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.ArmL);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.ArmR);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.LegL);
-            returnInt += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.LegR);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.Head);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoC);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoR);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.TorsoL);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.ArmL);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.ArmR);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.LegL);
+            space += Critical.AvailableCriticalSpaceOnPart(this, Critical.MechPart.LegR);
 
-            return returnInt;
+            return space;
         }
     }
 
@@ -815,9 +813,9 @@ public class Variant
         {
             if (engine != null)
             {
-                int unchecked_slots = (Critical.EngineHeatsinksMax(engine.engineRate, engine.blueprint.engineHeatsinkCount) - engine.blueprint.engineHeatsinkCount);
+                int freeSlots = (Critical.EngineHeatsinksMax(engine.engineRate, engine.blueprint.engineHeatsinkCount) - engine.blueprint.engineHeatsinkCount);
 
-                if (unchecked_slots > 0)
+                if (freeSlots > 0)
                 {
 
                     foreach (Critical crit in criticals)
@@ -826,12 +824,12 @@ public class Variant
                         {
                             if (crit.extraEngineHeatsink)
                             {
-                                unchecked_slots--;
+                                freeSlots--;
                             }
                         }
                     }
                 }
-                return unchecked_slots;
+                return freeSlots;
             }
 
             return 0;
@@ -956,9 +954,9 @@ public class Variant
         {
             assignedPoint = false;
 
-            foreach (var i in armor)
+            foreach (var pair in armor)
             {
-                switch (i.Key)
+                switch (pair.Key)
                 {
                     case Critical.ArmorPointLocation.None:
                         break;
@@ -971,9 +969,9 @@ public class Variant
                     default:
                         if (pointsLeft > 0)
                         {
-                            if (MaxAllowedArmorPoints(i.Key) > i.Value.total)
+                            if (MaxAllowedArmorPoints(pair.Key) > pair.Value.total)
                             {
-                                i.Value.total += 1;
+                                pair.Value.total += 1;
                                 pointsLeft -= 1;
 
                                 assignedPoint = true;
@@ -1001,7 +999,7 @@ public class Variant
             CriticalBlueprint currentArmor = CurrentArmorType();
             if (currentArmor != null)
             {
-                float multi = (float)currentArmor.armorTonMultiplier;
+                float multi = currentArmor.armorTonMultiplier;
 
                 return Mathf.FloorToInt((2 * armorTons) * multi); // 2x because front and aft
             }
@@ -1028,7 +1026,7 @@ public class Variant
                     CriticalBlueprint currentArmor = CurrentArmorType();
                     if (currentArmor != null)
                     {
-                        float multi = (float)currentArmor.armorTonMultiplier;
+                        float multi = currentArmor.armorTonMultiplier;
 
                         // We have to multiply the tons by 2 because of front and rear.
                         int wantAmount = Mathf.FloorToInt((2 * value) * multi);
@@ -1049,13 +1047,13 @@ public class Variant
                                     float unassigned = GetArmor_Total(Critical.ArmorPointLocation.None);
                                     bool changedSomething = false;
 
-                                    foreach (var i in armor)
+                                    foreach (var pair in armor)
                                     {
-                                        if (unassigned > 0f && i.Key == Critical.ArmorPointLocation.None || unassigned <= 0f)
+                                        if (unassigned > 0f && pair.Key == Critical.ArmorPointLocation.None || unassigned <= 0f)
                                         {
-                                            if (refund > 0 && i.Value.total > 0f)
+                                            if (refund > 0 && pair.Value.total > 0f)
                                             {
-                                                i.Value.total -= 1f;
+                                                pair.Value.total -= 1f;
                                                 refund -= 1;
 
                                                 changedSomething = true;
@@ -1191,7 +1189,7 @@ public class Variant
         if (armor.ContainsKey(part))
         {
             FloatPair a = armor[part];
-            float origin = a.damage;
+            float damageBefore = a.damage;
 
             if (a.damage < a.total)
             {
@@ -1199,10 +1197,10 @@ public class Variant
                 a.damage = Mathf.Clamp(a.damage, 0f, a.total);
             }
 
-            float end = a.damage - origin;
-            end = amount - end;
+            float overflow = a.damage - damageBefore;
+            overflow = amount - overflow;
 
-            if (end > 0f)
+            if (overflow > 0f)
             {
                 bool subtractInternals = false;
                 Critical.MechPart internalPart = ArmorPointToMechpart(part);
@@ -1211,7 +1209,7 @@ public class Variant
                 {
                     if (GetInternals_Damage(internalPart) < GetInternals_Total(internalPart))
                     {
-                        int damageInt = Mathf.RoundToInt(end);
+                        int damageInt = Mathf.RoundToInt(overflow);
                         int maxSubtract = Mathf.Clamp(damageInt, 0, internals[internalPart].total - internals[internalPart].damage);
                         internals[internalPart].damage += maxSubtract;
 
@@ -1267,7 +1265,7 @@ public class Variant
                             break;
                         case Critical.MechPart.TorsoC:
                             
-                            float newDamage = end / 5f;
+                            float newDamage = overflow / 5f;
 
                             //Subtract from Head, L, R, then legs
 
@@ -1318,7 +1316,7 @@ public class Variant
                     {
                         if (armor[cascadeBack].damage < armor[cascadeBack].total)
                         {
-                            AddArmor_Damage(cascadeBack, end, overflowToInternals);
+                            AddArmor_Damage(cascadeBack, overflow, overflowToInternals);
                         }
 
                         return;
@@ -1328,7 +1326,7 @@ public class Variant
 
 
 
-            if ((a.damage > origin) && (origin < a.total) || origin >= a.total)
+            if ((a.damage > damageBefore) && (damageBefore < a.total) || damageBefore >= a.total)
             {
                 if (host)
                 {
@@ -1415,12 +1413,12 @@ public class Variant
                     {
                         _orderedCriticals = new Dictionary<int, Critical>();
 
-                        int c = 0;
+                        int index = 0;
 
                         foreach (Critical cr in criticals)
                         {
-                            _orderedCriticals.Add(c, cr);
-                            c++;
+                            _orderedCriticals.Add(index, cr);
+                            index++;
                         }
                     }
                 }
@@ -1459,9 +1457,9 @@ public class Variant
         {
             int randInt = UnityEngine.Random.Range(0, availList.Count);
 
-            KeyValuePair<int, Critical> w = availList[randInt];
+            KeyValuePair<int, Critical> picked = availList[randInt];
 
-            Critical target = w.Value;
+            Critical target = picked.Value;
 
             if (target != null)
             {
@@ -1603,12 +1601,12 @@ public class Variant
 
             mini.chassis = v.chassis;
 
-            int c = 0;
+            int index = 0;
 
             foreach (Critical cr in v.criticals)
             {
-                mini.criticals[c] = cr;
-                c++;
+                mini.criticals[index] = cr;
+                index++;
             }
 
             mini.armorTons = v.armorTons;
