@@ -28,7 +28,7 @@ public class CustomAnimator
     public bool             turnInPlace;
 
     private AnimationState  _lastStateBeforeFullStop;
-    private bool            _startMovement;
+    private bool            _isMoving;
 
     public enum State
     {
@@ -108,11 +108,11 @@ public class CustomAnimator
     {
         get
         {
-            return this._startMovement;
+            return this._isMoving;
         }
         set
         {
-            if (value != this._startMovement)
+            if (value != this._isMoving)
             {
                 if (value == true)
                 {
@@ -126,7 +126,7 @@ public class CustomAnimator
                     this.customTimer     = 1.0f;
                 }
             }
-            this._startMovement = value;
+            this._isMoving = value;
         }
     }
 

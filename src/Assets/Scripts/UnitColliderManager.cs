@@ -24,20 +24,20 @@ public class UnitColliderManager : MonoBehaviour {
 		}
 	}
 
-	public void RemovePart (Critical.MechPart p) {
-		List<UnitColliderPart> have = null;
-		foreach (var i in parts) {
-			if ((i.part & p) != 0) {
-				if (have == null) {
-					have = new List<UnitColliderPart>();
+	public void RemovePart (Critical.MechPart part) {
+		List<UnitColliderPart> removed = null;
+		foreach (var piece in parts) {
+			if ((piece.part & part) != 0) {
+				if (removed == null) {
+					removed = new List<UnitColliderPart>();
 				}
-				have.Add(i);
+				removed.Add(piece);
 			}
 		}
-		if (have != null) {
-			foreach (UnitColliderPart gib in have) {
-				Object.Destroy(gib.gameObject);
-				parts.Remove(gib);
+		if (removed != null) {
+			foreach (UnitColliderPart piece in removed) {
+				Object.Destroy(piece.gameObject);
+				parts.Remove(piece);
 			}
 		}
 	}
@@ -88,8 +88,8 @@ public class UnitColliderManager : MonoBehaviour {
 			GameObject rarm = new GameObject("Right arm collider");
 			PreparePiece(rarm, mechOwner.rarm).part = Critical.MechPart.ArmR;
 			if (mechOwner.rhand.GetComponent<MeshFilter>() != null) {
-				larm = new GameObject("Right lower arm collider");
-				PreparePiece(larm, mechOwner.rhand).part = Critical.MechPart.ArmR;
+				rarm = new GameObject("Right lower arm collider");
+				PreparePiece(rarm, mechOwner.rhand).part = Critical.MechPart.ArmR;
 			}
 		}
 	}
@@ -103,17 +103,17 @@ public class UnitColliderManager : MonoBehaviour {
 	}
 
 	UnitColliderPart PreparePiece (GameObject onEmpty, Transform fromMeshedTransform) {
-		MeshFilter torsoMesh = onEmpty.AddComponent<MeshFilter>();
-		torsoMesh.mesh = fromMeshedTransform.GetComponent<MeshFilter>().mesh;
+		MeshFilter meshFilter = onEmpty.AddComponent<MeshFilter>();
+		meshFilter.mesh = fromMeshedTransform.GetComponent<MeshFilter>().mesh;
 		var meshRenderer = onEmpty.AddComponent<MeshRenderer>();
 		meshRenderer.materials = defaultMatArray;
-		var meshColl = onEmpty.AddComponent<MeshCollider>();
+		onEmpty.AddComponent<MeshCollider>();
 		onEmpty.layer = 10;
-		UnitColliderPart p = onEmpty.AddComponent<UnitColliderPart>();
-		p.owner = this;
-		p.referencedTransform = fromMeshedTransform;
-		parts.Add(p);
-		return p;
+		UnitColliderPart piece = onEmpty.AddComponent<UnitColliderPart>();
+		piece.owner = this;
+		piece.referencedTransform = fromMeshedTransform;
+		parts.Add(piece);
+		return piece;
 	}
 
 	// Update is called once per frame

@@ -93,11 +93,11 @@ public class UnitColliderPart : MonoBehaviour {
 			}
 			mechOwner.instability += knockback / 2;
 			if (broadcast && mechOwner.controlMode == Mech.ControlMode.Networked) {
-				Dictionary<Critical.ArmorPointLocation, WeaponHitInfo> weap = null;
-				accumulatedHits.TryGetValue(fromWeapon, out weap);
-				if (weap == null) {
-					weap = new Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>();
-					weap.Add(armorPoint, new WeaponHitInfo() {
+				Dictionary<Critical.ArmorPointLocation, WeaponHitInfo> weaponHits = null;
+				accumulatedHits.TryGetValue(fromWeapon, out weaponHits);
+				if (weaponHits == null) {
+					weaponHits = new Dictionary<Critical.ArmorPointLocation, WeaponHitInfo>();
+					weaponHits.Add(armorPoint, new WeaponHitInfo() {
 						part = armorPoint,
 						damage = damage,
 						heatInflicted = heat,
@@ -105,10 +105,10 @@ public class UnitColliderPart : MonoBehaviour {
 						localizedPoint = localizedPoint,
 						weapon = fromWeapon
 					});
-					accumulatedHits.Add(fromWeapon, weap);
+					accumulatedHits.Add(fromWeapon, weaponHits);
 				} else {
 					WeaponHitInfo hit = null;
-					weap.TryGetValue(armorPoint, out hit);
+					weaponHits.TryGetValue(armorPoint, out hit);
 					if (hit == null) {
 						hit = new WeaponHitInfo() {
 							part = armorPoint,
@@ -118,7 +118,7 @@ public class UnitColliderPart : MonoBehaviour {
 							localizedPoint = localizedPoint,
 							weapon = fromWeapon
 						};
-						weap.Add(armorPoint, hit);
+						weaponHits.Add(armorPoint, hit);
 					} else {
 						hit.damage += damage;
 						hit.heatInflicted += heat;

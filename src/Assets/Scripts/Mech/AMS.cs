@@ -52,17 +52,17 @@ public class AMS : MonoBehaviour
 				{
 					continue;
 				}
-				foreach (Weapon.ProjectileDef p in weapon.projectiles)
+				foreach (Weapon.ProjectileDef projectile in weapon.projectiles)
 				{
-					if (p.deleted || p.bullet == null)
+					if (projectile.deleted || projectile.bullet == null)
 					{
 						continue;
 					}
-					float d = Vector3.Distance(p.bullet.position, transform.position);
-					if (d < best)
+					float distance = Vector3.Distance(projectile.bullet.position, transform.position);
+					if (distance < best)
 					{
-						best = d;
-						nearest = p;
+						best = distance;
+						nearest = projectile;
 					}
 				}
 			}

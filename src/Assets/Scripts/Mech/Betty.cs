@@ -66,9 +66,9 @@ public class Betty : MonoBehaviour
 	}
 
 	//plays now when idle or when interrupting, else after what is playing
-	public void Play(ZSound z, ulong delay = 0, bool interrupt = false)
+	public void Play(ZSound sound, ulong delay = 0, bool interrupt = false)
 	{
-		if (z == null || z.clip == null || source == null)
+		if (sound == null || sound.clip == null || source == null)
 		{
 			return;
 		}
@@ -77,13 +77,13 @@ public class Betty : MonoBehaviour
 		{
 			_queue.Clear();
 			source.Stop();
-			source.clip = z.clip;
+			source.clip = sound.clip;
 			source.loop = false;
 			source.Play(delay);
 		}
-		else if (!_queue.Contains(z))
+		else if (!_queue.Contains(sound))
 		{
-			_queue.AddLast(z);
+			_queue.AddLast(sound);
 		}
 	}
 
@@ -91,9 +91,9 @@ public class Betty : MonoBehaviour
 	{
 		if (source != null && !source.isPlaying && _queue.Count > 0)
 		{
-			ZSound z = _queue.First.Value;
+			ZSound next = _queue.First.Value;
 			_queue.RemoveFirst();
-			source.clip = z.clip;
+			source.clip = next.clip;
 			source.loop = false;
 			source.Play();
 		}
