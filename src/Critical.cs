@@ -1496,7 +1496,7 @@ public class Critical
         }
     }
 
-    public bool foulEngineHeatSink
+    public bool unstoredEngineHeatsink
     {
         get { return engineHeatsink && !engineStoredHeatsink; }
     }

@@ -436,7 +436,7 @@ public class CombatTests : IClassFixture<CombatMission>
 
 		//a fire with a life stops by itself, an endless one keeps burning
 		ParticleSystem brief = ParticleMachine.QuickFire(0.1f).GetComponent<ParticleSystem>();
-		ParticleSystem endless = ParticleMachine.QuickFLamer(Color.red).GetComponent<ParticleSystem>();
+		ParticleSystem endless = ParticleMachine.QuickFlamer(Color.red).GetComponent<ParticleSystem>();
 		Assert.True(brief.isPlaying);
 		GameBoot.Frames(10);
 		Assert.False(brief.isPlaying);

@@ -67,7 +67,7 @@ public class Main : MonoBehaviour
 					{
 						if (reader.cCustomArea == null)
 						{
-							return NametoWorldID(reader.cWorld);
+							return NameToWorldID(reader.cWorld);
 						}
 						else
 						{
@@ -85,7 +85,7 @@ public class Main : MonoBehaviour
 		}
 	}
 
-	public static int NametoWorldID(string name)
+	public static int NameToWorldID(string name)
 	{
 		switch (name)
 		{

@@ -77,8 +77,8 @@ public class ZBallistic
 	public float acceleration;
 	public float recoil;
 	public float impact_force;
-	//shots per second: Weapon.recycleSpeed reads it as a rate
-	public float recycleTime;
+	//shots per second
+	public float recycleRate;
 	public float u_fire_time;
 	public float u_recharge_time;
 
@@ -129,7 +129,7 @@ public class ZBallistic
 				b.recoil = Number(w, "recoil");
 				b.impact_force = Number(w, "impact_force");
 				float recycle = Number(w, "recycle_time");
-				b.recycleTime = recycle > 0 ? 1f / recycle : 1f;
+				b.recycleRate = recycle > 0 ? 1f / recycle : 1f;
 				b.u_fire_time = Number(w, "u_fire_time");
 				b.u_recharge_time = Number(w, "u_recharge_time");
 				if (b.u_recharge_time <= 0)
@@ -178,7 +178,7 @@ public class ZBallistic
 		b.recoil = bp.recoil;
 		b.impact_force = bp.impactForce;
 		float recycle = bp.customFloat5 > 0 ? bp.customFloat5 : 1f;
-		b.recycleTime = 1f / recycle;
+		b.recycleRate = 1f / recycle;
 		b.u_recharge_time = recycle;
 		b.u_fire_time = bp.customFloat12 > 0 ? bp.customFloat12 : 1f;
 		return b;

@@ -582,7 +582,7 @@ public class ParticleMachine
 		return g;
 	}
 	
-	public static GameObject QuickFLamer(Color color, float life = float.PositiveInfinity) //for infinite.
+	public static GameObject QuickFlamer(Color color, float life = float.PositiveInfinity) //for infinite.
 	{
 		GameObject g = flamerTemplate;
 

@@ -601,7 +601,7 @@ public partial class Weapon{
 							{
 								plasmaColor = weapon.ammoDef.blueprint.weaponColor;
 							}
-							GameObject flamer = ParticleMachine.QuickFLamer(plasmaColor , Mathf.Infinity);
+							GameObject flamer = ParticleMachine.QuickFlamer(plasmaColor , Mathf.Infinity);
 							flamer.transform.SetParent(pDef.bullet);
 							flamer.transform.localRotation = Quaternion.identity;
 							flamer.transform.localPosition = Vector3.zero;

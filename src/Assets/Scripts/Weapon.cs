@@ -279,7 +279,7 @@ public partial class Weapon{
 			{
 				return 1f / def.u_recharge_time;
 			}
-			return  def.recycleTime;
+			return  def.recycleRate;
 		}
 	}
 

@@ -134,7 +134,7 @@ public class Variant
                     case CriticalBlueprint.SpecificType.ModularArmor:
                         break;
                     default:
-                        if (!cr.engineStoredHeatsink && !cr.foulEngineHeatSink)
+                        if (!cr.engineStoredHeatsink && !cr.unstoredEngineHeatsink)
                         {
                             useWeight += cr.weight;
                         }

@@ -611,7 +611,7 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public NetBenchPacket Network_VariantHeader(int destiny = -2)
+	public NetBenchPacket Network_VariantHeader(int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -635,14 +635,14 @@ public class Mech : MonoBehaviour
 			{
 				data1 = nbpcustomData.sequenced,
 				from = world.netBenchWrapper.netBench.myClientID,
-				to = destiny
+				to = destination
 			};
 			return result;
 		}
 		return null;
 	}
 
-	public void Network_VariantInternalDamage(int destiny = -2)
+	public void Network_VariantInternalDamage(int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -665,12 +665,12 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		netBench.SendReliableFile(data, 1);
 	}
 
-	public void Network_VariantArmor(int destiny = -2)
+	public void Network_VariantArmor(int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -697,12 +697,12 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		netBench.SendReliableFile(data, 1);
 	}
 
-	public void Network_VariantDamage(int destiny = -2)
+	public void Network_VariantDamage(int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -729,12 +729,12 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		netBench.SendReliableFile(data, 1);
 	}
 
-	public void Network_SendVariantCriticals(int destiny = -2)
+	public void Network_SendVariantCriticals(int destination = -2)
 	{
 		if (networkedLocalPlayer)
 		{
@@ -770,7 +770,7 @@ public class Mech : MonoBehaviour
 					{
 						data1 = nbpcustomData.sequenced,
 						from = world.netBenchWrapper.netBench.myClientID,
-						to = destiny
+						to = destination
 					};
 					NetworkError networkError = netBench.SendReliableFile(netBenchPacket, 1);
 					if (networkError != NetworkError.Ok)
@@ -782,7 +782,7 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public NetBenchPacket Network_StateBundle(int destiny = -2, bool forceUpdate = false)
+	public NetBenchPacket Network_StateBundle(int destination = -2, bool forceUpdate = false)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -932,14 +932,14 @@ public class Mech : MonoBehaviour
 			{
 				data1 = nbpcustomData.sequenced,
 				from = world.netBenchWrapper.netBench.myClientID,
-				to = destiny
+				to = destination
 			};
 			return result;
 		}
 		return null;
 	}
 
-	public NetBenchPacket Network_TriggerPacket(NetWrapper.DataType t, int destiny = -2)
+	public NetBenchPacket Network_TriggerPacket(NetWrapper.DataType t, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -949,11 +949,11 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 	}
 
-	public NetBenchPacket Network_IntPacket(NetWrapper.DataType t, int number, int destiny = -2)
+	public NetBenchPacket Network_IntPacket(NetWrapper.DataType t, int number, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -964,11 +964,11 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 	}
 
-	public NetBenchPacket Network_FloatPacket(NetWrapper.DataType t, float number, int destiny = -2)
+	public NetBenchPacket Network_FloatPacket(NetWrapper.DataType t, float number, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -979,11 +979,11 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 	}
 
-	public void Network_InflictedHeatSend(float inflictedHeat, int destiny = -2)
+	public void Network_InflictedHeatSend(float inflictedHeat, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -1000,12 +1000,12 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		netBench.SendReliableFile(data, 1);
 	}
 
-	public void Network_DamageSend(float damage, float knock, Critical.ArmorPointLocation part, Vector3 locPoint, int destiny = -2)
+	public void Network_DamageSend(float damage, float knock, Critical.ArmorPointLocation part, Vector3 locPoint, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -1023,7 +1023,7 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		netBench.SendReliableFile(data, 1);
 		NBPCustomData nbpcustomData2 = new NBPCustomData
@@ -1045,7 +1045,7 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData2.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		}, 1);
 	}
 
@@ -1061,7 +1061,7 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public void Network_CriticalHitInfo(int critIndex, float critDamageAdded, int destiny = -2)
+	public void Network_CriticalHitInfo(int critIndex, float critDamageAdded, int destination = -2)
 	{
 		NBPCustomData nbpcustomData = new NBPCustomData
 		{
@@ -1078,7 +1078,7 @@ public class Mech : MonoBehaviour
 		{
 			data1 = nbpcustomData.sequenced,
 			from = world.netBenchWrapper.netBench.myClientID,
-			to = destiny
+			to = destination
 		};
 		spacedReliablePackets.Add(item);
 	}
@@ -1107,11 +1107,11 @@ public class Mech : MonoBehaviour
 		SendMainStateBundle(-2, false);
 	}
 
-	public void SendMainStateBundle(int destiny = -2, bool forceUpdate = false)
+	public void SendMainStateBundle(int destination = -2, bool forceUpdate = false)
 	{
 		if (networkedLocalPlayer)
 		{
-			NetBenchPacket netBenchPacket = Network_StateBundle(destiny, forceUpdate);
+			NetBenchPacket netBenchPacket = Network_StateBundle(destination, forceUpdate);
 			if (netBenchPacket != null)
 			{
 				world.netBenchWrapper.netBench.SendUnreliableOnlyLast(netBenchPacket, 1);
@@ -1119,20 +1119,20 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public void SendVariant(int destiny = -2)
+	public void SendVariant(int destination = -2)
 	{
 		if (networkedLocalPlayer)
 		{
-			NetBenchPacket netBenchPacket = Network_VariantHeader(destiny);
+			NetBenchPacket netBenchPacket = Network_VariantHeader(destination);
 			if (netBenchPacket != null)
 			{
 				world.netBenchWrapper.netBench.SendReliableFile(netBenchPacket, 1);
 			}
-			Network_SendVariantCriticals(destiny);
-			Network_VariantArmor(destiny);
-			Network_VariantInternalDamage(destiny);
-			Network_VariantDamage(destiny);
-			NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.CompileVariant, destiny);
+			Network_SendVariantCriticals(destination);
+			Network_VariantArmor(destination);
+			Network_VariantInternalDamage(destination);
+			Network_VariantDamage(destination);
+			NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.CompileVariant, destination);
 			world.netBenchWrapper.netBench.SendReliableFile(data, 1);
 			NetBenchPacket data2 = Network_IntPacket(NetWrapper.DataType.IFF, iff.id, -2);
 			netBench.SendReliableFile(data2, 1);
@@ -1204,7 +1204,7 @@ public class Mech : MonoBehaviour
 			}
 			NetBenchPacket data17 = Network_IntPacket(NetWrapper.DataType.TargetChange, targetId, -2);
 			netBench.SendReliableFile(data17, 1);
-			NetBenchPacket netBenchPacket2 = Network_StateBundle(destiny, true);
+			NetBenchPacket netBenchPacket2 = Network_StateBundle(destination, true);
 			if (netBenchPacket2 != null)
 			{
 				world.netBenchWrapper.netBench.SendReliableFile(netBenchPacket2, 1);
@@ -1612,9 +1612,9 @@ public class Mech : MonoBehaviour
 			{
 				bool hasBetty = betty != null;
 				bool hasCockpitSounds = cockpitSounds != null;
-				bool highest = IsheatLevelHighest(value);
-				bool reachedWarning = !heatLevelWarning && IsheatLevelWarning(value);
-				bool reachedCoreWarning = !heatLevelCoreWarning && IsheatCoreWarning(value);
+				bool highest = IsHeatLevelHighest(value);
+				bool reachedWarning = !heatLevelWarning && IsHeatLevelWarning(value);
+				bool reachedCoreWarning = !heatLevelCoreWarning && IsHeatCoreWarning(value);
 				bool reachedHighest = !heatLevelHighest && highest;
 				bool leftHighest = heatLevelHighest && !highest;
 				if (value > _heat)
@@ -1724,7 +1724,7 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public bool IsheatCoreWarning(float val)
+	public bool IsHeatCoreWarning(float val)
 	{
 		return val >= 35f * Main.heatMultiplier;
 	}
@@ -1742,7 +1742,7 @@ public class Mech : MonoBehaviour
 		return inHeat >= 25f * Main.heatMultiplier;
 	}
 
-	public bool IsheatLevelWarning(float val)
+	public bool IsHeatLevelWarning(float val)
 	{
 		return val >= 25f * Main.heatMultiplier;
 	}
@@ -1755,7 +1755,7 @@ public class Mech : MonoBehaviour
 		}
 	}
 
-	public bool IsheatLevelHighest(float val)
+	public bool IsHeatLevelHighest(float val)
 	{
 		return val >= 55f * Main.heatMultiplier;
 	}

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public class MechlabArmorUI : MonoBehaviour
 {
-    private MainUI.MechlabLayoutDiagram     _labVariant = null;
+    private MainUI.MechlabLayoutDiagram     _labDiagram = null;
     public Text                             armorTonsLabel;
     public Text                             armorPointsLabel;
     public Text                             unassignedPoints;
@@ -45,16 +45,16 @@ public class MechlabArmorUI : MonoBehaviour
     private Text                            legRightMax;
 
     private bool                            _began;
-    public  MainUI.MechlabLayoutDiagram     labVariant
+    public  MainUI.MechlabLayoutDiagram     labDiagram
     {
         get
         {
-            return this._labVariant;
+            return this._labDiagram;
         }
         set
         {
             // Reset our sliders and labels to the new meta.
-            if (this._began && value != this._labVariant && value != null)
+            if (this._began && value != this._labDiagram && value != null)
             {
                 if (this.head != null)
                 {
@@ -139,7 +139,7 @@ public class MechlabArmorUI : MonoBehaviour
                     this.legRightMax.text = value.subject.MaxAllowedArmorPoints(Critical.ArmorPointLocation.LegR).ToString();
                 }
             }
-            this._labVariant = value;
+            this._labDiagram = value;
         }
     }
     
@@ -292,16 +292,16 @@ public class MechlabArmorUI : MonoBehaviour
     {
         get
         {
-            if (this.labVariant != null)
-                return this.labVariant.subject.armorTons;
+            if (this.labDiagram != null)
+                return this.labDiagram.subject.armorTons;
 
             return 0.0f;
         }
         set
         {
-            if (this.labVariant != null && value != this.labVariant.subject.armorTons)
+            if (this.labDiagram != null && value != this.labDiagram.subject.armorTons)
             {
-                this.labVariant.subject.armorTons = value;
+                this.labDiagram.subject.armorTons = value;
                 this.UpdateArmorLabel();
             }
         }
@@ -311,8 +311,8 @@ public class MechlabArmorUI : MonoBehaviour
     {
         get
         {
-            if (this.labVariant != null)
-                return this.labVariant.subject;
+            if (this.labDiagram != null)
+                return this.labDiagram.subject;
 
             return null;
         }
@@ -360,12 +360,12 @@ public class MechlabArmorUI : MonoBehaviour
 
     public void Button_AddArmorTons()
     {
-        if (this.labVariant != null)
+        if (this.labDiagram != null)
             this.armorTons += 0.5f;
     }
     public void Button_RemArmorTons()
     {
-        if (this.labVariant != null)
+        if (this.labDiagram != null)
             this.armorTons -= 0.5f;
     }
 
@@ -374,11 +374,11 @@ public class MechlabArmorUI : MonoBehaviour
         if (this.armorTonsLabel != null)
             this.armorTonsLabel.text = this.armorTons.ToString() + " Tons";
 
-        if (this.labVariant != null && this.armorPointsLabel != null)
+        if (this.labDiagram != null && this.armorPointsLabel != null)
         {
             int pts = 0;
 
-            foreach (var section in this.labVariant.subject.armor)
+            foreach (var section in this.labDiagram.subject.armor)
             {
                 pts += Mathf.CeilToInt(section.Value.total);
             }
@@ -392,8 +392,8 @@ public class MechlabArmorUI : MonoBehaviour
     {
         if (this.unassignedPoints != null)
         {
-            if (this.labVariant != null && this.labVariant.subject.armor.ContainsKey(Critical.ArmorPointLocation.None))
-                this.unassignedPoints.text = this.labVariant.subject.armor[Critical.ArmorPointLocation.None].total.ToString() + " Pts";
+            if (this.labDiagram != null && this.labDiagram.subject.armor.ContainsKey(Critical.ArmorPointLocation.None))
+                this.unassignedPoints.text = this.labDiagram.subject.armor[Critical.ArmorPointLocation.None].total.ToString() + " Pts";
         }
     }
 

@@ -53,7 +53,7 @@ public partial class MainUI : MonoBehaviour{
         additionalCritName = string.Empty;
       if(critical != null) {
         if( critical.engineStoredHeatsink ||
-            critical.foulEngineHeatSink   ||
+            critical.unstoredEngineHeatsink   ||
             critical.extraEngineHeatsink) {
           if(critical.engineStoredHeatsink) {
             critNameFont = engineFont;
@@ -509,7 +509,7 @@ public partial class MainUI : MonoBehaviour{
                       bool
                         allowRefund = true,
                         forceRefund = false;
-                      if(critical.foulEngineHeatSink) {
+                      if(critical.unstoredEngineHeatsink) {
                         // Absolutely needs to be refunded.
                         forceRefund = true;
                       } else if(critical.engineStoredHeatsink) {

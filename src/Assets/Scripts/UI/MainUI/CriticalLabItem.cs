@@ -392,7 +392,7 @@ public partial class MainUI : MonoBehaviour
 						case CriticalBlueprint.SpecificType.HeatSink:
 							if (critical.engineHeatsink)
 							{
-								if (critical.foulEngineHeatSink)
+								if (critical.unstoredEngineHeatsink)
 								{
 									allLabelsColor = textColorGreen;
 								}

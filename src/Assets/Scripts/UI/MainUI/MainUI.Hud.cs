@@ -55,7 +55,7 @@ public partial class MainUI : MonoBehaviour
         }
     }
 
-    public static float meanDiagScreenSize
+    public static float screenDiagonal
     {
         get
         {
@@ -271,11 +271,11 @@ public partial class MainUI : MonoBehaviour
         {
             if (enable)
             {
-                rack.transform.localPosition = Vector3.MoveTowards(rack.transform.localPosition, onPosition, Time.deltaTime * MainUI.meanDiagScreenSize);
+                rack.transform.localPosition = Vector3.MoveTowards(rack.transform.localPosition, onPosition, Time.deltaTime * MainUI.screenDiagonal);
             }
             else
             {
-                rack.transform.localPosition = Vector3.MoveTowards(rack.transform.localPosition, offPosition, Time.deltaTime * MainUI.meanDiagScreenSize);
+                rack.transform.localPosition = Vector3.MoveTowards(rack.transform.localPosition, offPosition, Time.deltaTime * MainUI.screenDiagonal);
             }
 
             foreach(var wepInf in weapons)
@@ -646,7 +646,7 @@ public partial class MainUI : MonoBehaviour
 
         void UpdatePosition()
         {
-            screenPos = Vector3.MoveTowards(screenPos, screenPosTarget, Time.deltaTime * 2 * meanDiagScreenSize);
+            screenPos = Vector3.MoveTowards(screenPos, screenPosTarget, Time.deltaTime * 2 * screenDiagonal);
 
             mainCircle.rectTransform.localPosition = new Vector3(-Screen.width / 2f, Screen.height / 2f, 0);
             mainCircle.rectTransform.Translate(screenPos.x, -screenPos.y, 0);
@@ -711,7 +711,7 @@ public partial class MainUI : MonoBehaviour
 
             if (enable)
             {
-                diameter = Mathf.MoveTowards(diameter, targetDiameter, Time.deltaTime * 0.75f * meanDiagScreenSize);
+                diameter = Mathf.MoveTowards(diameter, targetDiameter, Time.deltaTime * 0.75f * screenDiagonal);
                 if (!rangeLabel.gameObject.activeInHierarchy)
                 {
                     rangeLabel.gameObject.SetActive(true);
@@ -719,7 +719,7 @@ public partial class MainUI : MonoBehaviour
             }
             else
             {
-                diameter = Mathf.MoveTowards(diameter, 0, Time.deltaTime * 0.75f * meanDiagScreenSize);
+                diameter = Mathf.MoveTowards(diameter, 0, Time.deltaTime * 0.75f * screenDiagonal);
                 if (rangeLabel.gameObject.activeInHierarchy)
                 {
                     rangeLabel.gameObject.SetActive(false);

@@ -89,7 +89,7 @@ public partial class MainUI : MonoBehaviour
 				timer = -0.5f;
 
 				RectTransform rectMapParent = null;
-				SatMap.satmapParents.TryGetValue(Main.NametoWorldID(reader.cWorld),out rectMapParent);
+				SatMap.satmapParents.TryGetValue(Main.NameToWorldID(reader.cWorld),out rectMapParent);
 				if (rectMapParent != null)
 				{
 					rectMapParent.gameObject.SetActive(true);

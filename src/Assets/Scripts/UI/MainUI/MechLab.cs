@@ -141,7 +141,7 @@ public partial class MainUI : MonoBehaviour
 			armorUI.transform.localPosition = Vector3.zero;
 			armorUI.transform.localRotation = Quaternion.identity;
 			armorUI.transform.localScale = Vector3.one;
-			armorUI.labVariant = diagram;
+			armorUI.labDiagram = diagram;
 			armorUI.main.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, panelAverageTallest);
 		}
 		public static float panelAverageTallest = Screen.height * 0.7f;
