@@ -78,12 +78,12 @@ public static class Program
 
 	static void BuildServerScene()
 	{
-		GameObject ob = new GameObject("NetBench");
-		ob.SetActive(false);
-		NetBench net = ob.AddComponent<NetBench>();
+		GameObject netBenchObject = new GameObject("NetBench");
+		netBenchObject.SetActive(false);
+		NetBench net = netBenchObject.AddComponent<NetBench>();
 		net.allowHosting = true;
 		net.showUI = true;
-		ob.SetActive(true);
+		netBenchObject.SetActive(true);
 	}
 
 	static void Frames(int n)
@@ -96,51 +96,51 @@ public static class Program
 	{
 		if (line.Length == 0 || line.StartsWith("#"))
 			return;
-		string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-		string rest = line.Length > w[0].Length ? line.Substring(w[0].Length).Trim() : "";
-		switch (w[0])
+		string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+		string rest = line.Length > words[0].Length ? line.Substring(words[0].Length).Trim() : "";
+		switch (words[0])
 		{
 			case "frames":
-				Frames(int.Parse(w[1]));
+				Frames(int.Parse(words[1]));
 				break;
 			case "key":
-				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
 				Input.SetKey(key, true);
 				Engine.Frame();
 				Input.SetKey(key, false);
 				Engine.Frame();
 				break;
 			case "button":
-				Input.SetButton(w[1], true);
+				Input.SetButton(words[1], true);
 				Engine.Frame();
-				Input.SetButton(w[1], false);
+				Input.SetButton(words[1], false);
 				Engine.Frame();
 				break;
 			case "hold":
-				if (Enum.TryParse(w[1], true, out KeyCode hk) && !char.IsDigit(w[1][0]))
-					Input.SetKey(hk, true);
+				if (Enum.TryParse(words[1], true, out KeyCode heldKey) && !char.IsDigit(words[1][0]))
+					Input.SetKey(heldKey, true);
 				else
-					Input.SetButton(w[1], true);
+					Input.SetButton(words[1], true);
 				break;
 			case "release":
-				if (Enum.TryParse(w[1], true, out KeyCode rk) && !char.IsDigit(w[1][0]))
-					Input.SetKey(rk, false);
+				if (Enum.TryParse(words[1], true, out KeyCode releasedKey) && !char.IsDigit(words[1][0]))
+					Input.SetKey(releasedKey, false);
 				else
-					Input.SetButton(w[1], false);
+					Input.SetButton(words[1], false);
 				break;
 			case "axis":
 				// the value is the last word, the name the rest ("Mouse X")
-				int av = rest.LastIndexOf(' ');
-				Input.SetAxis(rest.Substring(0, av), float.Parse(rest.Substring(av + 1), System.Globalization.CultureInfo.InvariantCulture));
+				int axisEnd = rest.LastIndexOf(' ');
+				Input.SetAxis(rest.Substring(0, axisEnd), float.Parse(rest.Substring(axisEnd + 1), System.Globalization.CultureInfo.InvariantCulture));
 				break;
 			case "mouse":
-				Input.SetMousePosition(new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f));
+				Input.SetMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0f));
 				break;
 			case "screen":
 				PrintScreen();
 				break;
 			case "click":
-				Selectable s = listed[int.Parse(w[1])];
+				Selectable s = listed[int.Parse(words[1])];
 				if (s is Button b)
 					b.onClick.Invoke();
 				else if (s is Toggle t)
@@ -148,32 +148,32 @@ public static class Program
 				Engine.Frame();
 				break;
 			case "type":
-				InputField field = (InputField)listed[int.Parse(w[1])];
-				field.text = w.Length > 2 ? w[2] : "";
+				InputField field = (InputField)listed[int.Parse(words[1])];
+				field.text = words.Length > 2 ? words[2] : "";
 				field.onEndEdit.Invoke(field.text);
 				Engine.Frame();
 				break;
 			case "pick":
-				Dropdown dd = (Dropdown)listed[int.Parse(w[1])];
-				dd.value = int.Parse(w[2]);
+				Dropdown dropdown = (Dropdown)listed[int.Parse(words[1])];
+				dropdown.value = int.Parse(words[2]);
 				Engine.Frame();
 				break;
 			case "gui":
 				// a trailing number picks the nth button with that label ("Launch 2")
-				int gn = rest.LastIndexOf(' ');
-				if (gn > 0 && int.TryParse(rest.Substring(gn + 1), out int nth))
-					IMGUIRecorder.QueueClick(rest.Substring(0, gn), nth);
+				int labelEnd = rest.LastIndexOf(' ');
+				if (labelEnd > 0 && int.TryParse(rest.Substring(labelEnd + 1), out int nth))
+					IMGUIRecorder.QueueClick(rest.Substring(0, labelEnd), nth);
 				else
 					IMGUIRecorder.QueueClick(rest);
 				Engine.Frame();
 				break;
 			case "guitext":
-				int sp = rest.LastIndexOf(' ');
-				IMGUIRecorder.QueueText(sp < 0 ? "" : rest.Substring(0, sp), rest.Substring(sp + 1));
+				int fieldLabelEnd = rest.LastIndexOf(' ');
+				IMGUIRecorder.QueueText(fieldLabelEnd < 0 ? "" : rest.Substring(0, fieldLabelEnd), rest.Substring(fieldLabelEnd + 1));
 				Engine.Frame();
 				break;
 			case "scene":
-				foreach (GameObject go in Engine.allObjects.Where(o => o.activeInHierarchy && (w.Length < 2 || o.name.Contains(rest))))
+				foreach (GameObject go in Engine.allObjects.Where(o => o.activeInHierarchy && (words.Length < 2 || o.name.Contains(rest))))
 					Console.WriteLine(PathOf(go.transform) + " " + go.transform.position);
 				break;
 			case "quit":

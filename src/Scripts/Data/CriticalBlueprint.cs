@@ -624,7 +624,7 @@ public class CriticalBlueprint{
 	public ZBallistic weaponDfn{ 
 	             get { switch (criticalType) { 
 	                     case (CriticalType.Ammo):case (CriticalType.Weapon):  
-	                         return (data1 != null) ? (data1 is ZBallistic) ? (data1 as ZBallistic) : null : null;  
+	                         return data1 as ZBallistic;  
 	                     default: return null; 
 	                 } 
 	             } 

@@ -196,9 +196,9 @@ public class Mech : MonoBehaviour
 
 	private Transform cameraNodes_center;
 
-	private Transform cameraNode_2;
+	private Transform cameraNode_side;
 
-	private Transform cameraNode_3;
+	private Transform cameraNode_high;
 
 	public Vector3 hipStandPosition;
 
@@ -1132,53 +1132,41 @@ public class Mech : MonoBehaviour
 			Network_VariantArmor(destination);
 			Network_VariantInternalDamage(destination);
 			Network_VariantDamage(destination);
-			NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.CompileVariant, destination);
-			world.netBenchWrapper.netBench.SendReliableFile(data, 1);
-			NetBenchPacket data2 = Network_IntPacket(NetWrapper.DataType.IFF, iff.id, -2);
-			netBench.SendReliableFile(data2, 1);
+			world.netBenchWrapper.netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.CompileVariant, destination), 1);
+			netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.IFF, iff.id, -2), 1);
 			if (!power)
 			{
-				NetBenchPacket data3 = Network_TriggerPacket(NetWrapper.DataType.ShutDown, -2);
-				netBench.SendReliableFile(data3, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.ShutDown, -2), 1);
 			}
 			else
 			{
-				NetBenchPacket data4 = Network_TriggerPacket(NetWrapper.DataType.PowerUp, -2);
-				netBench.SendReliableFile(data4, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.PowerUp, -2), 1);
 			}
 			if (mascEngaged)
 			{
-				NetBenchPacket data5 = Network_TriggerPacket(NetWrapper.DataType.MASCon, -2);
-				netBench.SendReliableFile(data5, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.MASCon, -2), 1);
 			}
 			else
 			{
-				NetBenchPacket data6 = Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2);
-				netBench.SendReliableFile(data6, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.MASCoff, -2), 1);
 			}
-			NetBenchPacket data7 = Network_FloatPacket(NetWrapper.DataType.ConstantThrottleSpeed, mNode.speedTarget, -2);
-			netBench.SendReliableFile(data7, 1);
-			NetBenchPacket data8 = Network_FloatPacket(NetWrapper.DataType.Speed, mNode.speed, -2);
-			netBench.SendReliableFile(data8, 1);
+			netBench.SendReliableFile(Network_FloatPacket(NetWrapper.DataType.ConstantThrottleSpeed, mNode.speedTarget, -2), 1);
+			netBench.SendReliableFile(Network_FloatPacket(NetWrapper.DataType.Speed, mNode.speed, -2), 1);
 			if (net_bwdNeed)
 			{
-				NetBenchPacket data9 = Network_TriggerPacket(NetWrapper.DataType.BackwardNeed, -2);
-				netBench.SendReliableFile(data9, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.BackwardNeed, -2), 1);
 			}
 			else
 			{
-				NetBenchPacket data10 = Network_TriggerPacket(NetWrapper.DataType.BackwardUnNeed, -2);
-				netBench.SendReliableFile(data10, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.BackwardUnNeed, -2), 1);
 			}
 			if (net_fwdNeed)
 			{
-				NetBenchPacket data11 = Network_TriggerPacket(NetWrapper.DataType.ForwardNeed, -2);
-				netBench.SendReliableFile(data11, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.ForwardNeed, -2), 1);
 			}
 			else
 			{
-				NetBenchPacket data12 = Network_TriggerPacket(NetWrapper.DataType.ForwardUnNeed, -2);
-				netBench.SendReliableFile(data12, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.ForwardUnNeed, -2), 1);
 			}
 			int weaponKey = -1;
 			foreach (KeyValuePair<int, Weapon> keyValuePair in weapons)
@@ -1190,20 +1178,16 @@ public class Mech : MonoBehaviour
 			}
 			if (weaponKey != -1)
 			{
-				NetBenchPacket data13 = Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2);
-				netBench.SendReliableFile(data13, 1);
+				netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2), 1);
 			}
-			NetBenchPacket data14 = Network_IntPacket(NetWrapper.DataType.FireMode, (int)fireMode, -2);
-			netBench.SendReliableFile(data14, 1);
-			NetBenchPacket data15 = Network_IntPacket(NetWrapper.DataType.FireWeapG, (int)fireNeed, -2);
-			netBench.SendReliableFile(data15, 1);
+			netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.FireMode, (int)fireMode, -2), 1);
+			netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.FireWeapG, (int)fireNeed, -2), 1);
 			int targetId = -1;
 			if (targetMech != null && targetMech.controlMode == ControlMode.Networked)
 			{
 				targetId = targetMech.myNetworkController.myClientData.id;
 			}
-			NetBenchPacket data17 = Network_IntPacket(NetWrapper.DataType.TargetChange, targetId, -2);
-			netBench.SendReliableFile(data17, 1);
+			netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.TargetChange, targetId, -2), 1);
 			NetBenchPacket netBenchPacket2 = Network_StateBundle(destination, true);
 			if (netBenchPacket2 != null)
 			{
@@ -1575,13 +1559,11 @@ public class Mech : MonoBehaviour
 			{
 				if (!value)
 				{
-					NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.ShutDown, -2);
-					netBench.SendReliable(data, 1);
+					netBench.SendReliable(Network_TriggerPacket(NetWrapper.DataType.ShutDown, -2), 1);
 				}
 				else
 				{
-					NetBenchPacket data2 = Network_TriggerPacket(NetWrapper.DataType.PowerUp, -2);
-					netBench.SendReliable(data2, 1);
+					netBench.SendReliable(Network_TriggerPacket(NetWrapper.DataType.PowerUp, -2), 1);
 				}
 			}
 			_power = value;
@@ -2067,8 +2049,7 @@ public class Mech : MonoBehaviour
 							}
 							if (networkedLocalPlayer)
 							{
-								NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.GetUp, -2);
-								netBench.SendReliable(data, 1);
+								netBench.SendReliable(Network_TriggerPacket(NetWrapper.DataType.GetUp, -2), 1);
 							}
 						}
 						else
@@ -2146,8 +2127,7 @@ public class Mech : MonoBehaviour
 					}
 					if (networkedLocalPlayer)
 					{
-						NetBenchPacket data2 = Network_TriggerPacket(NetWrapper.DataType.Destroyed, -2);
-						netBench.SendReliable(data2, 1);
+						netBench.SendReliable(Network_TriggerPacket(NetWrapper.DataType.Destroyed, -2), 1);
 					}
 					break;
 				}
@@ -2329,8 +2309,7 @@ public class Mech : MonoBehaviour
 				}
 				if (networkedLocalPlayer && value != _fireMode)
 				{
-					NetBenchPacket data = Network_IntPacket(NetWrapper.DataType.FireMode, (int)value, -2);
-					netBench.SendReliableFile(data, 1);
+					netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.FireMode, (int)value, -2), 1);
 				}
 				_fireMode = value;
 			}
@@ -2357,8 +2336,7 @@ public class Mech : MonoBehaviour
 				}
 				if (weaponKey != -1)
 				{
-					NetBenchPacket data = Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2);
-					netBench.SendReliableFile(data, 1);
+					netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.WeapSelect, weaponKey, -2), 1);
 				}
 			}
 			variant.currentWeapon = value;
@@ -2540,17 +2518,17 @@ public class Mech : MonoBehaviour
 			rFootLeaf.position = rFoot.position;
 			lFootLeaf.position = lFoot.position;
 			cameraNodes_center = new GameObject().transform;
-			cameraNode_2 = new GameObject().transform;
-			cameraNode_2.SetParent(cameraNodes_center);
+			cameraNode_side = new GameObject().transform;
+			cameraNode_side.SetParent(cameraNodes_center);
 			cameraNodes_center.SetParent(transform);
 			cameraNodes_center.localPosition = Vector3.zero;
 			cameraNodes_center.localRotation = Quaternion.identity;
-			cameraNode_2.localPosition = new Vector3(-4f, 2f, 10f);
-			cameraNode_2.localRotation = Quaternion.identity;
-			cameraNode_3 = new GameObject().transform;
-			cameraNode_3.SetParent(cameraNodes_center);
-			cameraNode_3.localRotation = Quaternion.identity;
-			cameraNode_3.localPosition = new Vector3(0f, 14f, 15f);
+			cameraNode_side.localPosition = new Vector3(-4f, 2f, 10f);
+			cameraNode_side.localRotation = Quaternion.identity;
+			cameraNode_high = new GameObject().transform;
+			cameraNode_high.SetParent(cameraNodes_center);
+			cameraNode_high.localRotation = Quaternion.identity;
+			cameraNode_high.localPosition = new Vector3(0f, 14f, 15f);
 			aimPoint = new GameObject("Aim point").transform;
 			string key = "mech_" + chassisCodename + "_hud";
 			JSONNode jsonnode = JsonZmesh.FromID(key);
@@ -2868,8 +2846,7 @@ public class Mech : MonoBehaviour
 		myNetworkControllerRaw = null;
 		if (wasNetworkedLocal)
 		{
-			NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.Respawn, -2);
-			netBench.SendReliableFile(data, 1);
+			netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.Respawn, -2), 1);
 		}
 		Del(false);
 	}
@@ -2947,8 +2924,7 @@ public class Mech : MonoBehaviour
 					{
 						if (networkedLocalPlayer)
 						{
-							NetBenchPacket data = Network_TriggerPacket(NetWrapper.DataType.FlushCoolant, -2);
-							netBench.SendReliableFile(data, 1);
+							netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.FlushCoolant, -2), 1);
 						}
 						heat -= (float)heatsinkNumber * Main.heatMultiplier;
 						Sound_Flush();
@@ -3174,8 +3150,7 @@ public class Mech : MonoBehaviour
 								mNode.speedTarget = forwardTarget + backwardTarget;
 								if (networkedLocalPlayer)
 								{
-									NetBenchPacket data2 = Network_FloatPacket(NetWrapper.DataType.ConstantThrottleSpeed, mNode.speedTarget, -2);
-									netBench.SendReliableFile(data2, 1);
+									netBench.SendReliableFile(Network_FloatPacket(NetWrapper.DataType.ConstantThrottleSpeed, mNode.speedTarget, -2), 1);
 								}
 							}
 						}
@@ -3282,8 +3257,7 @@ public class Mech : MonoBehaviour
 			}
 			if (InputNeedButtonDown("CMD_NEXT_AMMO") && NextAmmo() && networkedLocalPlayer)
 			{
-				NetBenchPacket data4 = Network_TriggerPacket(NetWrapper.DataType.ChangedAmmo, -2);
-				netBench.SendReliableFile(data4, 1);
+				netBench.SendReliableFile(Network_TriggerPacket(NetWrapper.DataType.ChangedAmmo, -2), 1);
 			}
 			if (InputNeedButtonDown("NextWeap"))
 			{
@@ -3863,24 +3837,24 @@ public class Mech : MonoBehaviour
 
 	public float SteerTowardsPoint(Vector3 point, float faceAngle, bool apply = true)
 	{
-		float num = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
+		float angle = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
 		if (apply)
 		{
-			mNode.rightNeed = (num < -faceAngle);
-			mNode.leftNeed = (num > faceAngle);
+			mNode.rightNeed = (angle < -faceAngle);
+			mNode.leftNeed = (angle > faceAngle);
 		}
-		return num;
+		return angle;
 	}
 
 	public float SteerTowardsPoint(Vector3 point, float faceAngle, float away, bool apply = true)
 	{
-		float num = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up) + away;
+		float angle = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up) + away;
 		if (apply)
 		{
-			mNode.rightNeed = (num < -faceAngle);
-			mNode.leftNeed = (num > faceAngle);
+			mNode.rightNeed = (angle < -faceAngle);
+			mNode.leftNeed = (angle > faceAngle);
 		}
-		return num;
+		return angle;
 	}
 
 	public void GetPathToSubject(GameObject sbj)
@@ -4117,31 +4091,31 @@ public class Mech : MonoBehaviour
 			lhandRotation = Quaternion.Slerp(lhandRotation, Quaternion.Slerp(lhand.localRotation, Quaternion.identity, myAnimator.fallenBlend), Time.deltaTime * 2f);
 			lhand.localRotation = lhandRotation;
 		}
-		TransformOperator transformOperator = TransformOperator.Get();
-		Transform tr = transformOperator.tr;
-		TransformOperator transformOperator2 = TransformOperator.Get();
-		Transform tr2 = transformOperator2.tr;
-		TransformOperator transformOperator3 = TransformOperator.Get();
-		Transform tr3 = transformOperator3.tr;
+		TransformOperator slopeOperator = TransformOperator.Get();
+		Transform slope = slopeOperator.tr;
+		TransformOperator lFootOperator = TransformOperator.Get();
+		Transform lFootCopy = lFootOperator.tr;
+		TransformOperator rFootOperator = TransformOperator.Get();
+		Transform rFootCopy = rFootOperator.tr;
 		Vector3 slopeUp = Vector3.RotateTowards(Vector3.up, mNode.slopeNormal, 0.5235988f, float.PositiveInfinity);
 		Vector3 lFootFlat = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, mNode.transform.up);
 		Vector3 rFootFlat = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, mNode.transform.up);
-		tr.SetParent(mNode.transform);
-		tr.localPosition = Vector3.zero;
-		tr.localRotation = Quaternion.identity;
-		tr2.transform.position = lFoot.transform.position;
-		tr2.transform.rotation = lFoot.transform.rotation;
-		tr3.transform.position = rFoot.transform.position;
-		tr3.transform.rotation = rFoot.transform.rotation;
-		tr2.SetParent(tr);
-		tr3.SetParent(tr);
-		tr.LookAt(mNode.transform.position + slopeUp, mNode.transform.forward);
-		tr.Rotate(90f, 0f, 0f, Space.Self);
-		tr.Rotate(0f, 180f, 0f, Space.Self);
-		lFoot.transform.position = tr2.transform.position;
-		lFoot.transform.rotation = tr2.transform.rotation;
-		rFoot.transform.position = tr3.transform.position;
-		rFoot.transform.rotation = tr3.transform.rotation;
+		slope.SetParent(mNode.transform);
+		slope.localPosition = Vector3.zero;
+		slope.localRotation = Quaternion.identity;
+		lFootCopy.transform.position = lFoot.transform.position;
+		lFootCopy.transform.rotation = lFoot.transform.rotation;
+		rFootCopy.transform.position = rFoot.transform.position;
+		rFootCopy.transform.rotation = rFoot.transform.rotation;
+		lFootCopy.SetParent(slope);
+		rFootCopy.SetParent(slope);
+		slope.LookAt(mNode.transform.position + slopeUp, mNode.transform.forward);
+		slope.Rotate(90f, 0f, 0f, Space.Self);
+		slope.Rotate(0f, 180f, 0f, Space.Self);
+		lFoot.transform.position = lFootCopy.transform.position;
+		lFoot.transform.rotation = lFootCopy.transform.rotation;
+		rFoot.transform.position = rFootCopy.transform.position;
+		rFoot.transform.rotation = rFootCopy.transform.rotation;
 		Vector3 lFootOnSlope = Vector3.ProjectOnPlane(lFoot.transform.position - mNode.transform.position, slopeUp);
 		Vector3 rFootOnSlope = Vector3.ProjectOnPlane(rFoot.transform.position - mNode.transform.position, slopeUp);
 		Vector3 lFootPos = lFoot.transform.position;
@@ -4157,9 +4131,9 @@ public class Mech : MonoBehaviour
 		torso.parent.Translate(legSlouch + torsoNudge, Space.World);
 		lFoot.transform.position = lFootPos;
 		rFoot.transform.position = rFootPos;
-		tr3.SetParent(null);
-		tr2.SetParent(null);
-		tr.SetParent(null);
+		rFootCopy.SetParent(null);
+		lFootCopy.SetParent(null);
+		slope.SetParent(null);
 		rThigh.localRotation = Quaternion.identity;
 		lThigh.localRotation = Quaternion.identity;
 		rCalf.localRotation = Quaternion.identity;
@@ -4171,9 +4145,9 @@ public class Mech : MonoBehaviour
 		}
 		Mech.WholeLegIK(rThigh, rCalf, rFootLeaf, rFoot, legPlane, mechDfn.chicken);
 		Mech.WholeLegIK(lThigh, lCalf, lFootLeaf, lFoot, legPlane, mechDfn.chicken);
-		transformOperator3.Release();
-		transformOperator2.Release();
-		transformOperator.Release();
+		rFootOperator.Release();
+		lFootOperator.Release();
+		slopeOperator.Release();
 		if (!footR_planted)
 		{
 			footR_plantedRot = Quaternion.Slerp(footR_plantedRot, rFoot.rotation, Time.deltaTime * 5f);
@@ -4209,25 +4183,25 @@ public class Mech : MonoBehaviour
 					cameraNodes_center.localRotation = Quaternion.identity;
 					cameraNodes_center.Rotate(0f, torsoTwist.x, 0f, Space.Self);
 					cameraNodes_center.Rotate(0f, torsoRecoil.x, 0f, Space.Self);
-					cameraNode_2.localRotation = Quaternion.identity;
-					cameraNode_2.Rotate(0f, 180f, 0f, Space.Self);
-					cameraNode_2.Rotate(-torsoTwist.y, 0f, 0f, Space.Self);
-					cameraNode_2.Rotate(-torsoRecoil.y, 0f, 0f, Space.Self);
-					cameraNode_2.Rotate(-7f, 0f, 0f, Space.Self);
-					main.transform.position = cameraNode_2.TransformPoint(Vector3.Slerp(cameraNode_2.InverseTransformPoint(main.transform.position), Vector3.zero, Time.deltaTime * 4f));
-					main.transform.rotation = Quaternion.Slerp(main.transform.rotation, cameraNode_2.rotation, Time.deltaTime * 4f);
+					cameraNode_side.localRotation = Quaternion.identity;
+					cameraNode_side.Rotate(0f, 180f, 0f, Space.Self);
+					cameraNode_side.Rotate(-torsoTwist.y, 0f, 0f, Space.Self);
+					cameraNode_side.Rotate(-torsoRecoil.y, 0f, 0f, Space.Self);
+					cameraNode_side.Rotate(-7f, 0f, 0f, Space.Self);
+					main.transform.position = cameraNode_side.TransformPoint(Vector3.Slerp(cameraNode_side.InverseTransformPoint(main.transform.position), Vector3.zero, Time.deltaTime * 4f));
+					main.transform.rotation = Quaternion.Slerp(main.transform.rotation, cameraNode_side.rotation, Time.deltaTime * 4f);
 					break;
 				case CameraMode.ThirdHigh:
 					cameraNodes_center.localRotation = Quaternion.identity;
 					cameraNodes_center.Rotate(0f, torsoTwist.x, 0f, Space.Self);
 					cameraNodes_center.Rotate(0f, torsoRecoil.x, 0f, Space.Self);
-					cameraNode_3.localRotation = Quaternion.identity;
-					cameraNode_3.Rotate(0f, 180f, 0f, Space.Self);
-					cameraNode_3.Rotate(-torsoTwist.y, 0f, 0f, Space.Self);
-					cameraNode_3.Rotate(-torsoRecoil.y, 0f, 0f, Space.Self);
-					cameraNode_3.Rotate(-7f, 0f, 0f, Space.Self);
-					main.transform.position = cameraNode_3.TransformPoint(Vector3.Slerp(cameraNode_3.InverseTransformPoint(main.transform.position), Vector3.zero, Time.deltaTime * 4f));
-					main.transform.rotation = Quaternion.Slerp(main.transform.rotation, cameraNode_3.rotation, Time.deltaTime * 4f);
+					cameraNode_high.localRotation = Quaternion.identity;
+					cameraNode_high.Rotate(0f, 180f, 0f, Space.Self);
+					cameraNode_high.Rotate(-torsoTwist.y, 0f, 0f, Space.Self);
+					cameraNode_high.Rotate(-torsoRecoil.y, 0f, 0f, Space.Self);
+					cameraNode_high.Rotate(-7f, 0f, 0f, Space.Self);
+					main.transform.position = cameraNode_high.TransformPoint(Vector3.Slerp(cameraNode_high.InverseTransformPoint(main.transform.position), Vector3.zero, Time.deltaTime * 4f));
+					main.transform.rotation = Quaternion.Slerp(main.transform.rotation, cameraNode_high.rotation, Time.deltaTime * 4f);
 					break;
 				}
 			}
@@ -4283,8 +4257,7 @@ public class Mech : MonoBehaviour
 		{
 			if (networkedLocalPlayer && value != _fireNeed)
 			{
-				NetBenchPacket data = Network_IntPacket(NetWrapper.DataType.FireWeapG, (int)value, -2);
-				netBench.SendReliableFile(data, 1);
+				netBench.SendReliableFile(Network_IntPacket(NetWrapper.DataType.FireWeapG, (int)value, -2), 1);
 			}
 			_fireNeed = value;
 		}
@@ -4667,10 +4640,10 @@ public class Mech : MonoBehaviour
 			{
 				if (motionPart.name == "hip")
 				{
-					float num = 0f;
+					float stride = 0f;
 					try
 					{
-						num = Mathf.Abs(motionPart.frames[motionPart.frames.Count - 2].translation.z - motionPart.frames[0].translation.z);
+						stride = Mathf.Abs(motionPart.frames[motionPart.frames.Count - 2].translation.z - motionPart.frames[0].translation.z);
 					}
 					catch
 					{
@@ -4678,15 +4651,15 @@ public class Mech : MonoBehaviour
 					switch (animType)
 					{
 					case MechAnimType.Step:
-						animation_Translation_Step = num;
+						animation_Translation_Step = stride;
 						stepOffset = new Mech.CachedMechAnimation.CustomFloat(animation_Translation_Step);
 						break;
 					case MechAnimType.Walk:
-						animation_Translation_Walk = num;
+						animation_Translation_Walk = stride;
 						walkOffset = new Mech.CachedMechAnimation.CustomFloat(animation_Translation_Walk);
 						break;
 					case MechAnimType.Trot:
-						animation_Translation_Trot = num;
+						animation_Translation_Trot = stride;
 						trotOffset = new Mech.CachedMechAnimation.CustomFloat(animation_Translation_Trot);
 						break;
 					case MechAnimType.Run:
@@ -4698,7 +4671,7 @@ public class Mech : MonoBehaviour
 							runOffset = new Mech.CachedMechAnimation.CustomFloat(animation_Translation_Run);
 							break;
 						default:
-							animation_Translation_Run = num;
+							animation_Translation_Run = stride;
 							runOffset = new Mech.CachedMechAnimation.CustomFloat(animation_Translation_Run);
 							break;
 						}
@@ -4716,55 +4689,55 @@ public class Mech : MonoBehaviour
 				}
 				if (animType == MechAnimType.Walk)
 				{
-					List<MotionFrame<Vector3, Quaternion>> list = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count);
-					List<MotionFrame<Vector3, Quaternion>> list2 = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
-					int num2 = motionPart.frames.Count / 2;
-					foreach (MotionFrame<Vector3, Quaternion> item in motionPart.frames)
+					List<MotionFrame<Vector3, Quaternion>> leading = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count);
+					List<MotionFrame<Vector3, Quaternion>> rotated = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
+					int leadingCount = motionPart.frames.Count / 2;
+					foreach (MotionFrame<Vector3, Quaternion> frame in motionPart.frames)
 					{
-						if (num2 > 1)
+						if (leadingCount > 1)
 						{
-							list.Add(item);
+							leading.Add(frame);
 						}
 						else
 						{
-							list2.Add(item);
+							rotated.Add(frame);
 						}
-						num2--;
+						leadingCount--;
 					}
-					list2.AddRange(list);
-					list2.Add(list2[0]);
-					motionPart.frames = list2;
+					rotated.AddRange(leading);
+					rotated.Add(rotated[0]);
+					motionPart.frames = rotated;
 				}
 				if (animType == MechAnimType.Trot)
 				{
-					List<MotionFrame<Vector3, Quaternion>> list3 = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
-					foreach (MotionFrame<Vector3, Quaternion> item2 in motionPart.frames)
+					List<MotionFrame<Vector3, Quaternion>> looped = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
+					foreach (MotionFrame<Vector3, Quaternion> frame in motionPart.frames)
 					{
-						list3.Add(item2);
+						looped.Add(frame);
 					}
-					list3.Add(list3[0]);
-					motionPart.frames = list3;
+					looped.Add(looped[0]);
+					motionPart.frames = looped;
 				}
 				if (animType == MechAnimType.Run)
 				{
-					List<MotionFrame<Vector3, Quaternion>> list4 = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count);
-					List<MotionFrame<Vector3, Quaternion>> list5 = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
-					int num3 = motionPart.frames.Count / 4 * 3 + 7;
-					foreach (MotionFrame<Vector3, Quaternion> item3 in motionPart.frames)
+					List<MotionFrame<Vector3, Quaternion>> leading = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count);
+					List<MotionFrame<Vector3, Quaternion>> rotated = new List<MotionFrame<Vector3, Quaternion>>(motionPart.frames.Count + 1);
+					int leadingCount = motionPart.frames.Count / 4 * 3 + 7;
+					foreach (MotionFrame<Vector3, Quaternion> frame in motionPart.frames)
 					{
-						if (num3 > 1)
+						if (leadingCount > 1)
 						{
-							list4.Add(item3);
+							leading.Add(frame);
 						}
 						else
 						{
-							list5.Add(item3);
+							rotated.Add(frame);
 						}
-						num3--;
+						leadingCount--;
 					}
-					list5.AddRange(list4);
-					list5.Add(list5[0]);
-					motionPart.frames = list5;
+					rotated.AddRange(leading);
+					rotated.Add(rotated[0]);
+					motionPart.frames = rotated;
 				}
 			}
 			break;
@@ -4998,55 +4971,55 @@ public class Mech : MonoBehaviour
 
 	public static void WholeLegIK(Transform thigh, Transform calf, Transform footLeaf, Transform foot, Vector3 YZplane, bool chicken = true)
 	{
-		TransformOperator transformOperator = TransformOperator.Get();
-		Transform tr = transformOperator.tr;
-		TransformOperator transformOperator2 = TransformOperator.Get();
-		Transform tr2 = transformOperator2.tr;
-		TransformOperator transformOperator3 = TransformOperator.Get();
-		Transform tr3 = transformOperator3.tr;
-		TransformOperator transformOperator4 = TransformOperator.Get();
-		Transform tr4 = transformOperator4.tr;
-		tr4.position = foot.position;
-		tr4.rotation = foot.rotation;
-		foot = tr4;
-		tr.position = thigh.position;
-		tr.rotation = thigh.rotation;
-		tr2.position = calf.position;
-		tr2.rotation = calf.rotation;
-		tr3.position = footLeaf.position;
-		tr3.rotation = footLeaf.rotation;
-		tr2.SetParent(tr3);
-		tr.SetParent(tr2);
-		tr.localPosition = new Vector3(0f, tr.localPosition.y, tr.localPosition.z);
-		tr2.localPosition = new Vector3(0f, tr2.localPosition.y, tr2.localPosition.z);
-		tr.SetParent(null);
-		tr2.SetParent(null);
-		tr3.SetParent(tr2);
-		tr2.SetParent(tr);
-		tr4.position = tr.position + Vector3.ClampMagnitude(tr4.position - tr.position, (Vector3.Distance(tr.position, tr2.position) + Vector3.Distance(tr2.position, tr3.position)) * 0.99f);
-		Mech.IK_Matrix(Vector3.Distance(tr.position, foot.position), foot, tr, tr2, tr3, chicken);
-		TransformOperator transformOperator5 = TransformOperator.Get();
-		Transform tr5 = transformOperator5.tr;
-		TransformOperator transformOperator6 = TransformOperator.Get();
-		Transform tr6 = transformOperator6.tr;
-		tr5.SetParent(tr);
-		tr5.localPosition = Vector3.zero;
-		tr5.LookAt(tr3.position, -tr.up);
-		tr6.SetParent(tr);
-		tr6.localPosition = Vector3.zero;
-		tr6.localRotation = Quaternion.identity;
-		tr6.SetParent(tr5);
-		Vector3 toDirection = Vector3.Cross(YZplane, foot.position - tr.position);
-		tr5.LookAt(foot.position, toDirection);
-		tr.rotation = tr6.rotation;
-		transformOperator6.Release();
-		transformOperator5.Release();
-		thigh.rotation = tr.rotation;
-		calf.rotation = tr2.rotation;
-		transformOperator4.Release();
-		transformOperator3.Release();
-		transformOperator2.Release();
-		transformOperator.Release();
+		TransformOperator thighOperator = TransformOperator.Get();
+		Transform thighIK = thighOperator.tr;
+		TransformOperator calfOperator = TransformOperator.Get();
+		Transform calfIK = calfOperator.tr;
+		TransformOperator footLeafOperator = TransformOperator.Get();
+		Transform footLeafIK = footLeafOperator.tr;
+		TransformOperator footGoalOperator = TransformOperator.Get();
+		Transform footGoal = footGoalOperator.tr;
+		footGoal.position = foot.position;
+		footGoal.rotation = foot.rotation;
+		foot = footGoal;
+		thighIK.position = thigh.position;
+		thighIK.rotation = thigh.rotation;
+		calfIK.position = calf.position;
+		calfIK.rotation = calf.rotation;
+		footLeafIK.position = footLeaf.position;
+		footLeafIK.rotation = footLeaf.rotation;
+		calfIK.SetParent(footLeafIK);
+		thighIK.SetParent(calfIK);
+		thighIK.localPosition = new Vector3(0f, thighIK.localPosition.y, thighIK.localPosition.z);
+		calfIK.localPosition = new Vector3(0f, calfIK.localPosition.y, calfIK.localPosition.z);
+		thighIK.SetParent(null);
+		calfIK.SetParent(null);
+		footLeafIK.SetParent(calfIK);
+		calfIK.SetParent(thighIK);
+		footGoal.position = thighIK.position + Vector3.ClampMagnitude(footGoal.position - thighIK.position, (Vector3.Distance(thighIK.position, calfIK.position) + Vector3.Distance(calfIK.position, footLeafIK.position)) * 0.99f);
+		Mech.IK_Matrix(Vector3.Distance(thighIK.position, foot.position), foot, thighIK, calfIK, footLeafIK, chicken);
+		TransformOperator pivotOperator = TransformOperator.Get();
+		Transform pivot = pivotOperator.tr;
+		TransformOperator thighRotationOperator = TransformOperator.Get();
+		Transform thighRotation = thighRotationOperator.tr;
+		pivot.SetParent(thighIK);
+		pivot.localPosition = Vector3.zero;
+		pivot.LookAt(footLeafIK.position, -thighIK.up);
+		thighRotation.SetParent(thighIK);
+		thighRotation.localPosition = Vector3.zero;
+		thighRotation.localRotation = Quaternion.identity;
+		thighRotation.SetParent(pivot);
+		Vector3 toDirection = Vector3.Cross(YZplane, foot.position - thighIK.position);
+		pivot.LookAt(foot.position, toDirection);
+		thighIK.rotation = thighRotation.rotation;
+		thighRotationOperator.Release();
+		pivotOperator.Release();
+		thigh.rotation = thighIK.rotation;
+		calf.rotation = calfIK.rotation;
+		footGoalOperator.Release();
+		footLeafOperator.Release();
+		calfOperator.Release();
+		thighOperator.Release();
 	}
 
 	public static void IK_Matrix(float ikMaxDist, Transform ikGoal, Transform upperLimb, Transform lowerLimb, Transform endOfChain, bool chicken = true)
